@@ -1,0 +1,11 @@
+namespace Brirelor.AppHelper
+{
+    /// <summary>
+    /// User is 0, so an unset level reads as User.
+    /// </summary>
+    public enum InstallationLevelType
+    {
+        User,
+        System
+    }
+}

@@ -1,0 +1,32 @@
+using Shared.Interops;
+using Brirelor.Models;
+using Brirelor.Services;
+using DryIoc;
+
+namespace Brirelor.AppHelper
+{
+    public class MicEnergyAccumulator : EnergyAccumulator
+    {
+        /// NOTE: for now we keep speech data sanity accountable for mic only
+        protected override void AccumulateSecondarySpeechData(SecondarySpeechStatus secondarySpeechStatus)
+        {
+            switch (secondarySpeechStatus)
+            {
+                case SecondarySpeechStatus.NOISE:
+                    // Each status adds 10 to its bucket, one unit per accumulated frame.
+                    _secondarySpeechData.Undefined += 10;
+                    break;
+                case SecondarySpeechStatus.SPEECH:
+                    _secondarySpeechData.Detected += 10;
+                    break;
+                case SecondarySpeechStatus.NO_SPEECH:
+                    _secondarySpeechData.NotDetected += 10;
+                    break;
+                default:
+                    // Unknown statuses trigger an assertion and are not counted.
+                    ServiceContainer.Instance.Resolve<IAssertHelper>().Assert(false, "Invalid speech status received.");
+                    break;
+            }
+        }
+    }
+}

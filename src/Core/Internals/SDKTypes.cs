@@ -1,0 +1,106 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Text;
+using Brirelor.Libs.Hardware;
+using Brirelor.Models;
+using Brirelor.Shared;
+using Brirelor.Shared.Extensions;
+using Brirelor.Shared.NET;
+using Brirelor.Util;
+using LiteDB;
+
+namespace Brirelor.Core.Internals
+{
+    /// <summary>
+    /// ToString returns only the name; Performance is left out.
+    /// </summary>
+    public struct SDKModelState
+    {
+        string _name;
+        public uint Performance { get; private set; }
+
+        public SDKModelState(string name, uint performance)
+        {
+            _name = name;
+            Performance = performance;
+        }
+
+        public override string ToString()
+        {
+            return _name;
+        }
+    }
+
+
+  class StoredDeviceInfo {
+
+    public string Id { get; internal set; }
+    public string DisplayName { get; internal set; }
+    public int SelectionPriority { get; internal set; }
+    public DeviceIFClassification IFClassification { get; internal set; }
+    public string  EnumeratorName { get; internal set; }
+    public Interops.EndpointFormFactor EndpointFormFactor { get; internal set; }
+    /// <summary>
+    /// Each timestamp holds DateTime.Now.Ticks in local time, 0 until that action happens.
+    /// </summary>
+    public long Selected { get; internal set; }
+    public long Inserted { get; internal set; }
+    public long SysDefault { get; internal set; }
+    public string InterfaceName { get; internal set; }
+    public Guid ContainerId { get; internal set; }
+
+    public override string ToString()
+    {
+      StringBuilder sb = new StringBuilder();
+      // Ticks of zero print as 01/01/01, meaning the action was never recorded; "hh" is a 12-hour
+      // clock with no AM/PM, so 1 pm and 1 am look the same.
+      sb.Append(
+          $"{Id},\t{DisplayName},\t{SelectionPriority},\t{IFClassification},\t{EnumeratorName},\t{EndpointFormFactor}," +
+          $"\t{(new DateTime(Inserted).ToString("dd/MM/yy hh:mm:ss.fffff"))},\t{new DateTime(Selected).ToString("dd/MM/yy hh:mm:ss.fffff")}" +
+          $",\t{new DateTime(SysDefault).ToString("dd/MM/yy hh:mm:ss.fffff")}," +
+          $"\t{InterfaceName},\t{ContainerId}");
+
+      return sb.ToString();
+    }
+  }
+
+  public static class StoredDeviceInfoExtensions
+  {
+    internal static StoredDeviceInfo StoredDeviceInfo (this IAudioDevice @this)
+    {
+      return new StoredDeviceInfo
+      {
+        DisplayName = @this.DisplayName,
+        Id = @this.Id,
+        ContainerId = @this.ContainerId,
+        InterfaceName = @this.InterfaceName,
+        EndpointFormFactor = @this.EndpointFormFactor,
+        EnumeratorName = @this.EnumeratorName,
+        IFClassification = @this.IFClassEnum(),
+        SelectionPriority = @this.PreferenceIndex,
+      };
+    }
+    internal static StoredDeviceInfo StoredDeviceInfo(this IAudioDevice @this, StoreDeviceProperties action, long dtorder)
+    {
+      var sd = @this.StoredDeviceInfo();
+      // The enum member name must match a long property (Selected, Inserted or SysDefault); a name
+      // with no matching property leaves the record unchanged, and a non-long property would make
+      // SetValue throw.
+      var pi = typeof(StoredDeviceInfo).GetProperty(action.ToString());
+      pi?.SetValue(sd, dtorder);
+      return sd;
+    }
+    internal static bool UpsertTimedAction(this ILiteCollection<StoredDeviceInfo> @this, IAudioDevice device,  StoreDeviceProperties action)
+    {
+      // If the device is already stored, the saved record is reused as is, so name, priority and
+      // other fields are not refreshed from the device; only the timestamp for the action is
+      // rewritten.
+      var d = @this.FindById(device.Id) ?? device.StoredDeviceInfo(action, DateTime.Now.Ticks);
+      var pi = typeof(StoredDeviceInfo).GetProperty(action.ToString());
+      pi?.SetValue(d, DateTime.Now.Ticks);
+      return @this.Upsert(d);
+    }
+  }
+}

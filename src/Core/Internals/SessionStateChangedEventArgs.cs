@@ -1,0 +1,17 @@
+using Brirelor.Models;
+using Shared.Interops;
+using System;
+
+namespace Brirelor.Core.Internals
+{
+    using static IMMDeviceAPI;
+    public class SessionStateChangedEventArgs : EventArgs
+    {
+        /// <summary>
+        /// Defaults describe an expired, still-connected session with no app attached.
+        /// </summary>
+        public bool Disconnected { get; set; } = false;
+        public AudioSessionState SessionState { get; set; } = AudioSessionState.AudioSessionStateExpired;
+        public IAppInfo AppInfo { get; set; }
+    }
+}

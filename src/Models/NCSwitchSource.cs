@@ -1,0 +1,12 @@
+namespace Brirelor.Models
+{
+    /// <summary>
+    /// Records what switched noise cancellation.
+    /// </summary>
+    public enum NCSwitchSource
+    {
+        Initial,
+        Window,
+        Widget
+    }
+}

@@ -1,0 +1,46 @@
+using Brirelor.AppHelper;
+using Brirelor.BackEnd;
+
+namespace Brirelor.Models.Notification
+{
+    /// <summary>
+    /// Immutable display model of one server notice; only the two Create factories can build it,
+    /// since the constructor is private.
+    /// </summary>
+    public class Notification
+    {
+        public NotificationType Type { get; private set; }
+        public bool IsAvailable { get; private set; }
+        public NotificationDetails NotificationDetails { get; private set; }
+
+        /// <summary>
+        /// A missing available flag from the server reads as false, so the notice counts as
+        /// unavailable.
+        /// </summary>
+        public static Notification Create(NotificationResponse backEndNotification)
+        {
+            Notification notification = new Notification
+            {
+                Type = Extensions.GetNotificationType(backEndNotification),
+                IsAvailable = backEndNotification.available.GetValueOrDefault(),
+                NotificationDetails = NotificationDetails.Create(backEndNotification.data)
+            };
+            return notification;
+        }
+
+        public static Notification Create(NotificationType type, bool isAvailable, NotificationDetails notificationDetails)
+        {
+            Notification notification = new Notification
+            {
+                Type = type,
+                IsAvailable = isAvailable,
+                NotificationDetails = notificationDetails
+            };
+            return notification;
+        }
+
+        private Notification()
+        {
+        }
+    }
+}

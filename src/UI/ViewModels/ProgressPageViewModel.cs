@@ -1,0 +1,18 @@
+namespace Brirelor.UI.ViewModels
+{
+    using Brirelor.Native;
+
+    using System.Windows;
+    using Brirelor.AppHelper;
+    using Brirelor.Models;
+    using Brirelor.Models.ApiModels;
+    using Brirelor.Views;
+
+    internal class ProgressPageViewModel : BindableBase, IPageViewModel
+    {
+        /// <summary>
+        /// Get-only, so bindings always see this one instance for the page's lifetime.
+        /// </summary>
+        public MenuItemsVisibility MenuItemsVisibility { get; } = new MenuItemsVisibility();
+    }
+}

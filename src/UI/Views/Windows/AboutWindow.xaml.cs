@@ -1,0 +1,21 @@
+using System.Windows;
+using Brirelor.UI.ViewModels;
+
+namespace Brirelor.UI.Views.Windows
+{
+    public partial class AboutWindow
+    {
+        /// <summary>
+        /// Closing is the only action; no result is handed back to the opener.
+        /// </summary>
+        public AboutWindow()
+        {
+            InitializeComponent();
+
+            var assertViewModel = new AboutControlViewModel();
+            DataContext = assertViewModel;
+            
+            OkButton.Click += (sender, e) => Close();
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System.Windows;
+using Brirelor.UI.ViewModels;
+
+namespace Brirelor.UI.Views.Windows
+{
+    public partial class AssertWindow
+    {
+        AssertViewModel _viewModel;
+
+        public AssertWindow(AssertViewModel assertViewModel)
+        {
+            InitializeComponent();
+            // All content comes from bindings to the given view model.
+            DataContext = _viewModel = assertViewModel;
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System.Windows;
+
+namespace Brirelor.UI.Views.Windows {
+    public partial class ProxyCredentialsPromptWindow : Window
+    {
+        public ProxyCredentialsPromptWindow()
+        {
+            InitializeComponent();
+
+            Submit.Click += (sender, e) =>
+            {
+                // ShowDialog returns true only through Submit; any other close gives false.
+                this.DialogResult = true;
+                this.Close();
+            };
+        }
+    }
+}

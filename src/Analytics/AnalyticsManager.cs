@@ -16,13 +16,11 @@ using Sentry;
 using Shared.Analytics;
 using Shared.Analytics.Models;
 using Shared.Helpers;
-using Shared.Models;
 using System;
 using DryIoc;
 using static Brirelor.AppHelper.LogWrapper;
 using static Brirelor.AppHelper.SentryHelper;
 using static Shared.Analytics.AnalyticEventTokens;
-using static Shared.Analytics.AnalyticEventValues;
 using static Shared.Helpers.EnvHelper;
 
 namespace Brirelor.Analytics

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Windows;
 using Brirelor.Common.Abstractions;
-using Brirelor.Common.Helpers;
 using Sentry;
 using Shared.Helpers;
 

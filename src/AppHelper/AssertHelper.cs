@@ -2,7 +2,6 @@ using Brirelor.Common.Abstractions;
 using Brirelor.UI.ViewModels;
 using Brirelor.UI.Views.Windows;
 using Shared.Helpers;
-using Shared.ResourceDictionaries.Texts;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows;

@@ -2,7 +2,6 @@ using Brirelor.Common.Exceptions;
 using LiteDB;
 using Newtonsoft.Json;
 using Sentry;
-using Shared;
 using Shared.Analytics;
 using Shared.Analytics.Models;
 using System;

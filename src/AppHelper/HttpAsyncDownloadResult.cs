@@ -4,7 +4,6 @@ using RestSharp;
 using Shared.Interops;
 using System;
 using Brirelor.BackEnd;
-using E = Shared.DebugConstants;
 
 namespace Brirelor.AppHelper
 {

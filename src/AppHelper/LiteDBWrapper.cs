@@ -2,7 +2,6 @@ using DryIoc;
 using Brirelor.Common;
 using Brirelor.Common.Abstractions;
 using Brirelor.Common.Exceptions;
-using Brirelor.Common.Helpers;
 using LiteDB;
 using Sentry;
 using Shared.Helpers;

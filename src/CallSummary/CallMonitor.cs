@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using DryIoc;
 using Brirelor.Analytics;
-using Brirelor.Analytics.Sdk;
 using Brirelor.AppHelper;
 using Brirelor.Common;
 using Brirelor.Common.Abstractions;

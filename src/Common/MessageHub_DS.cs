@@ -178,6 +178,16 @@ namespace Brirelor.Common
         }
 
         /// <summary>
+        /// Registers a recipient for every key of the message type (a null key).
+        /// </summary>
+        public void Register<TRecipient, TMessage>(TRecipient recipient, MessageHandler<TRecipient, TMessage> handler)
+            where TRecipient : class
+            where TMessage : class
+        {
+            Register(recipient, null, handler);
+        }
+
+        /// <summary>
         /// Отработка сообщения в текущем потоке. Исключения обработчиков собираются и выбрасываются как AggregateException.
         /// </summary>
         /// <typeparam name="TMessage">Тип сообщения</typeparam>

@@ -1,6 +1,6 @@
 using System;
 using Brirelor.Common;
-using Brirelor.Shared.Helpers;
+using Shared.Helpers;
 using Brirelor.UI.Models;
 
 namespace Brirelor.Models

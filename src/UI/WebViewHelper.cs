@@ -7,7 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using DryIoc;
-using Brirelor.Shared.Helpers;
+using Shared.Helpers;
 
 namespace Brirelor.UI
 {

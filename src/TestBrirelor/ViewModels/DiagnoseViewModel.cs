@@ -4,7 +4,7 @@ namespace Brirelor.TestBrirelor.ViewModels
     using Brirelor.Common.Abstractions;
     using Brirelor.Models;
     using Brirelor.Services;
-    using Brirelor.Shared.Helpers;
+    using Shared.Helpers;
     using Brirelor.Shared.Interops;
     using Brirelor.UI.Models;
     using Brirelor.UI.ViewModels;

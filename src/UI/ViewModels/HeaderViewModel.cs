@@ -5,7 +5,6 @@ using Brirelor.AppHelper;
 using Brirelor.Analytics;
 using Brirelor.BackEnd;
 using Brirelor.Common.Abstractions;
-using Brirelor.Common.Abstractions.Contracts.Notification;
 using Brirelor.Models;
 using Brirelor.Notifications;
 using Brirelor.Services;

@@ -12,7 +12,6 @@ using Brirelor.Common;
 using Brirelor.Common.Abstractions;
 using Brirelor.Models;
 using Brirelor.Models.Notification;
-using Brirelor.Native;
 using Brirelor.Services;
 using Brirelor.UI.Models;
 using Brirelor.UI.Views;

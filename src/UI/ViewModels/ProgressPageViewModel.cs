@@ -1,12 +1,9 @@
 namespace Brirelor.UI.ViewModels
 {
-    using Brirelor.Native;
 
     using System.Windows;
     using Brirelor.AppHelper;
     using Brirelor.Models;
-    using Brirelor.Models.ApiModels;
-    using Brirelor.Views;
 
     internal class ProgressPageViewModel : BindableBase, IPageViewModel
     {

@@ -4,7 +4,7 @@ using Brirelor.BackEnd;
 using Brirelor.Common.Abstractions;
 using Brirelor.Models;
 using Brirelor.Services;
-using Brirelor.Shared.Helpers;
+using Shared.Helpers;
 using Brirelor.UI.Views;
 
 namespace Brirelor.UI.ViewModels

@@ -1,4 +1,3 @@
-using Brirelor.Abstractions;
 using Brirelor.AppHelper;
 using Brirelor.WebView;
 using Microsoft.Web.WebView2.Wpf;

@@ -4,10 +4,8 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
 using Brirelor.AppHelper;
-using Brirelor.Logging;
 using Brirelor.Models;
 using Brirelor.Shared.Interops.SafeNativeMethods;
-using Brirelor.UI.Helpers;
 using Brirelor.UI.ViewModels;
 using Sentry;
 

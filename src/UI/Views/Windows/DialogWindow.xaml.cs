@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using Brirelor.Services;
+using Brirelor.UI.ViewModels;
 
 namespace Brirelor.UI.Views.Windows
 {

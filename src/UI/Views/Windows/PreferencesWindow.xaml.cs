@@ -13,7 +13,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using Brirelor.UI.Views.Windows.Helpers;
 
 namespace Brirelor.UI.Views.Windows
 {

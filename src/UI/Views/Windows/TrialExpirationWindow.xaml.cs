@@ -1,4 +1,3 @@
-using Brirelor.Daemon;
 using System.Diagnostics;
 using System.Windows;
 

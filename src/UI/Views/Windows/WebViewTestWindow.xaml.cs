@@ -4,7 +4,6 @@ using DryIoc;
 using Brirelor.AppHelper;
 using Brirelor.Common.Abstractions;
 using Brirelor.Services;
-using Brirelor.UI.Views.Managers;
 using Microsoft.Web.WebView2.Core;
 using Sentry;
 using Shared.Interops;

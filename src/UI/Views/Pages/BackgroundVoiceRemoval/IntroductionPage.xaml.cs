@@ -1,4 +1,3 @@
-using Brirelor.Enums;
 using Brirelor.UI;
 using Shared.Helpers;
 using System.Windows;

@@ -3,7 +3,7 @@ using System;
 using Shared.Helpers;
 using Brirelor.Models;
 using Brirelor.Common.Abstractions;
-using Brirelor.Common.Analytics.Models;
+using Shared.Analytics.Models;
 using Brirelor.Core.Internals;
 using System.Linq;
 using System.Text;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Brirelor.BackEnd;
-using Brirelor.BackEnd.Misc;
 using Brirelor.Common.Abstractions;
 using Brirelor.Models;
 using Brirelor.Properties;

@@ -107,13 +107,13 @@ namespace Brirelor.AppHelper
         }
 
         /// <summary>
-        /// Flags combine: the headset state On adds HeadsetVC to the chosen quality flag, e.g. On
+        /// Flags combine: the headset state Auto adds HeadsetVC to the chosen quality flag, e.g. Auto
         /// with LowPower gives HeadsetVC|LowPower. An unknown UI value falls back to BestNC.
         /// </summary>
         private ModelSelStrategy UIStrategyToModelSelStrategy() 
         {
             ModelSelStrategy modelStrategy = ModelSelStrategy.NotSetUp;
-            if (_headsetVcState == HeadsetVcState.On)
+            if (_headsetVcState == HeadsetVcState.Auto)
             {
                 modelStrategy = ModelSelStrategy.HeadsetVC;
             }

@@ -109,7 +109,7 @@ namespace Brirelor.CallSummary
             AttachHandlers();
         }
 
-        public void UpdateTalkTimeAvailility(TalkTimeSetting talkTimeSetting)
+        public void UpdateTalkTimeAvailility(TalkTimeSettings talkTimeSetting)
         {
             // A missing setting or sub-setting counts as available, so a null argument enables the
             // feature.

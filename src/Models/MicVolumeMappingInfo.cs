@@ -34,9 +34,9 @@ namespace Brirelor.Models
         {
             MicVolumeMappingType micVolumeMappingSetting = _settingsStorage.MicVolumeMappingType;
 
-            // A stored Unknown is replaced with OptimalLevel and loaded again; the second pass
+            // A stored Proxy (not among Options) is replaced with OptimalLevel and loaded again; the second pass
             // ends only if storage reads back the value just written.
-            if (micVolumeMappingSetting == MicVolumeMappingType.Unknown)
+            if (micVolumeMappingSetting == MicVolumeMappingType.Proxy)
             {
                 _settingsStorage.MicVolumeMappingType = MicVolumeMappingType.OptimalLevel;
                 LoadUserSpecificSettings();

@@ -6,9 +6,9 @@ namespace Brirelor.Models
     /// <summary>
     /// Command that wraps the icon to select in a boxed value.
     /// </summary>
-    public class ChangeSelectedIconCommand : BoxedValueType<SelectedIcon>
+    public class ChangeSelectedIconCommand : BoxedValueType<Common.SelectedIcon>
     {
-        public ChangeSelectedIconCommand(SelectedIcon val) : base(val) { }
+        public ChangeSelectedIconCommand(Common.SelectedIcon val) : base(val) { }
     }
 
     public class ModelChangedEventArgs : EventArgs

@@ -26,7 +26,7 @@ namespace Brirelor.UI
             _dispatcher.Invoke(() =>
             {
                 bool? dialogResult = Show(data);
-                res = dialogResult == true ? PromptResult.Ok : PromptResult.Cancel;
+                res = dialogResult == true ? PromptResult.OK : PromptResult.Cancel;
             }, DispatcherPriority.Send);
             return res;
         }

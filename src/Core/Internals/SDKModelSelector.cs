@@ -648,7 +648,7 @@ namespace Brirelor.Core.Internals
         {
             // A change in headset status can change HeadsetVC compatibility, so the outbound
             // machine is rebuilt with the same strategy.
-            if (e.AudioDevice.Id == OutboundSession?.UsedDevice?.Id && e.PropertyName == nameof(IAudioDevice.IsHeadset))
+            if (e.AudioDevice.Id == OutboundSession?.UsedDevice?.Id && e.PropertyName == nameof(UI.Models.IAudioDeviceModel.IsHeadset))
             {
                 _samplesPerSec = OutboundSession.UsedDevice.DefaultWaveFormat.nSamplesPerSec;
                 ReConfigure(ModelStrategy);

@@ -110,7 +110,7 @@ namespace Brirelor.Models.CallInfo
         public IAppInfo AppInfo { get; }
         public DateTime StartedAt { get; }
         public bool IsFirstCall { get; }
-        public NoiseStats NoiseStats { get; protected set; }
+        public CallSummary.NoiseStats NoiseStats { get; protected set; }
         public HashSet<DeviceInfo> UsedDeviceInfos { get; set; }
         public string CurrentModelName { get; private set; }
         public Dictionary<string, int> UsedModels { get; set; }

@@ -484,7 +484,7 @@ namespace Brirelor.Models.Update
             // time waits for another trigger.
             if (showTimeDifference != null && showTimeDifference <= TimeSpan.Zero)
             {
-                ShowUpdatePopup(OpenUpdateOrigin.Timer);
+                ShowUpdatePopup(OpenUpdateOrigin.Scheduled);
             }
         }
 

@@ -47,7 +47,7 @@ namespace Brirelor.UI.Converters
                 return DependencyProperty.UnsetValue;
             }
             // Distinct drops repeated display names, so apps that share a name show once.
-            var apps = (value as System.Collections.Generic.IList<Models.IAppInfo>)
+            var apps = (value as System.Collections.Generic.IList<Brirelor.Models.IAppInfo>)
                 .Select(o => o.DisplayName)
                 .Distinct()
                 .ToList();

@@ -5,7 +5,6 @@ using Brirelor.AppHelper;
 using Brirelor.Analytics;
 using Brirelor.BackEnd;
 using Brirelor.Common.Abstractions;
-using Brirelor.Common.Abstractions.Contracts.Notification;
 using Brirelor.Models;
 using Brirelor.Notifications;
 using Brirelor.Services;
@@ -242,7 +241,7 @@ namespace Brirelor.UI.ViewModels
                     }
 
                     AnalyticsFactory.Instance.Report(AnalyticEventComposer.LatestCallSummaryEvent(LatestCallSummarySource.MyBrirelorApp));
-                    DataModelFactory.MessageHub.Send(new NotificationTriggerMessage(Notification.NotificationType.LatestCallSummary, 0, null, new BrirelorData()));
+                    DataModelFactory.MessageHub.Send(new NotificationTriggerMessage(Brirelor.Models.Notification.NotificationType.LatestCallSummary, 0, null, new BrirelorData()));
                 }));
             }
         }

@@ -265,11 +265,11 @@ namespace Brirelor.UI.ViewModels
                     _bvcFeatureSwitch = value;
                     var headsetVcState = _bvcFeatureSwitch
                         ? HeadsetVcState.Auto
-                        : HeadsetVcState.Disabled;
+                        : HeadsetVcState.Off;
                     AnalyticsFactory.Instance.Report(Shared.Analytics.AnalyticEventComposer.PreferencesVcState(
                         AnalyticsHelper.HeadsetVcStateToAnalyticsLabel(headsetVcState)));
                     // Analytics is reported before the new state is handed to the settings
-                    // manager. Off always maps to Disabled.
+                    // manager.
                     _modelSelectionSettingsManager.HeadsetVcState = headsetVcState;
                     RaisePropertyChanged(nameof(BvcFeatureSwitch));
                 }

@@ -1,0 +1,10 @@
+namespace Brirelor.AppHelper
+{
+    /// <summary>
+    /// Internal switches read from the configuration.
+    /// </summary>
+    public interface IInternalConfigHelper
+    {
+        bool UIAutomationEnabled { get; }
+    }
+}

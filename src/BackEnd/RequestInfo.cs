@@ -1,0 +1,13 @@
+namespace Brirelor.BackEnd
+{
+    using RestSharp;
+
+    /// <summary>
+    /// A server request for the web client: the HTTP method and the endpoint.
+    /// </summary>
+    public class RequestInfo
+    {
+        public Method http_method { get; set; }
+        public string endpoint { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Brirelor.Models
+{
+    /// <summary>
+    /// One row of a stored headset system list; InterfaceName is kept lowercased.
+    /// </summary>
+    public class HeadsetListType
+    {
+        public string InterfaceName { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Brirelor.Models
+{
+    /// <summary>
+    /// Pages of the main window, sent with the "SelectPageViewModel" mediator message.
+    /// </summary>
+    public enum PageViews
+    {
+        SignInPage,
+        NoInternetConnectionPage,
+        ProgressPage
+    }
+}

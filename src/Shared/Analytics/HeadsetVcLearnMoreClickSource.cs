@@ -1,0 +1,8 @@
+namespace Shared.Analytics
+{
+    public enum HeadsetVcLearnMoreClickSource
+    {
+        DISCOVERY_BANNER,
+        Preferences
+    }
+}

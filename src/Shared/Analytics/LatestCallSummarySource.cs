@@ -1,0 +1,7 @@
+namespace Shared.Analytics
+{
+    public enum LatestCallSummarySource
+    {
+        MyBrirelorApp
+    }
+}

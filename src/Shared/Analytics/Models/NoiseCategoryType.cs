@@ -1,0 +1,7 @@
+namespace Shared.Analytics.Models
+{
+    public enum NoiseCategoryType
+    {
+        ssss
+    }
+}

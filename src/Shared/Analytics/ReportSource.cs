@@ -1,0 +1,8 @@
+namespace Shared.Analytics
+{
+    public enum ReportSource
+    {
+        Diagnosis,
+        InvalidCertification
+    }
+}

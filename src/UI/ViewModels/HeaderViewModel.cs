@@ -241,7 +241,7 @@ namespace Brirelor.UI.ViewModels
                     }
 
                     AnalyticsFactory.Instance.Report(AnalyticEventComposer.LatestCallSummaryEvent(LatestCallSummarySource.MyBrirelorApp));
-                    DataModelFactory.MessageHub.Send(new NotificationTriggerMessage(Notification.NotificationType.LatestCallSummary, 0, null, new BrirelorData()));
+                    DataModelFactory.MessageHub.Send(new NotificationTriggerMessage(Brirelor.Models.Notification.NotificationType.LatestCallSummary, 0, null, new BrirelorData()));
                 }));
             }
         }

@@ -1,4 +1,4 @@
-using Brirelor.Shared.Interops;
+using Shared.Interops;
 
 namespace Brirelor.Models
 {

@@ -1,5 +1,5 @@
 using System.Runtime.InteropServices;
-using Brirelor.Shared.Interops;
+using Shared.Interops;
 
 namespace Brirelor.Models
 {

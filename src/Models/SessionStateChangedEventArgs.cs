@@ -1,5 +1,5 @@
 using System;
-using static Brirelor.Shared.Interops.IMMDeviceAPI;
+using Shared.Interops.IMMDeviceAPI;
 
 namespace Brirelor.Models
 {
@@ -9,7 +9,7 @@ namespace Brirelor.Models
     /// </summary>
     public class SessionStateChangedEventArgs : EventArgs
     {
-        public AudioSessionState SessionState { get; set; } = AudioSessionState.Expired;
+        public AudioSessionState SessionState { get; set; } = AudioSessionState.AudioSessionStateExpired;
         public bool Disconnected { get; set; }
         public IAppInfo AppInfo { get; set; }
     }

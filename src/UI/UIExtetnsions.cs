@@ -1,4 +1,4 @@
-using Brirelor.Shared.Interops.SafeNativeMethods;
+using static Shared.Interops.SafeNativeMethods;
 using System.Windows;
 using System.Windows.Interop;
 

@@ -6,7 +6,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
-using static Brirelor.Shared.Interops.EndpointFormFactor;
+using static Shared.Interops.EndpointFormFactor;
 
 namespace Brirelor.Core.Internals
 {

@@ -1,5 +1,6 @@
 using Brirelor.Models;
 using Shared.Interops;
+using Shared.Interops.IMMDeviceAPI;
 
 namespace Brirelor.Core.Internals
 {
@@ -10,9 +11,9 @@ namespace Brirelor.Core.Internals
     {
         AudioDeviceKind Kind { get; }
         void OnDeviceStateChanged(string deviceID, DeviceState dwNewState);
-        void OnDeviceAdded(IMMDeviceAPI.IMMDevice device);
+        void OnDeviceAdded(IMMDevice device);
         void OnDeviceRemoved(string pwstrDeviceId);
         HRESULT OnDefaultDeviceChanged(ERole role, string pwstrDefaultDeviceId);
-        void OnPropertyValueChanged(IMMDeviceAPI.IMMDevice device, PROPERTYKEY key);
+        void OnPropertyValueChanged(IMMDevice device, PROPERTYKEY key);
     }
 }

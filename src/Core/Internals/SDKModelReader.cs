@@ -279,7 +279,7 @@ namespace Brirelor.Core.Internals
                 return lst2;
             }
 
-            if (streamDirection == EnStreamDirection.EnSD_Incoming)
+            if (streamDirection == EnStreamDirection.Inbound)
                 return _inboundModels.Where(x => !x.IsBad).ToList();
             return _outboundModels.Where(x => !x.IsBad).ToList();
         }

@@ -3,12 +3,8 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
-using Brirelor.Libs.Hardware;
 using Brirelor.Models;
-using Brirelor.Shared;
-using Brirelor.Shared.Extensions;
-using Brirelor.Shared.NET;
-using Brirelor.Util;
+using Shared.Interops;
 using LiteDB;
 
 namespace Brirelor.Core.Internals
@@ -41,7 +37,7 @@ namespace Brirelor.Core.Internals
     public int SelectionPriority { get; internal set; }
     public DeviceIFClassification IFClassification { get; internal set; }
     public string  EnumeratorName { get; internal set; }
-    public Interops.EndpointFormFactor EndpointFormFactor { get; internal set; }
+    public EndpointFormFactor EndpointFormFactor { get; internal set; }
     /// <summary>
     /// Each timestamp holds DateTime.Now.Ticks in local time, 0 until that action happens.
     /// </summary>

@@ -1,10 +1,9 @@
 using Brirelor.Models;
-using Shared.Interops;
 using System;
 
 namespace Brirelor.Core.Internals
 {
-    using static IMMDeviceAPI;
+    using Shared.Interops.IMMDeviceAPI;
     public class SessionStateChangedEventArgs : EventArgs
     {
         /// <summary>

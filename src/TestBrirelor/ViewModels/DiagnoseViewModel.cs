@@ -5,7 +5,7 @@ namespace Brirelor.TestBrirelor.ViewModels
     using Brirelor.Models;
     using Brirelor.Services;
     using Brirelor.Shared.Helpers;
-    using Brirelor.Shared.Interops;
+    using Shared.Interops;
     using Brirelor.UI.Models;
     using Brirelor.UI.ViewModels;
     using System;
@@ -192,7 +192,7 @@ namespace Brirelor.TestBrirelor.ViewModels
                 // durations add up across sessions: 10 s, stop, then 5 s shows 15.
                 _stopWatchIn.Start();
 
-                _streamProcessor?.StartRecording(EnStreamDirection.InBound, _files["InSource"], _files["InBefore"], _files["InAfter"], _files["InSink"]);
+                _streamProcessor?.StartRecording(EnStreamDirection.Inbound, _files["InSource"], _files["InBefore"], _files["InAfter"], _files["InSink"]);
             }
             catch (Exception ex)
             {
@@ -217,7 +217,7 @@ namespace Brirelor.TestBrirelor.ViewModels
                 var brirelorDev = _micController.AlveLiaDevice;
                 Start(ref _brirelorRecorderOut, brirelorDev.RawDisplayName, (int)brirelorDev.DefaultWaveFormat.nSamplesPerSec, brirelorDev.DefaultWaveFormat.wBitsPerSample, brirelorDev.DefaultWaveFormat.nChannels, _files["OutBrirelor"] + ".wav");
 
-                _streamProcessor?.StartRecording(EnStreamDirection.OutBound, _files["OutSource"], _files["OutBefore"], _files["OutAfter"], _files["OutSink"]);
+                _streamProcessor?.StartRecording(EnStreamDirection.Outbound, _files["OutSource"], _files["OutBefore"], _files["OutAfter"], _files["OutSink"]);
             }
             catch (Exception ex)
             {
@@ -263,8 +263,8 @@ namespace Brirelor.TestBrirelor.ViewModels
                 _deviceRecorderOut?.PauseRecording();
                 _brirelorRecorderOut?.PauseRecording();
 
-                _streamProcessor?.StopRecording(EnStreamDirection.OutBound);
-                _streamProcessor?.StopRecording(EnStreamDirection.InBound);
+                _streamProcessor?.StopRecording(EnStreamDirection.Outbound);
+                _streamProcessor?.StopRecording(EnStreamDirection.Inbound);
             }
             catch (Exception ex)
             {

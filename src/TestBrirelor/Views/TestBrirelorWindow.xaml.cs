@@ -2,7 +2,6 @@ namespace Brirelor.TestBrirelor.Views
 {
     using Brirelor.AppHelper;
     using Brirelor.Common.Abstractions;
-    using Brirelor.Shared.Interops;
     using Brirelor.TestBrirelor.ViewModels;
     using System;
     using System.Windows;

@@ -6,7 +6,7 @@ using System.Windows.Interop;
 using Brirelor.AppHelper;
 using Brirelor.Logging;
 using Brirelor.Models;
-using Brirelor.Shared.Interops.SafeNativeMethods;
+using static Shared.Interops.SafeNativeMethods;
 using Brirelor.UI.Helpers;
 using Brirelor.UI.ViewModels;
 using Sentry;

@@ -5,7 +5,7 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using Brirelor.AppHelper;
 using Brirelor.Models;
-using Brirelor.Shared.Interops.SafeNativeMethods;
+using static Shared.Interops.SafeNativeMethods;
 using Brirelor.UI.ViewModels;
 using Sentry;
 

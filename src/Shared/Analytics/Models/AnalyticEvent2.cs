@@ -1,3 +1,6 @@
+using System;
+using System.Globalization;
+
 namespace Shared.Analytics.Models
 {
     /// <summary>
@@ -14,6 +17,19 @@ namespace Shared.Analytics.Models
         public AnalyticEvent2(string name) : this()
         {
             this.name = name;
+        }
+
+        /// <summary>
+        /// Fixed-width UTC text, so that events sort and compare by time as strings.
+        /// </summary>
+        public static string FormatUTC(DateTime utc)
+        {
+            return utc.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss.fffZ", CultureInfo.InvariantCulture);
+        }
+
+        public static string FormatUTCNow()
+        {
+            return FormatUTC(DateTime.UtcNow);
         }
 
         public string name { get; set; }

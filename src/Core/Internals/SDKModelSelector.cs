@@ -343,8 +343,8 @@ namespace Brirelor.Core.Internals
         {
             // Clearing the session first also unsubscribes from its state changes.
             OutboundSession = null;
-            _ = DataModelFactory.MessageHub.UnRegister<ModelSelStrategyMessage>(this);
-            _ = DataModelFactory.MessageHub.UnRegister<MicDevicePropertyChangedMessage>(this);
+            DataModelFactory.MessageHub.UnRegister<ModelSelStrategyMessage>(this);
+            DataModelFactory.MessageHub.UnRegister<MicDevicePropertyChangedMessage>(this);
             _accountManager.UserProfileInfoChanged -= UserProfileInfoChanged;
             if (_stateMachine != null)
             {
@@ -565,18 +565,18 @@ namespace Brirelor.Core.Internals
             if (kind == AudioDeviceKind.Microphone)
             {
                 OutboundSession.SDKModelName = newModelName;
-                _ = DataModelFactory.MessageHub.Send(new MicModelNameChangedEventArgs(newModelName));
+                DataModelFactory.MessageHub.Send(new MicModelNameChangedEventArgs(newModelName));
             }
             else if (kind == AudioDeviceKind.Speaker)
             {
                 InboundSession.SDKModelName = newModelName;
-                _ = DataModelFactory.MessageHub.Send(new SpeakerModelNameChangedEventArgs(newModelName));
+                DataModelFactory.MessageHub.Send(new SpeakerModelNameChangedEventArgs(newModelName));
             }
         }
 
         private void NotifyModelStateChange(Common.ModelState model)
         {
-            _ = DataModelFactory.MessageHub.Send(new ModelStateChangedMessage(model));
+            DataModelFactory.MessageHub.Send(new ModelStateChangedMessage(model));
         }
 
         /// <summary>

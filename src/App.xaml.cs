@@ -2,6 +2,7 @@ using Brirelor.AppHelper;
 using Brirelor.Common.Abstractions;
 using Brirelor.Models;
 using Brirelor.Services;
+using DryIoc;
 using System.Windows;
 
 namespace Brirelor.App
@@ -22,6 +23,26 @@ namespace Brirelor.App
             _logger.LogInfo("Brirelor started");
 
             ServiceContainer.Instance = ServiceContainer.CreateContainer();
+
+            // Opens and migrates the database (throws CriticalException when it cannot).
+            ServiceContainer.Instance.Resolve<IKLiteDB>();
+            // Settings rows are per user: load them now and after each sign-in or sign-out.
+            LoadUserSpecificSettings();
+            ServiceContainer.Instance.Resolve<IAccountManager>().StateChanged += AccountManager_StateChanged;
+        }
+
+        private void AccountManager_StateChanged(object sender, AccountManagerStateChangedEventArgs e)
+        {
+            if (e.State == AccountManagerState.LoggedIn || e.State == AccountManagerState.LoggedOut)
+            {
+                LoadUserSpecificSettings();
+            }
+        }
+
+        private static void LoadUserSpecificSettings()
+        {
+            ServiceContainer.Instance.Resolve<IEchoCancellationInfo>().ReloadUserChoiceStateFromSettings();
+            ServiceContainer.Instance.Resolve<IMicVolumeMappingInfo>().LoadUserSpecificSettings();
         }
 
         protected override void OnExit(ExitEventArgs e)

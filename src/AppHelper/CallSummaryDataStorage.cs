@@ -22,7 +22,7 @@ namespace Brirelor.AppHelper
             }
 
             _liteDB = liteDB;
-            _logger = Common.Abstractions.LogWrapper.GetLogger("CallSummaryDataStorage");
+            _logger = LogWrapper.GetLogger("CallSummaryDataStorage");
         }
 
         /// <param name="userId">User Id.</param>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using LiteDB;
 using Shared.Helpers;
 using Newtonsoft.Json;
@@ -98,7 +99,8 @@ namespace Brirelor.AppHelper
             _headsetVcAdminAllowedDevicesDefault = new List<string>();
             _headsetVcAdminBlockedDevicesDefault = new List<string>();
             _headsetVcAdminManualDevicesDefault = new List<string>();
-            _updateRemindedCountDefault = UpdateManager.UpdateRemindedCountDefault;
+            // UpdateManager.UpdateRemindedCountDefault (0): UpdateManager is not in the build yet.
+            _updateRemindedCountDefault = 0;
             _updatePopupNextShowTimeDefault = null;
             _neverShowUpdatePopupDefault = Properties.Settings.Default.NeverShowUpdatePopup;
             // Echo cancellation defaults to on, and this default is not taken from application
@@ -561,7 +563,7 @@ namespace Brirelor.AppHelper
                         }
                         // When parsing fails, v is DateTime.MinValue, and it is returned wrapped
                         // as a non-null value.
-                        var success = DateTime.TryParse(s, out DateTime v);
+                        var success = DateTime.TryParse(s, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out DateTime v);
                         DateTime? value = v;
                         return (success, value);
                     });
@@ -573,7 +575,7 @@ namespace Brirelor.AppHelper
                 Set(nameof(UpdatePopupNextShowTime),
                     _updatePopupNextShowTime,
                     value,
-                    s => s.ToString());
+                    s => s?.ToString("o", CultureInfo.InvariantCulture));
                 _updatePopupNextShowTime = value;
             }
         }

@@ -1,4 +1,8 @@
+using Brirelor.AppHelper;
+using Brirelor.Models;
 using DryIoc;
+using Shared.Helpers;
+using System.IO;
 
 namespace Brirelor.Services
 {
@@ -16,6 +20,21 @@ namespace Brirelor.Services
         public static IContainer CreateContainer()
         {
             var container = new Container();
+
+            // Storage and per-user settings: one database file in the app's local folder (its log
+            // file is Brirelor-log.db beside it), opened and migrated on first resolve.
+            container.RegisterDelegate<IKLiteDB>(r =>
+            {
+                var liteDB = new LiteDBWrapper(Path.Combine(EnvHelper.BrirelorAppLocalFolder, "Brirelor.db"));
+                liteDB.Startup();
+                return liteDB;
+            }, Reuse.Singleton);
+            container.Register<ISettingsStorage, SettingsStorage>(Reuse.Singleton);
+            container.Register<ICallSummaryDataStorage, CallSummaryDataStorage>(Reuse.Singleton);
+            container.Register<IEchoCancellationInfo, EchoCancellationInfo>(Reuse.Singleton);
+            container.Register<IMicVolumeMappingInfo, MicVolumeMappingInfo>(Reuse.Singleton);
+            container.Register<IWidgetInfo, WidgetInfo>(Reuse.Singleton);
+
             return container;
         }
     }

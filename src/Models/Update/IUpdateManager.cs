@@ -6,16 +6,6 @@ using System;
 namespace Brirelor.Models.Update
 {
     /// <summary>
-    /// Stored as LastAvailableVersionStrategy in settings.
-    /// </summary>
-    public enum Strategy
-    {
-        Default,
-
-        Force
-    }
-
-    /// <summary>
     /// AttachHandlers and DetachHandlers come as a pair. The default and force view models are
     /// exposed separately.
     /// </summary>

@@ -342,7 +342,7 @@ namespace Brirelor.AppHelper
             }
 
             _logger.LogInfo($"Start HeadsetVCListInfo fetching...");
-            _brirelorWebClient.DoAsyncRequest(new FetchHeadsetVCListInfoRequestInfo(),
+            _brirelorWebClient.DoAsyncRequest<HeadsetVCListInfo>(new FetchHeadsetVCListInfoRequestInfo(),
                 FetchHeadsetVCListInfoResponseHandler);
         }
 

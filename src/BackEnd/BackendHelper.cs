@@ -27,3 +27,27 @@ namespace Brirelor.BackEnd
         public T data { get; set; }
     }
 }
+
+namespace Shared.Helpers
+{
+    using System.Runtime.InteropServices;
+
+    /// <summary>
+    /// Settings shared by the clients of the back end: request timeouts (milliseconds, as
+    /// RestClient.Timeout takes them) and the User-Agent header.
+    /// </summary>
+    public static class BackEndHelper
+    {
+        public const int ANALYTIC_REQUEST_TIMEOUT = 30000;
+
+        public const int REQUEST_TIMEOUT = 30000;
+
+        /// <summary>
+        /// For example "Brirelor/1.0.0.0 (Microsoft Windows 10.0.19045)".
+        /// </summary>
+        public static string GetHTTPUserAgent()
+        {
+            return $"Brirelor/{EnvHelper.BrirelorVersion} ({RuntimeInformation.OSDescription})";
+        }
+    }
+}

@@ -9,5 +9,10 @@ namespace Brirelor.BackEnd
     {
         public Method http_method { get; set; }
         public string endpoint { get; set; }
+
+        /// <summary>
+        /// Sent as the JSON body when set.
+        /// </summary>
+        public object body { get; set; }
     }
 }

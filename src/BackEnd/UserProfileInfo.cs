@@ -25,6 +25,7 @@ namespace Brirelor.BackEnd
         public class PlanMode
         {
             public int? plan_type { get; set; }
+            public UnlimitedMode_Props props { get; set; }
         }
 
         public class ProfileSettings
@@ -32,6 +33,8 @@ namespace Brirelor.BackEnd
             public BaseProfileSetting quit { get; set; }
             public BaseProfileSetting send_usage_data { get; set; }
             public BaseProfileSetting send_system_user_data { get; set; }
+            public UpdateSetting update { get; set; }
+            public TalkTimeSettings talk_time { get; set; }
             public NcOutSettings nc_out { get; set; }
             public NcInSettings nc_in { get; set; }
         }

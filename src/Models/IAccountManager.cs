@@ -41,6 +41,17 @@ namespace Brirelor.Models
 
         Task LoginAsync();
 
+        /// <summary>
+        /// Signs in with the token of a login or refresh link of the program's scheme; other links
+        /// are ignored.
+        /// </summary>
+        Task HandleLinkAsync(string link);
+
+        /// <summary>
+        /// Signs out (the menu's Sign out): StateChanged reports LoggedOut with LoggedOutManual.
+        /// </summary>
+        Task LogoutAsync();
+
         void CreateInstallation();
 
         Task FetchUserProfileInfoAsync();

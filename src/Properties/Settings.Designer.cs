@@ -34,6 +34,18 @@ namespace Brirelor.Properties {
             }
         }
         
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://www.vendor.example")]
+        public string BackEndUrl {
+            get {
+                return ((string)(this["BackEndUrl"]));
+            }
+            set {
+                this["BackEndUrl"] = value;
+            }
+        }
+        
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("20")]
@@ -150,6 +162,30 @@ namespace Brirelor.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string InstallationId {
+            get {
+                return ((string)(this["InstallationId"]));
+            }
+            set {
+                this["InstallationId"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string InstallationSecret {
+            get {
+                return ((string)(this["InstallationSecret"]));
+            }
+            set {
+                this["InstallationSecret"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("0")]
         public int LastAvailableVersionStrategy {
             get {
@@ -226,6 +262,18 @@ namespace Brirelor.Properties {
         public int SecondarySpeechDetectedThreshold {
             get {
                 return ((int)(this["SecondarySpeechDetectedThreshold"]));
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string SessionToken {
+            get {
+                return ((string)(this["SessionToken"]));
+            }
+            set {
+                this["SessionToken"] = value;
             }
         }
         

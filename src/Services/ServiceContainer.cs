@@ -1,3 +1,6 @@
+using Brirelor.AppHelper;
+using Brirelor.BackEnd;
+using Brirelor.Models;
 using DryIoc;
 
 namespace Brirelor.Services
@@ -16,6 +19,10 @@ namespace Brirelor.Services
         public static IContainer CreateContainer()
         {
             var container = new Container();
+            container.Register<IBrirelorWebClient, BrirelorWebClient>(Reuse.Singleton);
+            container.Register<IAccountManager, AccountManager>(Reuse.Singleton);
+            container.Register<ILoginHelper, LoginHelper>(Reuse.Singleton);
+            container.Register<IInternalConfigHelper, InternalConfigHelper>(Reuse.Singleton);
             return container;
         }
     }

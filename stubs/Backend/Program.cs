@@ -3,7 +3,7 @@
 // manager, and serves the files they download (headset lists, update packages). It keeps what it
 // is sent in memory (installations, session tokens, users, analytics events) and answers from that
 // state and from the files in data/. Accounts start on the free (unpaid) plan; only a test's call
-// to POST /test/plan changes a plan.
+// to POST /test/plan changes a plan. Paths are those of the program's requests (src/BackEnd).
 //
 // Start: dotnet run --project stubs/Backend -- --urls http://127.0.0.1:<port>
 //
@@ -165,6 +165,28 @@ string SignInPage(string installationId, string message) =>
     "<label>Email <input type=\"email\" name=\"email\" required autofocus></label> " +
     "<button type=\"submit\">Sign in</button></form>";
 
+// A test's POST /test/proxy-challenge makes the next /api/v1 request get 407, as from a proxy
+// that asks for credentials.
+app.Use(async (context, next) =>
+{
+    bool challenge;
+    lock (state)
+    {
+        challenge = context.Request.Path.StartsWithSegments("/api/v1") && state.ProxyChallenges > 0;
+        if (challenge)
+        {
+            state.ProxyChallenges--;
+        }
+    }
+    if (!challenge)
+    {
+        await next(context);
+        return;
+    }
+    context.Response.Headers.ProxyAuthenticate = "Basic realm=\"Brirelor\"";
+    await Fail(407, "proxy_authentication_required", "Proxy credentials required.").ExecuteAsync(context);
+});
+
 #endregion
 
 #region Installation and sign-in
@@ -307,7 +329,7 @@ app.MapGet("/api/v1/version", (HttpRequest req) => WithUser(req, (user, _) =>
         ["package_64"] = $"{baseUrl}/packages/{PackageName(version, "x64")}",
         ["package_86"] = $"{baseUrl}/packages/{PackageName(version, "x86")}",
         ["release_notes"] = new JsonObject { ["url"] = $"{baseUrl}/release-notes/{version}" },
-        ["update_strategy"] = new JsonObject { ["strategy"] = (string)release["strategy"], ["remind_count"] = (uint)release["remind_count"] },
+        ["update_strategy"] = new JsonObject { ["name"] = (string)release["strategy"], ["remind_count"] = (uint)release["remind_count"] },
         ["is_update"] = (bool)release["is_update"],
         ["release_channel"] = (string)release["release_channel"]
     });
@@ -333,7 +355,7 @@ app.MapGet("/release-notes/{version}", (string version) =>
 
 #region Headset lists
 
-app.MapGet("/api/v1/headset-lists/info", (HttpRequest req) => WithInstallation(req, _ => Ok(new JsonObject
+app.MapGet("/api/v1/headset_vc/lists_info", (HttpRequest req) => WithInstallation(req, _ => Ok(new JsonObject
 {
     ["url"] = $"{BaseUrl(req)}/files/headset_vc_lists.json",
     ["info"] = new JsonObject { ["sha256_checksum"] = Convert.ToHexStringLower(SHA256.HashData(File.ReadAllBytes(headsetListsPath))) }
@@ -383,6 +405,15 @@ app.MapGet("/test/events", (HttpRequest req) =>
         return Ok(new JsonArray(state.Events.Where(e => name.Length == 0 || Str(e["event"], "name") == name)
             .Select(e => e.DeepClone()).ToArray()));
     }
+});
+
+app.MapPost("/test/proxy-challenge", () =>
+{
+    lock (state)
+    {
+        state.ProxyChallenges++;
+    }
+    return Ok(null);
 });
 
 app.MapPost("/test/plan", async (HttpRequest req) =>
@@ -444,4 +475,5 @@ class ServerState
     public readonly Dictionary<string, uint> Teams = new();
     public readonly List<JsonObject> Events = new();
     public uint NextUserId = 1;
+    public int ProxyChallenges;
 }

@@ -25,6 +25,10 @@ namespace Shared.Helpers
         public static string GetVoiceQualityLearnMoreUrl(string section, string cultureName) =>
             $"{Site}/{cultureName}/voice-quality/#{section}";
 
-        public static string GetBoostFreeMinutesUrl(string cultureName) => $"{Site}/{cultureName}/boost-free-minutes";
+        /// <summary>
+        /// An endpoint of the back-end API (relative to ServerInfoLoader.BrirelorSDKInfo.url), not a page.
+        /// </summary>
+        public static string GetBoostFreeMinutesUrl(string cultureName) =>
+            $"/boost-free-minutes-url?culture={Uri.EscapeDataString(cultureName ?? string.Empty)}";
     }
 }

@@ -10,6 +10,7 @@ namespace Brirelor.UI.Views.Windows {
             Submit.Click += (sender, e) =>
             {
                 // ShowDialog returns true only through Submit; any other close gives false.
+                ((ViewModels.ProxyCredentialsPromptViewModel)DataContext).Password = PasswordInput.Password;
                 this.DialogResult = true;
                 this.Close();
             };

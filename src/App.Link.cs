@@ -1,0 +1,59 @@
+using Brirelor.AppHelper;
+using Brirelor.Models;
+using Brirelor.Services;
+using DryIoc;
+using System;
+using System.Diagnostics;
+using System.Runtime.InteropServices;
+using System.Windows.Interop;
+
+using static Shared.Interops.SafeNativeMethods.User32;
+
+namespace Brirelor.App
+{
+    /// <summary>
+    /// Links of the program's scheme: a second start forwards its link to the running instance
+    /// (WM_COPYDATA to the window titled "Brirelor"), which hands it to the account manager.
+    /// </summary>
+    public partial class BrirelorApp
+    {
+        private HwndSource _linkReceiver;
+
+        partial void ForwardLink(string link, ref bool forwarded)
+        {
+            using var current = Process.GetCurrentProcess();
+            if (link == null || Process.GetProcessesByName(current.ProcessName).Length < 2)
+            {
+                return;
+            }
+
+            BrirelorInterProcessMessaging.SendUriMessage(link);
+            forwarded = true;
+        }
+
+        /// <summary>
+        /// A hidden top-level window titled "Brirelor" receives the links; a main window with that
+        /// title adds <see cref="UriMessageHook"/> as well.
+        /// </summary>
+        partial void ReceiveLinks()
+        {
+            _linkReceiver = new HwndSource(new HwndSourceParameters("Brirelor") { Width = 0, Height = 0, WindowStyle = 0 });
+            _linkReceiver.AddHook(UriMessageHook);
+        }
+
+        public static IntPtr UriMessageHook(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+        {
+            if (msg == WM_COPYDATA)
+            {
+                var cds = Marshal.PtrToStructure<COPYDATASTRUCT>(lParam);
+                if (cds.dwData == (IntPtr)(int)BrirelorInterProcessMessage.UriCommand)
+                {
+                    ServiceContainer.Instance.Resolve<IAccountManager>().HandleLinkAsync(Marshal.PtrToStringUni(cds.lpData));
+                    handled = true;
+                }
+            }
+
+            return IntPtr.Zero;
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using Brirelor.BackEnd;
+using Brirelor.Services;
+using Brirelor.UI;
+using DryIoc;
+
+namespace Brirelor.App
+{
+    public partial class BrirelorApp
+    {
+        partial void JoinProxyCredentialsPrompt()
+        {
+            // Created on the UI thread: the prompt shows its dialog through the dispatcher it captures.
+            ServiceContainer.Instance.Resolve<IBrirelorWebClient>().ProxyCredentialsPrompt = new ProxyCredentialsPrompt();
+        }
+    }
+}

@@ -3,6 +3,9 @@ using Brirelor.Common.Abstractions;
 using Brirelor.Models;
 using Brirelor.Services;
 using DryIoc;
+using System;
+using System.Linq;
+using System.Threading.Tasks;
 using System.Windows;
 
 namespace Brirelor.App
@@ -20,6 +23,17 @@ namespace Brirelor.App
         {
             base.OnStartup(e);
             _logger = LogWrapper.GetLogger(nameof(BrirelorApp));
+
+            // A start with a link of the program's scheme (the browser after sign-in) hands the link
+            // to the running instance, if there is one, and ends.
+            var link = e.Args.FirstOrDefault(arg => arg.StartsWith(BrirelorSchemeConstants.Scheme + ":", StringComparison.OrdinalIgnoreCase));
+            if (ForwardLink(link))
+            {
+                _logger.LogInfo("Link handed to the running Brirelor");
+                Shutdown();
+                return;
+            }
+
             _logger.LogInfo("Brirelor started");
 
             ServiceContainer.Instance = ServiceContainer.CreateContainer();
@@ -28,7 +42,23 @@ namespace Brirelor.App
             ServiceContainer.Instance.Resolve<IKLiteDB>();
             // Settings rows are per user: load them now and after each sign-in or sign-out.
             LoadUserSpecificSettings();
-            ServiceContainer.Instance.Resolve<IAccountManager>().StateChanged += AccountManager_StateChanged;
+            var accountManager = ServiceContainer.Instance.Resolve<IAccountManager>();
+            accountManager.StateChanged += AccountManager_StateChanged;
+            JoinProxyCredentialsPrompt();
+            ReceiveLinks();
+
+            if (link != null)
+            {
+                accountManager.HandleLinkAsync(link);
+            }
+            else if (!accountManager.HasSecret)
+            {
+                new Task(accountManager.CreateInstallation).Start();
+            }
+            else
+            {
+                accountManager.FetchUserProfileInfoAsync();
+            }
         }
 
         private void AccountManager_StateChanged(object sender, AccountManagerStateChangedEventArgs e)

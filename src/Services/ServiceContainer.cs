@@ -1,4 +1,5 @@
 using Brirelor.AppHelper;
+using Brirelor.BackEnd;
 using Brirelor.Models;
 using DryIoc;
 using Shared.Helpers;
@@ -35,6 +36,11 @@ namespace Brirelor.Services
             container.Register<IMicVolumeMappingInfo, MicVolumeMappingInfo>(Reuse.Singleton);
             container.Register<IWidgetInfo, WidgetInfo>(Reuse.Singleton);
 
+            // Back end: the web client and the account behind it.
+            container.Register<IBrirelorWebClient, BrirelorWebClient>(Reuse.Singleton);
+            container.Register<IAccountManager, AccountManager>(Reuse.Singleton);
+            container.Register<ILoginHelper, LoginHelper>(Reuse.Singleton);
+            container.Register<IInternalConfigHelper, InternalConfigHelper>(Reuse.Singleton);
             return container;
         }
     }

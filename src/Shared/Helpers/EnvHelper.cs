@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 
@@ -14,7 +15,7 @@ namespace Shared.Helpers
         public static Version BrirelorVersion => _assembly.GetName().Version;
 
         public static string BrirelorInformationalVersion =>
-            _assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion ?? BrirelorVersion.ToString();
+            FileVersionInfo.GetVersionInfo(_assembly.Location).ProductVersion ?? BrirelorVersion.ToString();
 
         public static string BrirelorAppLocalFolder =>
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Brirelor");

@@ -30,6 +30,8 @@ namespace Brirelor.Tests.Storage
         public Task CheckForUpdateAsync(bool latest) => throw new NotSupportedException();
         public Task AdminListsAsync() => throw new NotSupportedException();
         public string GenerateJwt() => throw new NotSupportedException();
+        public Task HandleLinkAsync(string link) => throw new NotSupportedException();
+        public Task LogoutAsync() => throw new NotSupportedException();
 
         public event EventHandler<AccountManagerStateChangedEventArgs> StateChanged { add { } remove { } }
         public event EventHandler<UserProfileInfo> UserProfileInfoChanged { add { } remove { } }

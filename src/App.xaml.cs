@@ -43,6 +43,7 @@ namespace Brirelor.App
         {
             ServiceContainer.Instance.Resolve<IEchoCancellationInfo>().ReloadUserChoiceStateFromSettings();
             ServiceContainer.Instance.Resolve<IMicVolumeMappingInfo>().LoadUserSpecificSettings();
+            ServiceContainer.Instance.Resolve<IModelSelectionSettingsManager>().LoadFromSettingsStorage();
         }
 
         protected override void OnExit(ExitEventArgs e)

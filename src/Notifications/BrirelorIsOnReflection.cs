@@ -24,11 +24,11 @@ namespace Brirelor.Notifications {
     static BrirelorIsOnReflection() {
       byte[] descriptorData = global::System.Convert.FromBase64String(
           string.Concat(
-            "ChFrcmlzcF9pc19vbi5wcm90bxITS3Jpc3AuTm90aWZpY2F0aW9ucxoOaHZj",
-            "X2luZm8ucHJvdG8aEWRldmljZV9pbmZvLnByb3RvInYKCUtyaXNwSXNPbhIu",
-            "CghodmNfaW5mbxgBIAEoCzIcLktyaXNwLk5vdGlmaWNhdGlvbnMuSHZjSW5m",
-            "bxI5ChBkZXZpY2VfaW5mb19saXN0GAIgAygLMh8uS3Jpc3AuTm90aWZpY2F0",
-            "aW9ucy5EZXZpY2VJbmZvYgZwcm90bzM="));
+            "ChRicmlyZWxvcl9pc19vbi5wcm90bxIWQnJpcmVsb3IuTm90aWZpY2F0aW9u",
+            "cxoOaHZjX2luZm8ucHJvdG8aEWRldmljZV9pbmZvLnByb3RvIn8KDEJyaXJl",
+            "bG9ySXNPbhIxCghodmNfaW5mbxgBIAEoCzIfLkJyaXJlbG9yLk5vdGlmaWNh",
+            "dGlvbnMuSHZjSW5mbxI8ChBkZXZpY2VfaW5mb19saXN0GAIgAygLMiIuQnJp",
+            "cmVsb3IuTm90aWZpY2F0aW9ucy5EZXZpY2VJbmZvYgZwcm90bzM="));
       descriptor = pbr::FileDescriptor.FromGeneratedCode(descriptorData,
           new pbr::FileDescriptor[] { global::Brirelor.Notifications.HvcInfoReflection.Descriptor, global::Brirelor.Notifications.DeviceInfoReflection.Descriptor, },
           new pbr::GeneratedClrTypeInfo(null, null, new pbr::GeneratedClrTypeInfo[] {

@@ -300,14 +300,14 @@ namespace Brirelor.Notifications
 		{
 			byte[] descriptorData = global::System.Convert.FromBase64String(
 				string.Concat(
-					"Cg9hc3Jfc3RhdHMucHJvdG8SE0tyaXNwLk5vdGlmaWNhdGlvbnMaHmdvb2ds",
-					"ZS9wcm90b2J1Zi93cmFwcGVycy5wcm90byJRCg9GaWxsZXJXb3JkU3RhdHMS",
-					"KgoEd29yZBgBIAEoCzIcLmdvb2dsZS5wcm90b2J1Zi5TdHJpbmdWYWx1ZRIS",
-					"CgpvY2N1cnJlbmNlGAIgASgFIqIBCghBU1JTdGF0cxIMCgRhd3BtGAEgASgF",
-					"EhMKC3dvcmRzX2NvdW50GAIgASgFEjoKDGZpbGxlcl93b3JkcxgDIAMoCzIk",
-					"LktyaXNwLk5vdGlmaWNhdGlvbnMuRmlsbGVyV29yZFN0YXRzEhsKE2ZpbGxl",
-					"cl9zb3VuZHNfY291bnQYBCABKAUSGgoSZmlsbGVyX3dvcmRzX2NvdW50GAUg",
-					"ASgFYgZwcm90bzM="));
+					"Cg9hc3Jfc3RhdHMucHJvdG8SFkJyaXJlbG9yLk5vdGlmaWNhdGlvbnMaHmdv",
+					"b2dsZS9wcm90b2J1Zi93cmFwcGVycy5wcm90byJRCg9GaWxsZXJXb3JkU3Rh",
+					"dHMSKgoEd29yZBgBIAEoCzIcLmdvb2dsZS5wcm90b2J1Zi5TdHJpbmdWYWx1",
+					"ZRISCgpvY2N1cnJlbmNlGAIgASgFIqUBCghBU1JTdGF0cxIMCgRhd3BtGAEg",
+					"ASgFEhMKC3dvcmRzX2NvdW50GAIgASgFEj0KDGZpbGxlcl93b3JkcxgDIAMo",
+					"CzInLkJyaXJlbG9yLk5vdGlmaWNhdGlvbnMuRmlsbGVyV29yZFN0YXRzEhsK",
+					"E2ZpbGxlcl9zb3VuZHNfY291bnQYBCABKAUSGgoSZmlsbGVyX3dvcmRzX2Nv",
+					"dW50GAUgASgFYgZwcm90bzM="));
 			// The file depends on the wrappers descriptor, so WrappersReflection must be listed
 			// here for the StringValue field type to resolve.
 			descriptor = pbr::FileDescriptor.FromGeneratedCode(descriptorData,

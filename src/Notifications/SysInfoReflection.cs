@@ -24,14 +24,14 @@ namespace Brirelor.Notifications {
     static SysInfoReflection() {
       byte[] descriptorData = global::System.Convert.FromBase64String(
           string.Concat(
-            "Cg5zeXNfaW5mby5wcm90bxITS3Jpc3AuTm90aWZpY2F0aW9ucxoeZ29vZ2xl",
-            "L3Byb3RvYnVmL3dyYXBwZXJzLnByb3RvIvoBCgdTeXNJbmZvEjcKCHBsYXRm",
-            "b3JtGAEgASgOMiUuS3Jpc3AuTm90aWZpY2F0aW9ucy5TeXNJbmZvLlBsYXRm",
-            "b3JtEjsKCmFwcGVhcmFuY2UYAiABKA4yJy5LcmlzcC5Ob3RpZmljYXRpb25z",
-            "LlN5c0luZm8uQXBwZWFyYW5jZRItCgd2ZXJzaW9uGAMgASgLMhwuZ29vZ2xl",
-            "LnByb3RvYnVmLlN0cmluZ1ZhbHVlIicKCFBsYXRmb3JtEgcKA3dpbhAAEgcK",
-            "A21hYxABEgkKBWxpbnV4EAIiIQoKQXBwZWFyYW5jZRIICgRkYXJrEAASCQoF",
-            "bGlnaHQQAWIGcHJvdG8z"));
+            "Cg5zeXNfaW5mby5wcm90bxIWQnJpcmVsb3IuTm90aWZpY2F0aW9ucxoeZ29v",
+            "Z2xlL3Byb3RvYnVmL3dyYXBwZXJzLnByb3RvIoACCgdTeXNJbmZvEjoKCHBs",
+            "YXRmb3JtGAEgASgOMiguQnJpcmVsb3IuTm90aWZpY2F0aW9ucy5TeXNJbmZv",
+            "LlBsYXRmb3JtEj4KCmFwcGVhcmFuY2UYAiABKA4yKi5CcmlyZWxvci5Ob3Rp",
+            "ZmljYXRpb25zLlN5c0luZm8uQXBwZWFyYW5jZRItCgd2ZXJzaW9uGAMgASgL",
+            "MhwuZ29vZ2xlLnByb3RvYnVmLlN0cmluZ1ZhbHVlIicKCFBsYXRmb3JtEgcK",
+            "A3dpbhAAEgcKA21hYxABEgkKBWxpbnV4EAIiIQoKQXBwZWFyYW5jZRIICgRk",
+            "YXJrEAASCQoFbGlnaHQQAWIGcHJvdG8z"));
       // The property names and the enum types must appear in the same order as the fields and
       // nested enums in the descriptor bytes, because reflection pairs them by position. The
       // Wrappers descriptor is passed as a dependency so that imported types can resolve.

@@ -34,6 +34,10 @@ namespace Brirelor.Services
             container.Register<IEchoCancellationInfo, EchoCancellationInfo>(Reuse.Singleton);
             container.Register<IMicVolumeMappingInfo, MicVolumeMappingInfo>(Reuse.Singleton);
             container.Register<IWidgetInfo, WidgetInfo>(Reuse.Singleton);
+            container.Register<IModelSelectionSettingsManager, ModelSelectionSettingsManager>(Reuse.Singleton);
+
+            // Page data of the notification and onboarding views.
+            container.Register<IBrirelorDataHelper, BrirelorDataHelper>(Reuse.Singleton);
 
             return container;
         }

@@ -35,6 +35,10 @@ namespace Brirelor.Services
             container.Register<IEchoCancellationInfo, EchoCancellationInfo>(Reuse.Singleton);
             container.Register<IMicVolumeMappingInfo, MicVolumeMappingInfo>(Reuse.Singleton);
             container.Register<IWidgetInfo, WidgetInfo>(Reuse.Singleton);
+            container.Register<IModelSelectionSettingsManager, ModelSelectionSettingsManager>(Reuse.Singleton);
+
+            // Page data of the notification and onboarding views.
+            container.Register<IBrirelorDataHelper, BrirelorDataHelper>(Reuse.Singleton);
 
             // Back end: the web client and the account behind it.
             container.Register<IBrirelorWebClient, BrirelorWebClient>(Reuse.Singleton);

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Brirelor.AppHelper;
 using Brirelor.BackEnd;
 using Brirelor.Models;
 using Brirelor.Properties;
@@ -59,7 +60,7 @@ namespace Brirelor.Tests.BackEnd
             Assert.StartsWith(_backend.Url + "/signin?installation_id=", signInUrl);
 
             var link = await BackendFixture.SignInInBrowser(signInUrl, "ann@example.com");
-            Assert.StartsWith("aikrispapp://login?token=", link);
+            Assert.StartsWith(Scheme + "://login?token=", link);
             await accountManager.HandleLinkAsync(link);
 
             Assert.Equal(new[] { AccountManagerState.LoggedOut, AccountManagerState.LoggedIn }, _states.ConvertAll(e => e.State));
@@ -166,14 +167,16 @@ namespace Brirelor.Tests.BackEnd
             Assert.Equal(2, prompt.Asked);
         }
 
+        private static string Scheme => BrirelorSchemeConstants.Scheme;
+
         [Fact]
         public void LinkToken_OnlyFromLoginAndRefreshLinksOfTheScheme()
         {
-            Assert.Equal("a b", AccountManager.GetLinkToken("aikrispapp://login?token=a%20b"));
-            Assert.Equal("t", AccountManager.GetLinkToken("AIKRISPAPP://Refresh/?token=t"));
-            Assert.Null(AccountManager.GetLinkToken("aikrispapp://logout?token=t"));
+            Assert.Equal("a b", AccountManager.GetLinkToken(Scheme + "://login?token=a%20b"));
+            Assert.Equal("t", AccountManager.GetLinkToken(Scheme.ToUpperInvariant() + "://Refresh/?token=t"));
+            Assert.Null(AccountManager.GetLinkToken(Scheme + "://logout?token=t"));
             Assert.Null(AccountManager.GetLinkToken("https://login?token=t"));
-            Assert.Null(AccountManager.GetLinkToken("aikrispapp://login?code=t"));
+            Assert.Null(AccountManager.GetLinkToken(Scheme + "://login?code=t"));
         }
 
         private static Task<(BrirelorWebClientResponse<HeadsetVCListInfo> response, object err)> RequestListInfo(IBrirelorWebClient webClient)

@@ -1,9 +1,11 @@
 using Brirelor.AppHelper;
 using Brirelor.Common.Abstractions;
+using Brirelor.Core.Internals;
 using Brirelor.Models;
 using Brirelor.Services;
 using DryIoc;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
@@ -16,6 +18,7 @@ namespace Brirelor.App
     public partial class BrirelorApp : Application
     {
         private ILogger _logger;
+        private readonly List<BrirelorController> _controllers = new List<BrirelorController>();
 
         public static DiagnoseMode DiagnoseMode { get; private set; }
 
@@ -46,6 +49,7 @@ namespace Brirelor.App
             accountManager.StateChanged += AccountManager_StateChanged;
             JoinProxyCredentialsPrompt();
             ReceiveLinks();
+            StartAudioDevices();
 
             if (link != null)
             {
@@ -58,6 +62,22 @@ namespace Brirelor.App
             else
             {
                 accountManager.FetchUserProfileInfoAsync();
+            }
+        }
+
+        /// <summary>
+        /// One device controller per kind, started on this (the UI) thread, which receives the
+        /// changes of the devices and their sessions; their lists are grouped into headsets.
+        /// </summary>
+        private void StartAudioDevices()
+        {
+            var deviceProfiles = ServiceContainer.Instance.Resolve<IDeviceProfileCollection>();
+            foreach (var kind in new[] { AudioDeviceKind.Microphone, AudioDeviceKind.Speaker })
+            {
+                var controller = (BrirelorController)DataModelFactory.BrirelorController(kind);
+                controller.Start(Dispatcher);
+                deviceProfiles.RegisterDeviceCollection(controller.AllDevices);
+                _controllers.Add(controller);
             }
         }
 
@@ -79,6 +99,7 @@ namespace Brirelor.App
         protected override void OnExit(ExitEventArgs e)
         {
             _logger.LogInfo("Brirelor exits");
+            _controllers.ForEach(controller => controller.Dispose());
             ServiceContainer.Instance.Dispose();
             DataModelFactory.MessageHub.Dispose();
             base.OnExit(e);

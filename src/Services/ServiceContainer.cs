@@ -1,5 +1,6 @@
 using Brirelor.AppHelper;
 using Brirelor.BackEnd;
+using Brirelor.Core.Internals;
 using Brirelor.Models;
 using DryIoc;
 using Shared.Helpers;
@@ -45,6 +46,11 @@ namespace Brirelor.Services
             container.Register<IAccountManager, AccountManager>(Reuse.Singleton);
             container.Register<ILoginHelper, LoginHelper>(Reuse.Singleton);
             container.Register<IInternalConfigHelper, InternalConfigHelper>(Reuse.Singleton);
+
+            // Audio devices: the virtual-device driver (a stand-in) and the headset grouping of the
+            // device lists. The controllers, one per kind, come from DataModelFactory.BrirelorController.
+            container.Register<Core.Internals.IBrirelorFDevice, BrirelorFDevice>(Reuse.Singleton);
+            container.Register<IDeviceProfileCollection, DeviceProfileCollection>(Reuse.Singleton);
             return container;
         }
     }

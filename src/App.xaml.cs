@@ -1,4 +1,5 @@
 using Brirelor.AppHelper;
+using Brirelor.BackEnd;
 using Brirelor.Common.Abstractions;
 using Brirelor.Models;
 using Brirelor.Services;
@@ -16,6 +17,9 @@ namespace Brirelor.App
     public partial class BrirelorApp : Application
     {
         private ILogger _logger;
+        private IHeadsetListManager _headsetListManager;
+        private IOnboardingInfoManager _onboardingInfoManager;
+        private INotificationsManager _notificationsManager;
 
         public static DiagnoseMode DiagnoseMode { get; private set; }
 
@@ -44,6 +48,18 @@ namespace Brirelor.App
             LoadUserSpecificSettings();
             var accountManager = ServiceContainer.Instance.Resolve<IAccountManager>();
             accountManager.StateChanged += AccountManager_StateChanged;
+            // Headset lists: the system lists now (within their refresh interval nothing is fetched)
+            // and both kinds after each profile fetch (at sign-in and every 6 hours).
+            _headsetListManager = ServiceContainer.Instance.Resolve<IHeadsetListManager>();
+            accountManager.UserProfileInfoChanged += AccountManager_UserProfileInfoChanged;
+            if (accountManager.HasSecret)
+            {
+                _headsetListManager.RefreshSystemLists();
+            }
+            // Before the first sign-in, which fetches the onboarding content and the notification configs.
+            _onboardingInfoManager = ServiceContainer.Instance.Resolve<IOnboardingInfoManager>();
+            _onboardingInfoManager.AttachHandlers();
+            _notificationsManager = ServiceContainer.Instance.Resolve<INotificationsManager>();
             JoinProxyCredentialsPrompt();
             ReceiveLinks();
 
@@ -69,6 +85,12 @@ namespace Brirelor.App
             }
         }
 
+        private void AccountManager_UserProfileInfoChanged(object sender, UserProfileInfo profile)
+        {
+            _headsetListManager.RefreshAdminLists(profile?.settings?.nc_out?.headset_vc?.team_devices?.last_updated);
+            _headsetListManager.RefreshSystemLists();
+        }
+
         private static void LoadUserSpecificSettings()
         {
             ServiceContainer.Instance.Resolve<IEchoCancellationInfo>().ReloadUserChoiceStateFromSettings();
@@ -79,6 +101,8 @@ namespace Brirelor.App
         protected override void OnExit(ExitEventArgs e)
         {
             _logger.LogInfo("Brirelor exits");
+            _onboardingInfoManager?.DeAttachHandlers();
+            _notificationsManager?.DetachHandlers();
             ServiceContainer.Instance.Dispose();
             DataModelFactory.MessageHub.Dispose();
             base.OnExit(e);

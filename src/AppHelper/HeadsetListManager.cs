@@ -302,9 +302,10 @@ namespace Brirelor.AppHelper
         /// </summary>
         private void HandleAdminListsChanged(object sender, HeadsetVCLists e)
         {
-            _adminAllowedDeviceNames = new List<string>(e.allow_list.Select(x => x.name));
-            _adminBlockedDeviceNames = new List<string>(e.block_list.Select(x => x.name));
-            _adminManualDeviceNames = new List<string>(e.manual_list.Select(x => x.name));
+            // Lower-cased like the system names, since lookups lower-case the device name.
+            _adminAllowedDeviceNames = new List<string>(e.allow_list.Where(x => x.name != null).Select(x => x.name.ToLower()));
+            _adminBlockedDeviceNames = new List<string>(e.block_list.Where(x => x.name != null).Select(x => x.name.ToLower()));
+            _adminManualDeviceNames = new List<string>(e.manual_list.Where(x => x.name != null).Select(x => x.name.ToLower()));
 
             WriteAdminListsToDB();
 

@@ -45,6 +45,11 @@ namespace Brirelor.Services
             container.Register<IAccountManager, AccountManager>(Reuse.Singleton);
             container.Register<ILoginHelper, LoginHelper>(Reuse.Singleton);
             container.Register<IInternalConfigHelper, InternalConfigHelper>(Reuse.Singleton);
+
+            // Headset lists, notifications and onboarding content, kept from the back end.
+            container.Register<IHeadsetListManager, HeadsetListManager>(Reuse.Singleton);
+            container.Register<INotificationsManager, NotificationsManager>(Reuse.Singleton);
+            container.Register<IOnboardingInfoManager, OnboardingInfoManager>(Reuse.Singleton);
             return container;
         }
     }

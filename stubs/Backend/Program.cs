@@ -34,6 +34,8 @@ var notifications = Load("notifications.json")["notifications"].AsArray();
 var onboardingHtml = File.ReadAllText(Path.Combine(dataDir, "onboarding.html"));
 onboardingHtml = onboardingHtml.Substring(onboardingHtml.IndexOf("-->") + 3).TrimStart();
 var headsetListsPath = Path.Combine(dataDir, "headset_vc_lists.json");
+// The system headset lists file served now; a test may replace it (POST /test/headset-lists).
+var headsetLists = File.ReadAllBytes(headsetListsPath);
 
 // Update packages: small files this server writes itself, one per release and architecture.
 // They are not installers and carry no signature.
@@ -358,10 +360,10 @@ app.MapGet("/release-notes/{version}", (string version) =>
 app.MapGet("/api/v1/headset_vc/lists_info", (HttpRequest req) => WithInstallation(req, _ => Ok(new JsonObject
 {
     ["url"] = $"{BaseUrl(req)}/files/headset_vc_lists.json",
-    ["info"] = new JsonObject { ["sha256_checksum"] = Convert.ToHexStringLower(SHA256.HashData(File.ReadAllBytes(headsetListsPath))) }
+    ["info"] = new JsonObject { ["sha256_checksum"] = Convert.ToHexStringLower(SHA256.HashData(headsetLists)) }
 })));
 
-app.MapGet("/files/headset_vc_lists.json", () => Results.File(headsetListsPath, "application/json"));
+app.MapGet("/files/headset_vc_lists.json", () => Results.File(headsetLists, "application/json"));
 
 #endregion
 
@@ -413,6 +415,16 @@ app.MapPost("/test/proxy-challenge", () =>
     {
         state.ProxyChallenges++;
     }
+    return Ok(null);
+});
+
+// The body becomes the system headset lists file served (as it is, unchecked); an empty body
+// serves data/headset_vc_lists.json again.
+app.MapPost("/test/headset-lists", async (HttpRequest req) =>
+{
+    using var body = new MemoryStream();
+    await req.Body.CopyToAsync(body);
+    headsetLists = body.Length > 0 ? body.ToArray() : File.ReadAllBytes(headsetListsPath);
     return Ok(null);
 });
 

@@ -38,9 +38,7 @@ namespace Brirelor.Tests.BackEnd
         private async Task<IAccountManager> SignedIn(string email)
         {
             var accountManager = NewProgram(_backend.Url).Resolve<IAccountManager>();
-            string signInUrl = null;
-            accountManager.RequestLogin(url => signInUrl = url);
-            await accountManager.HandleLinkAsync(await BackendFixture.SignInInBrowser(signInUrl, email));
+            await BackendFixture.SignInAsync(accountManager, email);
             return accountManager;
         }
 

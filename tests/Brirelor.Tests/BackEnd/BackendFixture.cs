@@ -9,6 +9,7 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
+using Brirelor.Models;
 using Xunit;
 
 namespace Brirelor.Tests.BackEnd
@@ -56,10 +57,32 @@ namespace Brirelor.Tests.BackEnd
             return port;
         }
 
-        public async Task PostAsync(string path)
+        public async Task PostAsync(string path, string json = null)
         {
             using var http = new HttpClient();
-            (await http.PostAsync(Url + path, null)).EnsureSuccessStatusCode();
+            (await http.PostAsync(Url + path, json == null ? null : new StringContent(json))).EnsureSuccessStatusCode();
+        }
+
+        /// <summary>
+        /// Signs the account in as the program does: installation (if none), sign-in page, link.
+        /// </summary>
+        public static async Task SignInAsync(IAccountManager accountManager, string email)
+        {
+            string signInUrl = null;
+            accountManager.RequestLogin(url => signInUrl = url);
+            await accountManager.HandleLinkAsync(await SignInInBrowser(signInUrl, email));
+        }
+
+        /// <summary>
+        /// Waits (at most 10 s) for what the program does on a thread of its own.
+        /// </summary>
+        public static void WaitUntil(Func<bool> condition)
+        {
+            for (var waited = 0; !condition() && waited < 10000; waited += 50)
+            {
+                Thread.Sleep(50);
+            }
+            Assert.True(condition());
         }
 
         /// <summary>

@@ -1,14 +1,11 @@
 using Brirelor.AppHelper;
 using Brirelor.BackEnd;
 using Brirelor.Common;
-using Brirelor.Common.Abstractions;
 using Brirelor.Models;
 using Brirelor.Services;
 using DryIoc;
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using Xunit;
 
 namespace Brirelor.Tests.Storage
@@ -68,27 +65,6 @@ namespace Brirelor.Tests.Storage
                 Assert.Equal(HeadsetVcState.Auto, _hub.Last<HeadsetVcStateMessage>().HeadsetVcState);
                 Assert.Equal(ModelSelStrategy.HeadsetVC | ModelSelStrategy.BestNC, _hub.Last<ModelSelStrategyMessage>().ModelSelStrategy);
             }
-        }
-
-        /// <summary>
-        /// Keeps what is sent; nothing is delivered.
-        /// </summary>
-        private class RecordingHub : IMessageHub
-        {
-            private readonly List<object> _sent = new List<object>();
-
-            public T Last<T>() where T : class => _sent.OfType<T>().Last();
-
-            public void Send<TMessage>(TMessage message, string messageKey = null) where TMessage : class => _sent.Add(message);
-            public void Enque<TMessage>(TMessage message, string messageKey = null) where TMessage : class => _sent.Add(message);
-            public bool IsRegistered<TMessage>(object recipient, string messageKey = null) where TMessage : class => false;
-            public void Register<TRecipient, TMessage>(TRecipient recipient, string messageKey, MessageHandler<TRecipient, TMessage> handler) where TRecipient : class where TMessage : class { }
-            public void Register<TRecipient, TMessage>(TRecipient recipient, MessageHandler<TRecipient, TMessage> handler) where TRecipient : class where TMessage : class { }
-            public void UnRegister<TMessage>(object recipient, string messageKey = null) where TMessage : class { }
-            public void UnRegisterAll(object recipient) { }
-            public void EnqueLambda(Action action) => action();
-            public void RunLambda(Action action) => action();
-            public void Dispose() { }
         }
     }
 }

@@ -1,4 +1,5 @@
 using Brirelor.AppHelper;
+using Brirelor.BackEnd;
 using Brirelor.Common.Abstractions;
 using Brirelor.Core.Internals;
 using Brirelor.Models;
@@ -19,6 +20,9 @@ namespace Brirelor.App
     {
         private ILogger _logger;
         private readonly List<BrirelorController> _controllers = new List<BrirelorController>();
+        private IHeadsetListManager _headsetListManager;
+        private IOnboardingInfoManager _onboardingInfoManager;
+        private INotificationsManager _notificationsManager;
 
         public static DiagnoseMode DiagnoseMode { get; private set; }
 
@@ -47,6 +51,18 @@ namespace Brirelor.App
             LoadUserSpecificSettings();
             var accountManager = ServiceContainer.Instance.Resolve<IAccountManager>();
             accountManager.StateChanged += AccountManager_StateChanged;
+            // Headset lists: the system lists now (within their refresh interval nothing is fetched)
+            // and both kinds after each profile fetch (at sign-in and every 6 hours).
+            _headsetListManager = ServiceContainer.Instance.Resolve<IHeadsetListManager>();
+            accountManager.UserProfileInfoChanged += AccountManager_UserProfileInfoChanged;
+            if (accountManager.HasSecret)
+            {
+                _headsetListManager.RefreshSystemLists();
+            }
+            // Before the first sign-in, which fetches the onboarding content and the notification configs.
+            _onboardingInfoManager = ServiceContainer.Instance.Resolve<IOnboardingInfoManager>();
+            _onboardingInfoManager.AttachHandlers();
+            _notificationsManager = ServiceContainer.Instance.Resolve<INotificationsManager>();
             JoinProxyCredentialsPrompt();
             ReceiveLinks();
             StartAudioDevices();
@@ -89,6 +105,12 @@ namespace Brirelor.App
             }
         }
 
+        private void AccountManager_UserProfileInfoChanged(object sender, UserProfileInfo profile)
+        {
+            _headsetListManager.RefreshAdminLists(profile?.settings?.nc_out?.headset_vc?.team_devices?.last_updated);
+            _headsetListManager.RefreshSystemLists();
+        }
+
         private static void LoadUserSpecificSettings()
         {
             ServiceContainer.Instance.Resolve<IEchoCancellationInfo>().ReloadUserChoiceStateFromSettings();
@@ -100,6 +122,8 @@ namespace Brirelor.App
         {
             _logger.LogInfo("Brirelor exits");
             _controllers.ForEach(controller => controller.Dispose());
+            _onboardingInfoManager?.DeAttachHandlers();
+            _notificationsManager?.DetachHandlers();
             ServiceContainer.Instance.Dispose();
             DataModelFactory.MessageHub.Dispose();
             base.OnExit(e);

@@ -51,6 +51,11 @@ namespace Brirelor.Services
             // device lists. The controllers, one per kind, come from DataModelFactory.BrirelorController.
             container.Register<Core.Internals.IBrirelorFDevice, BrirelorFDevice>(Reuse.Singleton);
             container.Register<IDeviceProfileCollection, DeviceProfileCollection>(Reuse.Singleton);
+
+            // Headset lists, notifications and onboarding content, kept from the back end.
+            container.Register<IHeadsetListManager, HeadsetListManager>(Reuse.Singleton);
+            container.Register<INotificationsManager, NotificationsManager>(Reuse.Singleton);
+            container.Register<IOnboardingInfoManager, OnboardingInfoManager>(Reuse.Singleton);
             return container;
         }
     }

@@ -4,7 +4,6 @@ using Brirelor.Services;
 using Brirelor.Tests.BackEnd;
 using DryIoc;
 using System;
-using System.IO;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -48,16 +47,7 @@ namespace Brirelor.Tests.Models
             await account.FetchUserProfileInfoAsync();
 
             Assert.Equal(AccountManagerState.NoInternetConnection, account.State);
-            // The no-internet page is a resource, and resources load on Windows only (one assembly
-            // attribute of the program is a WPF type): elsewhere, reaching for it shows the fallback.
-            if (OperatingSystem.IsWindows())
-            {
-                Assert.Equal(Resources.OnboardingNoInternetContent, onboarding.Content);
-            }
-            else
-            {
-                Assert.Throws<FileNotFoundException>(() => onboarding.Content);
-            }
+            Assert.Equal(Resources.OnboardingNoInternetContent, onboarding.Content);
         }
     }
 }

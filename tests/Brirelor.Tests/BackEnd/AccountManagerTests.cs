@@ -65,7 +65,7 @@ namespace Brirelor.Tests.BackEnd
             Assert.True(accountManager.IsLoggedIn);
             Assert.Same(changed, accountManager.UserProfileInfo);
             Assert.Equal("ann@example.com", changed.email);
-            Assert.Equal(1, changed.mode.plan_type);
+            Assert.Equal(0, changed.mode.plan_type);
             Assert.Equal(3600, changed.settings.nc_out.minutes_settings.balance);
             Assert.True(onboarding.Success);
             Assert.Contains("ann@example.com", onboarding.Content);

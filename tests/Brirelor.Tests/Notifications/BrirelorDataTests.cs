@@ -12,8 +12,7 @@ namespace Brirelor.Tests.Notifications
 {
     /// <summary>
     /// The page data of the notification and onboarding views, formatted by the helper that the
-    /// program resolves. (The helper's CollectGeneralInfo reads the informational version from the
-    /// program's assembly attributes, one of which is a WPF type: it runs on Windows only.)
+    /// program resolves.
     /// </summary>
     public class BrirelorDataTests
     {
@@ -21,19 +20,21 @@ namespace Brirelor.Tests.Notifications
         public void PageData_RoundTripsThroughBytes_AndFormatsAsProtoFieldNameJson()
         {
             using var container = ServiceContainer.CreateContainer();
-            container.RegisterInstance<IAccountManager>(new FakeAccountManager(7));
+            var account = new FakeAccountManager(7);
+            account.UserProfileInfo.email = "ann@example.com";
+            account.UserProfileInfo.team = new Brirelor.BackEnd.UserProfileInfo.TeamInfo { id = 3, name = "Team" };
+            account.UserProfileInfo.mode = new Brirelor.BackEnd.UserProfileInfo.PlanMode { plan_type = 1 };
+            container.RegisterInstance<IAccountManager>(account);
             var helper = container.Resolve<IBrirelorDataHelper>();
             var data = new BrirelorData
             {
-                SysInfo = new SysInfo { Platform = SysInfo.Types.Platform.Win, Appearance = SysInfo.Types.Appearance.Light, Version = "10.0" },
-                AppInfo = new AppInfo { InstallationId = "id", Version = "1.0.0" },
-                Account = new Account { UserId = 7, TeamName = "Team", Plan = new Plan { Mode = Plan.Types.Mode.Trial } },
                 BrirelorIsOn = new BrirelorIsOn
                 {
                     HvcInfo = new HvcInfo { DeviceName = "Headset", DeviceType = HvcDeviceType.Allowed },
                     DeviceInfoList = { new DeviceInfo { Name = "Mic", HvcDeviceType = HvcDeviceType.Blocked } },
                 },
             };
+            helper.CollectGeneralInfo(data);
 
             var parsed = BrirelorData.Parser.ParseFrom(data.ToByteArray());
             Assert.Equal(data, parsed);
@@ -41,9 +42,8 @@ namespace Brirelor.Tests.Notifications
 
             var json = JObject.Parse(helper.SerializeAsJson(parsed));
             Assert.Equal("win", (string)json["sys_info"]["platform"]);
-            Assert.Equal("light", (string)json["sys_info"]["appearance"]);
-            Assert.Equal("10.0", (string)json["sys_info"]["version"]);
-            Assert.Equal("id", (string)json["app_info"]["installation_id"]);
+            Assert.Equal(Shared.Helpers.InstallationID.ID, (string)json["app_info"]["installation_id"]);
+            Assert.False(string.IsNullOrEmpty((string)json["app_info"]["version"]));
             Assert.Equal(7, (int)json["account"]["user_id"]);
             Assert.Equal("Team", (string)json["account"]["team_name"]);
             Assert.Equal("trial", (string)json["account"]["plan"]["mode"]);

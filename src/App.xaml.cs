@@ -1,3 +1,4 @@
+using Brirelor.Analytics;
 using Brirelor.AppHelper;
 using Brirelor.Common.Abstractions;
 using Brirelor.Models;
@@ -44,6 +45,9 @@ namespace Brirelor.App
             LoadUserSpecificSettings();
             var accountManager = ServiceContainer.Instance.Resolve<IAccountManager>();
             accountManager.StateChanged += AccountManager_StateChanged;
+            // Starts the batch sending of the cached analytics events (needs the database and the
+            // account manager).
+            ServiceContainer.Instance.Resolve<IBrirelorAnalytics>();
             JoinProxyCredentialsPrompt();
             ReceiveLinks();
 
@@ -79,6 +83,12 @@ namespace Brirelor.App
         protected override void OnExit(ExitEventArgs e)
         {
             _logger.LogInfo("Brirelor exits");
+            // The events cached so far are sent once more; disposing the container then stops the
+            // analytics manager before it closes the database.
+            if (ServiceContainer.Instance.IsRegistered<IBrirelorAnalytics>())
+            {
+                ServiceContainer.Instance.Resolve<IBrirelorAnalytics>().SubmitCachedEvents(force: true);
+            }
             ServiceContainer.Instance.Dispose();
             DataModelFactory.MessageHub.Dispose();
             base.OnExit(e);

@@ -14,7 +14,7 @@ namespace Brirelor.Analytics
 	using Shared.Analytics.Models;
 	using Shared.Helpers;
 
-	public class AnayticEventsSender : RestClient, IAnayticEventsSender
+	public class AnayticEventsSender : RestClient, IAnayticEventsSender, IAnalyticEventsSender
 	{
 		private readonly bool _rememberStateForTest;
 

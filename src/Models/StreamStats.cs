@@ -33,6 +33,11 @@ namespace Brirelor.Models
         public string BrirelorVersion { get; set; }
 
         /// <summary>
+        /// For LiteDB, which needs a constructor without parameters to read a record back.
+        /// </summary>
+        public StreamStats() { }
+
+        /// <summary>
         /// Start is taken in UTC at construction, so it marks when the stats object was created,
         /// not when audio began.
         /// </summary>

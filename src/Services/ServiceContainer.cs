@@ -1,3 +1,4 @@
+using Brirelor.Analytics;
 using Brirelor.AppHelper;
 using Brirelor.BackEnd;
 using Brirelor.Models;
@@ -45,6 +46,23 @@ namespace Brirelor.Services
             container.Register<IAccountManager, AccountManager>(Reuse.Singleton);
             container.Register<ILoginHelper, LoginHelper>(Reuse.Singleton);
             container.Register<IInternalConfigHelper, InternalConfigHelper>(Reuse.Singleton);
+
+            // Analytics: events are cached in the database and sent in batches to <BackEndUrl>/store.
+            // Nothing in the program gives the batching and timing values, so they are fixed here
+            // (seconds).
+            container.RegisterInstance(new AnalyticsConfig
+            {
+                BatchCount = 100,
+                MaxCacheCount = 1000,
+                FirstLaunch = 30,
+                Interval = 300,
+                QuickInterval = 10,
+                RetryIntervals = new[] { 60, 300, 900 },
+                QuickRetryIntervals = new[] { 10, 30, 60 }
+            });
+            container.RegisterDelegate<IAnalyticEventsSender>(r => new AnayticEventsSender(ServerInfoLoader.Instance.AnalyticsInfo), Reuse.Singleton);
+            container.Register<TrafficEventsManager>(Reuse.Singleton);
+            container.Register<IBrirelorAnalytics, AnalyticsManager>(Reuse.Singleton);
             return container;
         }
     }

@@ -7,6 +7,7 @@ using Brirelor.Properties;
 using Brirelor.Services;
 using Brirelor.UI.Views;
 using Shared.Analytics;
+using Shared.Analytics.Models;
 using Shared.Helpers;
 using System.Windows.Input;
 
@@ -78,7 +79,7 @@ namespace Brirelor.UI.ViewModels
             BannerClosed = true;
             RaisePropertyChanged("Visible");
 
-            AnalyticEvent analyticEvent = AnalyticEventComposer.HeadsetVcDiscoveryBannerDismissedEvent(
+            AnalyticEvent2 analyticEvent = AnalyticEventComposer.HeadsetVcDiscoveryBannerDismissedEvent(
                 Shared.Analytics.HeadsetVcDiscoveryBannerDismissedSource.DISMISSED_BY_USER,
                 newBannerShowCount);
             AnalyticsFactory.Instance.Report(analyticEvent);
@@ -87,7 +88,7 @@ namespace Brirelor.UI.ViewModels
         public ICommand LearnMoreCommand => _learnMoreCommand ?? (_learnMoreCommand = new RelayCommand((param) =>
         {
             Helpers.OpenUrl(UrlProvider.GetHeadsetVcLearnMoreUrl);
-            AnalyticEvent analyticEvent = AnalyticEventComposer.HeadsetVcLearnMoreClickEvent(HeadsetVcLearnMoreClickSource.DISCOVERY_BANNER);
+            AnalyticEvent2 analyticEvent = AnalyticEventComposer.HeadsetVcLearnMoreClickEvent(HeadsetVcLearnMoreClickSource.DISCOVERY_BANNER);
             AnalyticsFactory.Instance.Report(analyticEvent);
         }));
 
@@ -114,7 +115,7 @@ namespace Brirelor.UI.ViewModels
                     RaisePropertyChanged("Visible");
                     if (_headsetVcState == HeadsetVcState.Off)
                     {
-                        AnalyticEvent analyticEvent = AnalyticEventComposer.HeadsetVcDiscoveryBannerDismissedEvent(
+                        AnalyticEvent2 analyticEvent = AnalyticEventComposer.HeadsetVcDiscoveryBannerDismissedEvent(
                             Shared.Analytics.HeadsetVcDiscoveryBannerDismissedSource.DISMISSED_BY_TURNING_BVC_OFF,
                             (int)_settingsStorage.HeadsetVcBannerShowCount);
                         AnalyticsFactory.Instance.Report(analyticEvent);
@@ -174,7 +175,7 @@ namespace Brirelor.UI.ViewModels
                 {
                     BannerClosed = true;
                     RaisePropertyChanged("Visible");
-                    AnalyticEvent analyticEvent = AnalyticEventComposer.HeadsetVcDiscoveryBannerDismissedEvent(
+                    AnalyticEvent2 analyticEvent = AnalyticEventComposer.HeadsetVcDiscoveryBannerDismissedEvent(
                         Shared.Analytics.HeadsetVcDiscoveryBannerDismissedSource.DISMISSED_BY_LIMIT_REACHED,
                         (int)_settingsStorage.HeadsetVcBannerShowCount);
                     AnalyticsFactory.Instance.Report(analyticEvent);

@@ -1,3 +1,4 @@
+using Brirelor.Analytics;
 using Brirelor.AppHelper;
 using Brirelor.BackEnd;
 using Brirelor.Common.Abstractions;
@@ -63,6 +64,9 @@ namespace Brirelor.App
             _onboardingInfoManager = ServiceContainer.Instance.Resolve<IOnboardingInfoManager>();
             _onboardingInfoManager.AttachHandlers();
             _notificationsManager = ServiceContainer.Instance.Resolve<INotificationsManager>();
+            // Starts the batch sending of the cached analytics events (needs the database and the
+            // account manager).
+            ServiceContainer.Instance.Resolve<IBrirelorAnalytics>();
             JoinProxyCredentialsPrompt();
             ReceiveLinks();
             StartAudioDevices();
@@ -124,6 +128,12 @@ namespace Brirelor.App
             _controllers.ForEach(controller => controller.Dispose());
             _onboardingInfoManager?.DeAttachHandlers();
             _notificationsManager?.DetachHandlers();
+            // The events cached so far are sent once more; disposing the container then stops the
+            // analytics manager before it closes the database.
+            if (ServiceContainer.Instance.IsRegistered<IBrirelorAnalytics>())
+            {
+                ServiceContainer.Instance.Resolve<IBrirelorAnalytics>().SubmitCachedEvents(force: true);
+            }
             ServiceContainer.Instance.Dispose();
             DataModelFactory.MessageHub.Dispose();
             base.OnExit(e);

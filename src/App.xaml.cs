@@ -48,6 +48,7 @@ namespace Brirelor.App
 
             // Opens and migrates the database (throws CriticalException when it cannot).
             ServiceContainer.Instance.Resolve<IKLiteDB>();
+            StartPlatform();
             // Settings rows are per user: load them now and after each sign-in or sign-out.
             LoadUserSpecificSettings();
             var accountManager = ServiceContainer.Instance.Resolve<IAccountManager>();
@@ -125,6 +126,7 @@ namespace Brirelor.App
         protected override void OnExit(ExitEventArgs e)
         {
             _logger.LogInfo("Brirelor exits");
+            _appSignalMonitor?.Dispose();
             _controllers.ForEach(controller => controller.Dispose());
             _onboardingInfoManager?.DeAttachHandlers();
             _notificationsManager?.DetachHandlers();

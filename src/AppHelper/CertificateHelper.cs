@@ -18,7 +18,7 @@ namespace Brirelor.AppHelper
 
 
         /// <summary>
-        /// Set by CheckPreloaded only when an assembly named brirelor.exe is seen; stays null if
+        /// Set by CheckPreloaded only when the app's assembly (brirelor.*) is seen; stays null if
         /// none is found before the loop stops.
         /// </summary>
         public static bool? KHasValidSignature;
@@ -41,8 +41,9 @@ namespace Brirelor.AppHelper
                 }
                 var r = DLLHelper.TrustModuleOrExit(asm.Location);
                 // The comparison is case-insensitive only through ToLower, and uses the file name
-                // alone, so any brirelor.exe path sets the flag.
-                if (Path.GetFileName(asm.Location).ToLower() == "brirelor.exe")
+                // alone without its extension: on .NET the app's assembly is Brirelor.dll beside the
+                // Brirelor.exe host.
+                if (Path.GetFileNameWithoutExtension(asm.Location).ToLower() == "brirelor")
                 {
                     KHasValidSignature = r;
                 }

@@ -37,7 +37,7 @@ namespace Brirelor.AppHelper
                     continue;
                 }
 
-                if (!_registryEditor.ReadValue(path, "ExecutablePath", out var brirelorPath))
+                if (!_registryEditor.ReadValue(path, "ExecutablePath", out string brirelorPath))
                 {
                     _logger.LogError($"{nameof(SetBrirelorIsPromotedValue)}(). Failed to read value from path: {path}, key: ExecutablePath.");
                     continue;

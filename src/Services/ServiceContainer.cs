@@ -73,6 +73,10 @@ namespace Brirelor.Services
             container.RegisterDelegate<IAnalyticEventsSender>(r => new AnayticEventsSender(ServerInfoLoader.Instance.AnalyticsInfo), Reuse.Singleton);
             container.Register<TrafficEventsManager>(Reuse.Singleton);
             container.Register<IBrirelorAnalytics, AnalyticsManager>(Reuse.Singleton);
+
+            // Tray icon promotion (HKCU\Control Panel\NotifyIconSettings); nothing calls it yet.
+            container.Register<IRegistryEditor, RegistryEditor>(Reuse.Singleton);
+            container.Register<IRegistryEditorFacade, RegistryEditorFacade>(Reuse.Singleton);
             return container;
         }
     }

@@ -1,10 +1,12 @@
 using Brirelor.Analytics;
 using Brirelor.AppHelper;
 using Brirelor.BackEnd;
+using Brirelor.CallSummary;
 using Brirelor.Common.Abstractions;
 using Brirelor.Core.Internals;
 using Brirelor.Models;
 using Brirelor.Services;
+using Brirelor.UI.ViewModels;
 using DryIoc;
 using System;
 using System.Collections.Generic;
@@ -24,6 +26,8 @@ namespace Brirelor.App
         private IHeadsetListManager _headsetListManager;
         private IOnboardingInfoManager _onboardingInfoManager;
         private INotificationsManager _notificationsManager;
+        private StreamProcessor _streamProcessor;
+        private CallSessionsWatcher _callSessionsWatcher;
 
         public static DiagnoseMode DiagnoseMode { get; private set; }
 
@@ -70,6 +74,7 @@ namespace Brirelor.App
             JoinProxyCredentialsPrompt();
             ReceiveLinks();
             StartAudioDevices();
+            StartStreamAndCalls();
 
             if (link != null)
             {
@@ -92,6 +97,9 @@ namespace Brirelor.App
         private void StartAudioDevices()
         {
             var deviceProfiles = ServiceContainer.Instance.Resolve<IDeviceProfileCollection>();
+            // The device lists follow the controllers from their first working device on.
+            MicrophoneDevicesViewModel.Instance.AttachHandlers();
+            SpeakerDevicesViewModel.Instance.AttachHandlers();
             foreach (var kind in new[] { AudioDeviceKind.Microphone, AudioDeviceKind.Speaker })
             {
                 var controller = (BrirelorController)DataModelFactory.BrirelorController(kind);
@@ -99,6 +107,18 @@ namespace Brirelor.App
                 deviceProfiles.RegisterDeviceCollection(controller.AllDevices);
                 _controllers.Add(controller);
             }
+        }
+
+        /// <summary>
+        /// The stream processor follows the controllers' streams; the call monitors follow the
+        /// sessions that the device lists (attached before the controllers start) raise.
+        /// </summary>
+        private void StartStreamAndCalls()
+        {
+            _streamProcessor = ServiceContainer.Instance.Resolve<StreamProcessor>();
+            _streamProcessor.Start();
+            _callSessionsWatcher = ServiceContainer.Instance.Resolve<CallSessionsWatcher>();
+            _callSessionsWatcher.Attach(MicrophoneDevicesViewModel.Instance, SpeakerDevicesViewModel.Instance);
         }
 
         private void AccountManager_StateChanged(object sender, AccountManagerStateChangedEventArgs e)
@@ -125,6 +145,9 @@ namespace Brirelor.App
         protected override void OnExit(ExitEventArgs e)
         {
             _logger.LogInfo("Brirelor exits");
+            // The calls end (their summaries are stored) before the streams and the devices.
+            _callSessionsWatcher?.Dispose();
+            _streamProcessor?.Dispose();
             _controllers.ForEach(controller => controller.Dispose());
             _onboardingInfoManager?.DeAttachHandlers();
             _notificationsManager?.DetachHandlers();

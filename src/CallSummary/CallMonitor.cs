@@ -78,7 +78,7 @@ namespace Brirelor.CallSummary
             for (int i = 0; i < maxMills; i += internalMills)
             {
                 Thread.Sleep(internalMills);
-                var bestStream = AnalyticsFactory.TrafficEventsManager.GetBestStream(kind, start, stop);
+                var bestStream = AnalyticsFactory.TrafficEventsManager?.GetBestStream(kind, start, stop);
                 if (bestStream != null)
                 {
                     streamId = bestStream.Id;

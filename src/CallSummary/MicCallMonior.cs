@@ -400,9 +400,8 @@ namespace Brirelor.CallSummary
         {
             foreach (var activeCall in _activeCalls)
             {
-                // Matches on DisplayName, but the stored name is RawDisplayName. If the two
-                // differ, the same device can be added again.
-                var existedDeviceInfo = activeCall.UsedDeviceInfos.Any(d => d.name == audioDevice.DisplayName && d.sample_rate == audioDevice.DefaultWaveFormat.nSamplesPerSec);
+                // Matches on RawDisplayName, the name that is stored.
+                var existedDeviceInfo = activeCall.UsedDeviceInfos.Any(d => d.name == audioDevice.RawDisplayName && d.sample_rate == audioDevice.DefaultWaveFormat.nSamplesPerSec);
                 if (!existedDeviceInfo)
                 {
                     activeCall.UsedDeviceInfos.Add(DeviceInfoFromAudioDevice(audioDevice));

@@ -282,9 +282,8 @@ namespace Brirelor.CallSummary
         {
             foreach (SpeakerCallInfo activeCall in _activeCalls)
             {
-                // Devices are de-duplicated by display name and sample rate, but the stored name
-                // is RawDisplayName. If the two names differ, the same device may be added again.
-                if (!activeCall.UsedDeviceInfos.Any(d => d.name == audioDevice.DisplayName &&
+                // Devices are de-duplicated by the stored name (RawDisplayName) and sample rate.
+                if (!activeCall.UsedDeviceInfos.Any(d => d.name == audioDevice.RawDisplayName &&
                     d.sample_rate == audioDevice.DefaultWaveFormat.nSamplesPerSec))
                 {
                     activeCall.UsedDeviceInfos.Add(DeviceInfoFromAudioDevice(audioDevice));

@@ -1,10 +1,13 @@
 using Brirelor.Analytics;
 using Brirelor.AppHelper;
 using Brirelor.BackEnd;
+using Brirelor.CallSummary;
 using Brirelor.Core.Internals;
 using Brirelor.Models;
+using Brirelor.UI.ViewModels;
 using DryIoc;
 using Shared.Helpers;
+using System;
 using System.IO;
 
 namespace Brirelor.Services
@@ -73,6 +76,22 @@ namespace Brirelor.Services
             container.RegisterDelegate<IAnalyticEventsSender>(r => new AnayticEventsSender(ServerInfoLoader.Instance.AnalyticsInfo), Reuse.Singleton);
             container.Register<TrafficEventsManager>(Reuse.Singleton);
             container.Register<IBrirelorAnalytics, AnalyticsManager>(Reuse.Singleton);
+
+            // The engine (a stand-in) and its stream processor: the model configuration is the Models
+            // folder beside the program (no model is downloaded); the energies of the engine's frames
+            // go to one accumulator per direction, which every call of that direction follows.
+            container.Register<ISPEngine, SPEngine>(Reuse.Singleton);
+            container.RegisterDelegate(r => new SDKModelReader(new FileInfo(Path.Combine(AppContext.BaseDirectory, "Models", "models.json")),
+                Path.Combine(AppContext.BaseDirectory, "Models"), null), Reuse.Singleton);
+            container.Register<MicEnergyAccumulator>(Reuse.Singleton);
+            container.Register<SpeakerEnergyAccumulator>(Reuse.Singleton);
+            container.Register<StreamProcessor>(Reuse.Singleton);
+
+            // Call monitoring: one monitor per kind over the device list of that kind (the device view
+            // models capture the dispatcher of the thread that first resolves them: the UI thread).
+            container.RegisterDelegate(r => new MicCallMonior(MicrophoneDevicesViewModel.Instance.AllDevices), Reuse.Singleton);
+            container.RegisterDelegate(r => new SpeakerCallMonior(SpeakerDevicesViewModel.Instance.AllDevices), Reuse.Singleton);
+            container.Register<CallSessionsWatcher>(Reuse.Singleton);
             return container;
         }
     }

@@ -1,5 +1,4 @@
 using Brirelor.AppHelper;
-using Brirelor.Core.Miscellaneous;
 using Brirelor.Common.Abstractions;
 using Newtonsoft.Json;
 using System.Collections.Generic;
@@ -479,12 +478,12 @@ namespace Brirelor.Core.Internals
                 return true;
 
             string fullPath;
-            // A downloaded model with no download folder configured builds a path starting with a
-            // backslash, which will likely not be found, so the model gets marked bad.
+            // A downloaded model with no download folder configured has no path, so the model gets
+            // marked bad.
             if (model.download)
-                fullPath = _modelsFolderForDownload + "\\" + model.modelConf;
+                fullPath = _modelsFolderForDownload == null ? null : Path.Combine(_modelsFolderForDownload, model.modelConf);
             else
-                fullPath = _modelsFolder + "\\" + model.modelConf;
+                fullPath = Path.Combine(_modelsFolder, model.modelConf);
 
             if (!File.Exists(fullPath))
             {

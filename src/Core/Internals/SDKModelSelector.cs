@@ -87,9 +87,9 @@ namespace Brirelor.Core.Internals
             }
         }
 
-        private ModelSelStrategy _modelStrategy = ModelSelStrategy.BestNC;
+        private Common.ModelSelStrategy _modelStrategy = Common.ModelSelStrategy.BestNC;
 
-        public ModelSelStrategy ModelStrategy
+        public Common.ModelSelStrategy ModelStrategy
         {
             get => _modelStrategy;
             set
@@ -243,12 +243,12 @@ namespace Brirelor.Core.Internals
                             _stateMachine.Machine.Fire(enabledNC? SDKModelTrigger.NCOn: SDKModelTrigger.NCOff);
                         }
                     }
-                    _logger.LogDebug($"{nameof(SetFeatureState)}. {nameof(StreamDirection)}: {kind}, Feature: {stateK}({feature}), {nameof(KAudioSession.KState)}: {OutboundSession?.KState}, {nameof(KAudioSession.NCState)}: {OutboundSession?.NCState}, {nameof(SPFeatureOut)}: {_sPFeatureOut}");
+                    _logger.LogDebug($"{nameof(SetFeatureState)}. {nameof(EnStreamDirection)}: {kind}, Feature: {stateK}({feature}), {nameof(KAudioSession.KState)}: {OutboundSession?.KState}, {nameof(KAudioSession.NCState)}: {OutboundSession?.NCState}, {nameof(SPFeatureOut)}: {_sPFeatureOut}");
                     break;
                 case EnStreamDirection.Inbound:
                     _sPFeatureIn = _sPFeatureIn == null ? (state ? feature : SPFeature.SP_FEATURE_NONE) :
                         (!state ? _sPFeatureIn & ~feature : _sPFeatureIn | feature);
-                    _logger.LogDebug($"{nameof(SetFeatureState)}. {nameof(StreamDirection)}: {kind}, Feature: {stateK}({feature}), {nameof(KAudioSession.KState)}: {_inboundSession?.KState}, {nameof(KAudioSession.NCState)}: {_inboundSession?.NCState}, {nameof(SPFeatureIn)}: {_sPFeatureIn}");
+                    _logger.LogDebug($"{nameof(SetFeatureState)}. {nameof(EnStreamDirection)}: {kind}, Feature: {stateK}({feature}), {nameof(KAudioSession.KState)}: {_inboundSession?.KState}, {nameof(KAudioSession.NCState)}: {_inboundSession?.NCState}, {nameof(SPFeatureIn)}: {_sPFeatureIn}");
                     break;
                 default:
                     throw new Exception($"Wrong {nameof(EnStreamDirection)}: {kind}");
@@ -277,10 +277,10 @@ namespace Brirelor.Core.Internals
                             _stateMachine.Machine.Fire(SDKModelTrigger.StreamOff);
                         }
                     }
-                    _logger.LogDebug($"{nameof(SetActivityState)}. {nameof(StreamDirection)}: {kind}({state}), {nameof(KAudioSession.KState)}: {OutboundSession?.KState}, {nameof(KAudioSession.NCState)}: {OutboundSession?.NCState}, {nameof(SPFeatureOut)}: {_sPFeatureOut}"); 
+                    _logger.LogDebug($"{nameof(SetActivityState)}. {nameof(EnStreamDirection)}: {kind}({state}), {nameof(KAudioSession.KState)}: {OutboundSession?.KState}, {nameof(KAudioSession.NCState)}: {OutboundSession?.NCState}, {nameof(SPFeatureOut)}: {_sPFeatureOut}"); 
                     break;
                 case EnStreamDirection.Inbound:
-                    _logger.LogTrace($"{nameof(SetActivityState)}. {nameof(StreamDirection)}: {kind}({state}), {nameof(KAudioSession.KState)}: {_inboundSession?.KState}, {nameof(KAudioSession.NCState)}: {_inboundSession?.NCState}, {nameof(SPFeatureIn)}: {_sPFeatureIn}");
+                    _logger.LogTrace($"{nameof(SetActivityState)}. {nameof(EnStreamDirection)}: {kind}({state}), {nameof(KAudioSession.KState)}: {_inboundSession?.KState}, {nameof(KAudioSession.NCState)}: {_inboundSession?.NCState}, {nameof(SPFeatureIn)}: {_sPFeatureIn}");
                     break;
                 default:
                     throw new Exception($"Wrong {nameof(EnStreamDirection)}: {kind}");
@@ -372,7 +372,7 @@ namespace Brirelor.Core.Internals
             }
         }
 
-        private void ReConfigure(ModelSelStrategy modelStrategy)
+        private void ReConfigure(Common.ModelSelStrategy modelStrategy)
         {
             _modelStrategy = modelStrategy;
             // The strategy and the performance reset are kept even without a session, and they
@@ -432,7 +432,7 @@ namespace Brirelor.Core.Internals
 
         private ModelSelectionConfig RemoveHeadsetVcFlagIfNeeded(IAudioDevice device)
         {
-            if (!Configuration.Strategy.HasFlag(ModelSelStrategy.HeadsetVC))
+            if (!Configuration.Strategy.HasFlag(Common.ModelSelStrategy.HeadsetVC))
             {
                 return Configuration;
             }
@@ -446,13 +446,13 @@ namespace Brirelor.Core.Internals
             // The flag is removed from a copy, so the stored configuration keeps HeadsetVC for
             // devices that support it.
             var config = new ModelSelectionConfig(Configuration);
-            config.Strategy &= ~ModelSelStrategy.HeadsetVC;
+            config.Strategy &= ~Common.ModelSelStrategy.HeadsetVC;
             // If HeadsetVC was the only flag, removing it leaves NotSetUp, and BestNC is used
             // instead.
-            if (config.Strategy == ModelSelStrategy.NotSetUp)
+            if (config.Strategy == Common.ModelSelStrategy.NotSetUp)
             {
-                _logger.LogError($"{nameof(ModelSelStrategy)} is {ModelSelStrategy.NotSetUp}! Fallback to {ModelSelStrategy.BestNC}.");
-                config.Strategy = ModelSelStrategy.BestNC;
+                _logger.LogError($"{nameof(Common.ModelSelStrategy)} is {Common.ModelSelStrategy.NotSetUp}! Fallback to {Common.ModelSelStrategy.BestNC}.");
+                config.Strategy = Common.ModelSelStrategy.BestNC;
             }
 
             return config;
@@ -611,7 +611,7 @@ namespace Brirelor.Core.Internals
             {
                 modelState |= Common.ModelState.FullBand;
             }
-            else if (_modelStrategy.HasFlag(ModelSelStrategy.BestVoiceQuality))
+            else if (_modelStrategy.HasFlag(Common.ModelSelStrategy.BestVoiceQuality))
             {
                 modelState |= Common.ModelState.HDNotSupported;
             }

@@ -1,12 +1,8 @@
 using DryIoc;
 using Brirelor.Analytics;
 using Brirelor.Common.Abstractions;
-using Brirelor.Common.Data;
-using Brirelor.Extentions;
 using Brirelor.Models;
 using Brirelor.Services;
-using Brirelor.Services.NetworkService;
-using Brirelor.UI.ResourceDictionaries.Texts;
 using Brirelor.UI.ViewModels;
 using Brirelor.UI.Views.Windows;
 using Shared.Analytics;

@@ -28,6 +28,7 @@ var dataDir = Path.Combine(AppContext.BaseDirectory, "data");
 JsonNode Load(string name) => JsonNode.Parse(File.ReadAllText(Path.Combine(dataDir, name)));
 var profileTemplate = Load("profile.json");
 var plans = Load("plans.json");
+// The releases offered now; a test may replace them (POST /test/releases).
 var releases = Load("versions.json")["releases"].AsArray();
 var adminLists = Load("admin_lists.json");
 var notifications = Load("notifications.json")["notifications"].AsArray();
@@ -42,15 +43,19 @@ var headsetLists = File.ReadAllBytes(headsetListsPath);
 var packageDir = Directory.CreateTempSubdirectory("brirelor-backend-packages-").FullName;
 app.Lifetime.ApplicationStopped.Register(() => Directory.Delete(packageDir, true));
 string PackageName(string version, string arch) => $"Brirelor-{version}-{arch}.msi";
-foreach (var release in releases)
+void WritePackages()
 {
-    foreach (var arch in new[] { "x64", "x86" })
+    foreach (var release in releases)
     {
-        var version = (string)release["version"];
-        File.WriteAllText(Path.Combine(packageDir, PackageName(version, arch)),
-            $"Stand-in update package of Brirelor {version} ({arch}), written by the back-end stand-in. Not an installer.\n");
+        foreach (var arch in new[] { "x64", "x86" })
+        {
+            var version = (string)release["version"];
+            File.WriteAllText(Path.Combine(packageDir, PackageName(version, arch)),
+                $"Stand-in update package of Brirelor {version} ({arch}), written by the back-end stand-in. Not an installer.\n");
+        }
     }
 }
+WritePackages();
 
 var state = new ServerState();
 
@@ -425,6 +430,21 @@ app.MapPost("/test/headset-lists", async (HttpRequest req) =>
     using var body = new MemoryStream();
     await req.Body.CopyToAsync(body);
     headsetLists = body.Length > 0 ? body.ToArray() : File.ReadAllBytes(headsetListsPath);
+    return Ok(null);
+});
+
+// The body ({"releases": [...]}, as in data/versions.json) becomes the releases offered, each with
+// its package files; an empty body offers data/versions.json again.
+app.MapPost("/test/releases", async (HttpRequest req) =>
+{
+    using var body = new MemoryStream();
+    await req.Body.CopyToAsync(body);
+    var offered = body.Length > 0 ? JsonNode.Parse(body.ToArray()) : Load("versions.json");
+    lock (state)
+    {
+        releases = offered["releases"].AsArray();
+        WritePackages();
+    }
     return Ok(null);
 });
 

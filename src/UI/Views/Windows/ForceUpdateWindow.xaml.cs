@@ -5,6 +5,7 @@ using Brirelor.Common.Abstractions;
 using Brirelor.Models;
 using Brirelor.Services;
 using Brirelor.UI.ViewModels;
+using DryIoc;
 using Shared.Analytics;
 
 namespace Brirelor.UI.Views.Windows

@@ -4,7 +4,6 @@ using Brirelor.BackEnd;
 using Brirelor.Common.Abstractions;
 using Brirelor.Core.Internals;
 using Brirelor.Models;
-using Brirelor.Models.Update;
 using Brirelor.Services;
 using DryIoc;
 using System;
@@ -25,7 +24,6 @@ namespace Brirelor.App
         private IHeadsetListManager _headsetListManager;
         private IOnboardingInfoManager _onboardingInfoManager;
         private INotificationsManager _notificationsManager;
-        private IUpdateManager _updateManager;
 
         public static DiagnoseMode DiagnoseMode { get; private set; }
 
@@ -69,10 +67,6 @@ namespace Brirelor.App
             // Starts the batch sending of the cached analytics events (needs the database and the
             // account manager).
             ServiceContainer.Instance.Resolve<IBrirelorAnalytics>();
-            // Update checks: each profile fetch gives the update settings and starts a check, whose
-            // answer the handlers take.
-            _updateManager = ServiceContainer.Instance.Resolve<IUpdateManager>();
-            _updateManager.AttachHandlers();
             JoinProxyCredentialsPrompt();
             ReceiveLinks();
             StartAudioDevices();
@@ -119,7 +113,6 @@ namespace Brirelor.App
         {
             _headsetListManager.RefreshAdminLists(profile?.settings?.nc_out?.headset_vc?.team_devices?.last_updated);
             _headsetListManager.RefreshSystemLists();
-            _updateManager.OnUserProfileUpdateSettingsChanged(profile?.settings?.update);
         }
 
         private static void LoadUserSpecificSettings()
@@ -135,7 +128,6 @@ namespace Brirelor.App
             _controllers.ForEach(controller => controller.Dispose());
             _onboardingInfoManager?.DeAttachHandlers();
             _notificationsManager?.DetachHandlers();
-            _updateManager?.DetachHandlers();
             // The events cached so far are sent once more; disposing the container then stops the
             // analytics manager before it closes the database.
             if (ServiceContainer.Instance.IsRegistered<IBrirelorAnalytics>())

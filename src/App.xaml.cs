@@ -5,9 +5,11 @@ using Brirelor.Common.Abstractions;
 using Brirelor.Core.Internals;
 using Brirelor.Models;
 using Brirelor.Services;
+using Brirelor.UI.Views.Windows;
 using DryIoc;
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
@@ -24,6 +26,7 @@ namespace Brirelor.App
         private IHeadsetListManager _headsetListManager;
         private IOnboardingInfoManager _onboardingInfoManager;
         private INotificationsManager _notificationsManager;
+        private bool _relaunch;
 
         public static DiagnoseMode DiagnoseMode { get; private set; }
 
@@ -42,7 +45,8 @@ namespace Brirelor.App
                 return;
             }
 
-            _logger.LogInfo("Brirelor started");
+            DiagnoseMode = ReadDiagnoseMode(e.Args);
+            _logger.LogInfo($"Brirelor started (diagnose mode: {DiagnoseMode})");
 
             ServiceContainer.Instance = ServiceContainer.CreateContainer();
 
@@ -71,6 +75,10 @@ namespace Brirelor.App
             ReceiveLinks();
             StartAudioDevices();
 
+            // Before the account requests below, so that the window sees their first state.
+            MainWindow = new MainWindow();
+            MainWindow.Show();
+
             if (link != null)
             {
                 accountManager.HandleLinkAsync(link);
@@ -83,6 +91,26 @@ namespace Brirelor.App
             {
                 accountManager.FetchUserProfileInfoAsync();
             }
+        }
+
+        /// <summary>
+        /// The diagnose recording switch: "--diagnose=mic", "--diagnose=speaker" or
+        /// "--diagnose=mic,speaker"; without it, None.
+        /// </summary>
+        private static DiagnoseMode ReadDiagnoseMode(string[] args)
+        {
+            const string diagnoseSwitch = "--diagnose=";
+            var value = args.FirstOrDefault(arg => arg.StartsWith(diagnoseSwitch, StringComparison.OrdinalIgnoreCase))?.Substring(diagnoseSwitch.Length);
+            return Enum.TryParse(value, true, out DiagnoseMode mode) ? mode : DiagnoseMode.None;
+        }
+
+        /// <summary>
+        /// Ends the program and starts it again once the database is closed (the menu's Relaunch).
+        /// </summary>
+        public void Relaunch()
+        {
+            _relaunch = true;
+            Shutdown();
         }
 
         /// <summary>
@@ -136,6 +164,10 @@ namespace Brirelor.App
             }
             ServiceContainer.Instance.Dispose();
             DataModelFactory.MessageHub.Dispose();
+            if (_relaunch)
+            {
+                Process.Start(Environment.ProcessPath);
+            }
             base.OnExit(e);
         }
     }

@@ -7,6 +7,11 @@ namespace Brirelor.Models
     {
         SignInPage,
         NoInternetConnectionPage,
-        ProgressPage
+        ProgressPage,
+        FetchingDataPage,
+        WaitingForSignInPage,
+        GeneralErrorPage,
+        PostSignInPage,
+        DisabledAppPage
     }
 }

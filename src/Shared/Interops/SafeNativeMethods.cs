@@ -40,6 +40,10 @@ namespace Shared.Interops
 
             [DllImport("user32.dll")]
             public static extern IntPtr MonitorFromWindow(IntPtr hwnd, uint dwFlags);
+
+            [DllImport("user32.dll")]
+            [return: MarshalAs(UnmanagedType.Bool)]
+            public static extern bool SetForegroundWindow(IntPtr hWnd);
         }
         #endregion
 
@@ -215,6 +219,43 @@ namespace Shared.Interops
             /// </summary>
             [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
             public static extern IntPtr ExtractAssociatedIcon(HandleRef hInst, StringBuilder lpIconPath, ref int lpiIcon);
+
+            public const int NIM_ADD = 0x0;
+            public const int NIM_DELETE = 0x2;
+            public const int NIF_MESSAGE = 0x1;
+            public const int NIF_ICON = 0x2;
+            public const int NIF_TIP = 0x4;
+
+            /// <summary>
+            /// A notification-area icon (NOTIFYICONDATAW): uCallbackMessage is sent to hWnd with the
+            /// mouse message in lParam.
+            /// </summary>
+            [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+            public struct NOTIFYICONDATA
+            {
+                public int cbSize;
+                public IntPtr hWnd;
+                public int uID;
+                public int uFlags;
+                public int uCallbackMessage;
+                public IntPtr hIcon;
+                [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)]
+                public string szTip;
+                public int dwState;
+                public int dwStateMask;
+                [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
+                public string szInfo;
+                public int uTimeoutOrVersion;
+                [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)]
+                public string szInfoTitle;
+                public int dwInfoFlags;
+                public Guid guidItem;
+                public IntPtr hBalloonIcon;
+            }
+
+            [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
+            [return: MarshalAs(UnmanagedType.Bool)]
+            public static extern bool Shell_NotifyIcon(int dwMessage, ref NOTIFYICONDATA lpData);
         }
         #endregion
     }

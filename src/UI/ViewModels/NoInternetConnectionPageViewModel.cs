@@ -3,6 +3,8 @@ using Brirelor.Models;
 using System.Windows.Input;
 using Brirelor.AppHelper;
 using System.Threading.Tasks;
+using Brirelor.Services;
+using DryIoc;
 
 namespace Brirelor.UI.ViewModels
 {
@@ -14,7 +16,7 @@ namespace Brirelor.UI.ViewModels
 
         public NoInternetConnectionPageViewModel()
         {
-            IAccountManager accountManager = ServiceContainer.Instance.GetService<IAccountManager>();
+            IAccountManager accountManager = ServiceContainer.Instance.Resolve<IAccountManager>();
             // One-shot 3000 ms check: each retry arms it once rather than polling.
             timer.Interval = 3000;
             timer.AutoReset = false;
@@ -36,7 +38,7 @@ namespace Brirelor.UI.ViewModels
 
         private void TryAgain()
         {
-            IAccountManager accountManager = ServiceContainer.Instance.GetService<IAccountManager>();
+            IAccountManager accountManager = ServiceContainer.Instance.Resolve<IAccountManager>();
             // Armed before the retry starts so a quick failure is still caught three seconds
             // later.
             timer.Start();

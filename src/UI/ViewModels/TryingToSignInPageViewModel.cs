@@ -3,6 +3,8 @@ using MVVMFoundation;
 using Brirelor.Analytics;
 using Shared.Analytics;
 using Brirelor.Models;
+using Brirelor.Services;
+using DryIoc;
 
 namespace Brirelor.UI.ViewModels
 {
@@ -21,7 +23,7 @@ namespace Brirelor.UI.ViewModels
             // fails.
             AnalyticsFactory.Instance.Report(AnalyticEventComposer.TryAgainEvent());
             // The login is not awaited; page changes after it are left to the account manager.
-            ServiceContainer.Instance.GetService<IAccountManager>().LoginAsync();
+            ServiceContainer.Instance.Resolve<IAccountManager>().LoginAsync();
         }
 
         public MenuItemsVisibility MenuItemsVisibility { get; } = new MenuItemsVisibility();

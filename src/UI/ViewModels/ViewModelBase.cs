@@ -2,7 +2,6 @@ using MVVMFoundation;
 using Brirelor.Analytics;
 using Shared.Analytics;
 using Shared.Helpers;
-using System.Diagnostics;
 using System.Windows;
 using System.Windows.Input;
 using Brirelor.AppHelper;
@@ -137,7 +136,7 @@ namespace Brirelor.UI.ViewModels
                     // The event is reported before the browser opens, and the URL carries the
                     // installation ID as user_id.
                     AnalyticsFactory.Instance.Report(AnalyticEventComposer.ChatEvent());
-                    Process.Start("https://www.vendor.example/chat-with-us?user_id=" + InstallationID.ID);
+                    Helpers.OpenUrl("https://www.vendor.example/chat-with-us?user_id=" + InstallationID.ID);
                 }));
             }
         }
@@ -148,7 +147,7 @@ namespace Brirelor.UI.ViewModels
             {
                 return _privacyPolicyCommand ?? (_privacyPolicyCommand = new RelayCommand(param =>
                 {
-                    Process.Start("https://www.vendor.example/privacy-policy/");
+                    Helpers.OpenUrl("https://www.vendor.example/privacy-policy/");
                 }));
             }
         }
@@ -159,7 +158,7 @@ namespace Brirelor.UI.ViewModels
             {
                 return _termOfUseCommand ?? (_termOfUseCommand = new RelayCommand(param =>
                 {
-                    Process.Start("https://www.vendor.example/terms-of-use/");
+                    Helpers.OpenUrl("https://www.vendor.example/terms-of-use/");
                 }));
             }
         }

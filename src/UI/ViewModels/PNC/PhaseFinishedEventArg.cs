@@ -1,0 +1,11 @@
+using System;
+
+namespace Brirelor.UI.ViewModels.PNC
+{
+	/// <summary>
+	/// Raised by a wizard page when its phase ends.
+	/// </summary>
+	public class PhaseFinishedEventArg : EventArgs
+	{
+	}
+}

@@ -74,6 +74,7 @@ namespace Brirelor.App
             ServiceContainer.Instance.Resolve<IBrirelorAnalytics>();
             JoinProxyCredentialsPrompt();
             ReceiveLinks();
+            ReceiveTestNCRequests();
             StartAudioDevices();
             StartStreamAndCalls();
 

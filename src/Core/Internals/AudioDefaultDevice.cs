@@ -167,7 +167,7 @@ namespace Brirelor.Core.Internals
 
         private void UpdateDisplayName()
         {
-            var displayName = $"{DefaultName} - {_referencedDevice.DisplayName}";
+            var displayName = DefaultDeviceItem.ChangeDisplayNameFn(true, _referencedDevice.DisplayName);
             if (displayName != DisplayName)
             {
                 DisplayName = displayName;

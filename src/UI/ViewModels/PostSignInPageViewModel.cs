@@ -1,3 +1,4 @@
+using Brirelor.BackEnd;
 using Brirelor.Models;
 using Brirelor.Models.Update;
 using Brirelor.Services;
@@ -7,8 +8,8 @@ using DryIoc;
 namespace Brirelor.UI.ViewModels
 {
     /// <summary>
-    /// The signed-in page of the main window: the header and the discovery banner, and the menu
-    /// items of a signed-in user.
+    /// The signed-in page of the main window: the header, the discovery banner, the update notice,
+    /// the account's plan and the devices, and the menu items of a signed-in user.
     /// </summary>
     public class PostSignInPageViewModel : BindableBase, IPageViewModel
     {
@@ -21,6 +22,16 @@ namespace Brirelor.UI.ViewModels
 
         public BvcDiscoveryBannerViewModel BvcDiscoveryBannerViewModel { get; }
 
+        /// <summary>
+        /// The plan panel: enabled while the profile's plan carries unlimited mode props.
+        /// </summary>
+        public UnlimitedModeViewModel UnlimitedModeViewModel { get; }
+
+        /// <summary>
+        /// The update notice binds to the update manager's result.
+        /// </summary>
+        public IUpdateManager UpdateManager => _updateManager;
+
         public MenuItemsVisibility MenuItemsVisibility { get; } = new MenuItemsVisibility() { SignOut = true };
 
         public PostSignInPageViewModel()
@@ -29,6 +40,7 @@ namespace Brirelor.UI.ViewModels
             _updateManager = ServiceContainer.Instance.Resolve<IUpdateManager>();
             HeaderViewModel = new HeaderViewModel();
             BvcDiscoveryBannerViewModel = new BvcDiscoveryBannerViewModel();
+            UnlimitedModeViewModel = new UnlimitedModeViewModel();
         }
 
         /// <summary>
@@ -38,6 +50,7 @@ namespace Brirelor.UI.ViewModels
         {
             HeaderViewModel.InitUserSpecificFields();
             BvcDiscoveryBannerViewModel.InitUserSpecificFields();
+            UserProfileInfoChanged(this, _accountManager.UserProfileInfo);
         }
 
         /// <summary>
@@ -46,6 +59,7 @@ namespace Brirelor.UI.ViewModels
         public void ResetFlagsToDefaults()
         {
             HeaderViewModel.ResetFlagsToDefaults();
+            UnlimitedModeViewModel.Disabled = true;
         }
 
         /// <summary>
@@ -79,6 +93,7 @@ namespace Brirelor.UI.ViewModels
             {
                 HeaderViewModel.AttachHandlers();
                 BvcDiscoveryBannerViewModel.AttachHandlers();
+                _accountManager.UserProfileInfoChanged += UserProfileInfoChanged;
                 _handlersAttached = true;
             }
         }
@@ -89,7 +104,24 @@ namespace Brirelor.UI.ViewModels
             {
                 HeaderViewModel.DeAttachHandlers();
                 BvcDiscoveryBannerViewModel.DeAttachHandlers();
+                _accountManager.UserProfileInfoChanged -= UserProfileInfoChanged;
                 _handlersAttached = false;
+            }
+        }
+
+        /// <summary>
+        /// A plan with unlimited mode props shows them; any other plan hides the panel.
+        /// </summary>
+        private void UserProfileInfoChanged(object sender, UserProfileInfo profile)
+        {
+            var props = profile?.mode?.props;
+            if (props != null)
+            {
+                UnlimitedModeViewModel.Enable(props);
+            }
+            else
+            {
+                UnlimitedModeViewModel.Disabled = true;
             }
         }
     }

@@ -6,6 +6,7 @@ using Brirelor.Common.Abstractions;
 using Brirelor.Core.Internals;
 using Brirelor.Models;
 using Brirelor.Services;
+using Brirelor.UI;
 using Brirelor.UI.ViewModels;
 using DryIoc;
 using System;
@@ -26,6 +27,7 @@ namespace Brirelor.App
         private IHeadsetListManager _headsetListManager;
         private IOnboardingInfoManager _onboardingInfoManager;
         private INotificationsManager _notificationsManager;
+        private IWebViewEnvironment _webViewEnvironment;
         private StreamProcessor _streamProcessor;
         private CallSessionsWatcher _callSessionsWatcher;
 
@@ -69,6 +71,9 @@ namespace Brirelor.App
             _onboardingInfoManager = ServiceContainer.Instance.Resolve<IOnboardingInfoManager>();
             _onboardingInfoManager.AttachHandlers();
             _notificationsManager = ServiceContainer.Instance.Resolve<INotificationsManager>();
+            // The notification host: the hidden warm-up window starts the WebView2 runtime.
+            _webViewEnvironment = ServiceContainer.Instance.Resolve<IWebViewEnvironment>();
+            _webViewEnvironment.InitAsync();
             // Starts the batch sending of the cached analytics events (needs the database and the
             // account manager).
             ServiceContainer.Instance.Resolve<IBrirelorAnalytics>();
@@ -153,6 +158,7 @@ namespace Brirelor.App
             _controllers.ForEach(controller => controller.Dispose());
             _onboardingInfoManager?.DeAttachHandlers();
             _notificationsManager?.DetachHandlers();
+            _webViewEnvironment?.ShutDown();
             // The events cached so far are sent once more; disposing the container then stops the
             // analytics manager before it closes the database.
             if (ServiceContainer.Instance.IsRegistered<IBrirelorAnalytics>())

@@ -4,6 +4,7 @@ using Brirelor.BackEnd;
 using Brirelor.CallSummary;
 using Brirelor.Core.Internals;
 using Brirelor.Models;
+using Brirelor.UI;
 using Brirelor.UI.ViewModels;
 using DryIoc;
 using Shared.Helpers;
@@ -60,6 +61,10 @@ namespace Brirelor.Services
             container.Register<IHeadsetListManager, HeadsetListManager>(Reuse.Singleton);
             container.Register<INotificationsManager, NotificationsManager>(Reuse.Singleton);
             container.Register<IOnboardingInfoManager, OnboardingInfoManager>(Reuse.Singleton);
+            // Web views: the values their pages keep (database), and the notification host (resolve it
+            // on the UI thread once the application exists: it takes that dispatcher).
+            container.Register<IWebViewStorage, WebViewStorage>(Reuse.Singleton);
+            container.Register<IWebViewEnvironment, WebViewEnvironment>(Reuse.Singleton);
             // Analytics: events are cached in the database and sent in batches to <BackEndUrl>/store.
             // Nothing in the program gives the batching and timing values, so they are fixed here
             // (seconds).

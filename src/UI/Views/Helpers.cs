@@ -1,13 +1,26 @@
 using System;
 using System.Diagnostics;
+using Brirelor.Models;
+using Brirelor.Services;
+using Brirelor.UI.ViewModels;
+using Brirelor.UI.Views.Windows;
+using DryIoc;
 
 namespace Brirelor.UI.Views
 {
     /// <summary>
-    /// Small helpers of the views: opening web pages and scaling voice energy to the level bars.
+    /// Small helpers of the views: opening web pages, showing "how it works" and scaling voice energy
+    /// to the level bars.
     /// </summary>
     public static class Helpers
     {
+        /// <summary>
+        /// The parameter of the "how it works" command that asks to skip the first page.
+        /// </summary>
+        public const string SKIP_FIRST_PAGE = "SkipFirstPage";
+
+        private static OnboardingWebViewWindow s_howItWorksWindow;
+
         /// <summary>
         /// Opens the address in the default browser (through the shell, as .NET does not by default).
         /// </summary>
@@ -25,6 +38,29 @@ namespace Brirelor.UI.Views
         public static int EnergyToUiActivityConverter(int energy, int maxLevel, int low, int high)
         {
             return (int)Math.Ceiling((double)(energy - low) * maxLevel / (high - low));
+        }
+
+        /// <summary>
+        /// Shows "how it works": the onboarding page (the program has no other such window), one at a
+        /// time; a second call brings the open one to the front. The page has no first page of the
+        /// app's own to skip, so skipFirstPage changes nothing.
+        /// </summary>
+        public static void ShowHowItWorksWindow(bool skipFirstPage)
+        {
+            if (s_howItWorksWindow == null)
+            {
+                var viewModel = new OnboardingWebViewViewModel(ServiceContainer.Instance.Resolve<IOnboardingInfoManager>());
+                s_howItWorksWindow = new OnboardingWebViewWindow(viewModel);
+                s_howItWorksWindow.Closed += (s, e) =>
+                {
+                    s_howItWorksWindow = null;
+                    viewModel.Dispose();
+                };
+            }
+
+            // The page may have hidden the window (do_hide_window).
+            s_howItWorksWindow.Show();
+            s_howItWorksWindow.Activate();
         }
     }
 }

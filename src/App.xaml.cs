@@ -28,6 +28,7 @@ namespace Brirelor.App
         private IHeadsetListManager _headsetListManager;
         private IOnboardingInfoManager _onboardingInfoManager;
         private INotificationsManager _notificationsManager;
+        private PreferencesViewModel _preferencesViewModel;
         private StreamProcessor _streamProcessor;
         private CallSessionsWatcher _callSessionsWatcher;
         private bool _relaunch;
@@ -80,6 +81,10 @@ namespace Brirelor.App
             ReceiveLinks();
             StartAudioDevices();
             StartStreamAndCalls();
+            // Preferences follows the notification families, the devices and the settings from now
+            // on, whether or not its window is open (needs the device lists attached).
+            _preferencesViewModel = PreferencesViewModel.Instance;
+            _preferencesViewModel.AttachHandlers();
 
             // Before the account requests below, so that the window sees their first state.
             MainWindow = new MainWindow();
@@ -156,6 +161,12 @@ namespace Brirelor.App
             {
                 LoadUserSpecificSettings();
             }
+            // Signed out by the program (the server refused the session): the user is told, and
+            // may sign in again from there.
+            if (e.State == AccountManagerState.LoggedOut && e.Reason == StateChangeReason.LoggedOutAuto)
+            {
+                Dispatcher.InvokeAsync(() => new LoggedOutNotificationWindow().Show());
+            }
         }
 
         private void AccountManager_UserProfileInfoChanged(object sender, UserProfileInfo profile)
@@ -181,6 +192,7 @@ namespace Brirelor.App
             _controllers.ForEach(controller => controller.Dispose());
             _onboardingInfoManager?.DeAttachHandlers();
             _notificationsManager?.DetachHandlers();
+            _preferencesViewModel?.DeAttachHandlers();
             // The events cached so far are sent once more; disposing the container then stops the
             // analytics manager before it closes the database.
             if (ServiceContainer.Instance.IsRegistered<IBrirelorAnalytics>())

@@ -38,11 +38,11 @@ namespace Brirelor.AppHelper
                 return;
 
             AssertViewModel viewModel = new AssertViewModel(message, stackTrace);
-            AssertWindow assertWindow = new AssertWindow(viewModel);
             // InvokeAsync queues the window without blocking the caller, so Assert can be called
             // from any thread.
             _dispatcher.InvokeAsync(() =>
             { 
+                AssertWindow assertWindow = new AssertWindow(viewModel);
                 assertWindow.Show();
             });
         }

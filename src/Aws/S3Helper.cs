@@ -13,14 +13,21 @@ namespace Brirelor.Aws
     /// </summary>
     class S3Helper
     {
-        private const string bucketName = "brirelor-app/win/reports";
+        private const string bucketName = "brirelor-app";
         private const string accesKey = "YOUR_AWS_ACCESS_KEY";
         private const string secretKey = "YOUR_AWS_SECRET_KEY";
 
 
-        static IAmazonS3 s3Client = new AmazonS3Client(accesKey, secretKey, RegionEndpoint.USEast1);
+        // Amazon S3 in us-east-1, unless the setting ReportsServiceUrl (or the appSettings key of that
+        // name) names another S3 endpoint, such as the back-end stand-in (README).
+        static IAmazonS3 s3Client = string.IsNullOrEmpty(ReportsServiceUrl)
+            ? new AmazonS3Client(accesKey, secretKey, RegionEndpoint.USEast1)
+            : new AmazonS3Client(accesKey, secretKey, new AmazonS3Config { ServiceURL = ReportsServiceUrl, ForcePathStyle = true });
 
-        public static Logger logger = LogWrapper.GetLogger("S3Helper");
+        private static string ReportsServiceUrl =>
+            AppConfigHelper.GetConfigStringValue(nameof(Properties.Settings.ReportsServiceUrl), Properties.Settings.Default.ReportsServiceUrl);
+
+        public static Common.Abstractions.ILogger logger = LogWrapper.GetLogger("S3Helper");
 
         /// <summary>
         /// Use this method to upload report file from client to S3 server.
@@ -35,8 +42,8 @@ namespace Brirelor.Aws
             {
                 PutObjectRequest putRequest = new PutObjectRequest
                 {
-                    BucketName = bucketName + "/manual",
-                    Key = Path.GetFileName(reportedBugFile),
+                    BucketName = bucketName,
+                    Key = "win/reports/manual/" + Path.GetFileName(reportedBugFile),
                     FilePath = reportedBugFile
                 };
 

@@ -27,6 +27,11 @@ namespace Brirelor.Services
         {
             var container = new Container();
 
+            // Failed assertions are logged; in an internal mode they also open a window (the helper
+            // takes the dispatcher of the WPF application when it is first resolved; tests register
+            // their own).
+            container.Register<IAssertHelper, AssertHelper>(Reuse.Singleton);
+
             // Storage and per-user settings: one database file in the app's local folder (its log
             // file is Brirelor-log.db beside it), opened and migrated on first resolve.
             container.RegisterDelegate<IKLiteDB>(r =>

@@ -42,8 +42,8 @@ namespace Brirelor.UI
             var dialogWindow = new DialogWindow(
                 title: GetResource(title),
                 body: GetResource(body),
-                negativeButton: GetResource(negativeButtonContent),
-                positiveButton: GetResource(positiveButtonContent)
+                negativeButtonContent: GetResource(negativeButtonContent),
+                positiveButtonContent: GetResource(positiveButtonContent)
             );
 
             Window owner = null;

@@ -33,6 +33,7 @@ namespace Brirelor.UI.ViewModels
         private DisabledAppPageViewModel _disabledAppPageViewModel;
 
         private bool _appDisabled;
+        private Window _reportBugWindow;
         private RelayCommand _menuItemCommand;
 
         public MainWindowViewModel(IBrirelorDispatcher dispatcher)
@@ -179,6 +180,19 @@ namespace Brirelor.UI.ViewModels
             {
                 case Constants.PREFERENCES:
                     DataModelFactory.MessageHub.Send(new OpenPreferencesRequestedMessage());
+                    break;
+                case Constants.REPORT_PROBLEM:
+                    // One report window at a time: a second click brings it to the front.
+                    if (_reportBugWindow == null)
+                    {
+                        _reportBugWindow = new ReportBugWindow();
+                        _reportBugWindow.Closed += (s, e) => _reportBugWindow = null;
+                        _reportBugWindow.Show();
+                    }
+                    else
+                    {
+                        _reportBugWindow.BringWindowToTop();
+                    }
                     break;
                 case Constants.CHECK_FOR_UPDATE:
                     _updateManager.ShowCheckForUpdateWindow();

@@ -11,9 +11,11 @@ using Brirelor.App;
 using Brirelor.AppHelper;
 using Brirelor.Common.Abstractions;
 using Brirelor.Models;
+using Brirelor.Services;
 using Brirelor.UI.Converters;
 using Brirelor.UI.ViewModels;
 using Brirelor.UI.Views.Pages;
+using DryIoc;
 
 using static Shared.Interops.SafeNativeMethods;
 
@@ -34,6 +36,9 @@ namespace Brirelor.UI.Views.Windows
         private readonly Dictionary<PageViews, Page> _pages = new Dictionary<PageViews, Page>();
         private IntPtr _hwnd;
         private System.Drawing.Icon _trayIcon;
+        private readonly IWidgetInfo _widgetInfo = ServiceContainer.Instance.Resolve<IWidgetInfo>();
+        private PreferencesWindow _preferencesWindow;
+        private BrirelorWidget _widget;
 
         public MainWindowViewModel ViewModel { get; }
 
@@ -49,6 +54,11 @@ namespace Brirelor.UI.Views.Windows
 
             // Sent from the notification and onboarding pages (on their threads).
             DataModelFactory.MessageHub.Register<MainWindow, OpenBrirelorAppRequestedMessage>(this, (r, e) => r.Dispatcher.InvokeAsync(r.ShowMainWindow));
+            // Sent from the menu and from the notification and onboarding pages.
+            DataModelFactory.MessageHub.Register<MainWindow, OpenPreferencesRequestedMessage>(this, (r, e) => r.Dispatcher.InvokeAsync(r.ShowPreferences));
+            // A page (notification or onboarding) asks for the widget, not the header's button.
+            DataModelFactory.MessageHub.Register<MainWindow, ShowWidgetRequestedMessage>(this, (r, e) => r.Dispatcher.InvokeAsync(() => r.ShowWidget(BrirelorWidget.OriginOfOpen.Auto)));
+            ViewModel.PostSignInPageViewModel.HeaderViewModel.ShowHideWidgetRequested += HeaderViewModel_ShowHideWidgetRequested;
         }
 
         /// <summary>
@@ -119,6 +129,63 @@ namespace Brirelor.UI.Views.Windows
             while (PageFrame.CanGoBack)
             {
                 PageFrame.RemoveBackEntry();
+            }
+        }
+
+        #endregion
+
+        #region Preferences and widget
+
+        /// <summary>
+        /// Opens the preferences, or brings the open window to the front.
+        /// </summary>
+        private void ShowPreferences()
+        {
+            if (_preferencesWindow == null)
+            {
+                _preferencesWindow = new PreferencesWindow();
+                _preferencesWindow.Closed += (s, e) => _preferencesWindow = null;
+                _preferencesWindow.Show();
+            }
+            _preferencesWindow.Activate();
+        }
+
+        /// <summary>
+        /// Opens the widget (an open one stays as it is); the widget info follows it.
+        /// </summary>
+        private void ShowWidget(BrirelorWidget.OriginOfOpen origin)
+        {
+            if (_widget != null)
+            {
+                _widget.Activate();
+                return;
+            }
+
+            _widget = new BrirelorWidget(origin);
+            _widget.Closed += Widget_Closed;
+            _widget.Show();
+            _widgetInfo.IsOpened = true;
+        }
+
+        private void Widget_Closed(object sender, EventArgs e)
+        {
+            _widget = null;
+            _widgetInfo.IsOpened = false;
+        }
+
+        /// <summary>
+        /// The header's widget button opens the widget or closes the open one.
+        /// </summary>
+        private void HeaderViewModel_ShowHideWidgetRequested(object sender, EventArgs e)
+        {
+            if (_widget == null)
+            {
+                ShowWidget(BrirelorWidget.OriginOfOpen.Button);
+            }
+            else
+            {
+                _widget.Stats.OriginOfClose = BrirelorWidget.OriginOfClose.Button;
+                _widget.Close();
             }
         }
 
@@ -220,6 +287,9 @@ namespace Brirelor.UI.Views.Windows
         private void Window_Closed(object sender, EventArgs e)
         {
             DataModelFactory.MessageHub.UnRegister<OpenBrirelorAppRequestedMessage>(this);
+            DataModelFactory.MessageHub.UnRegister<OpenPreferencesRequestedMessage>(this);
+            DataModelFactory.MessageHub.UnRegister<ShowWidgetRequestedMessage>(this);
+            ViewModel.PostSignInPageViewModel.HeaderViewModel.ShowHideWidgetRequested -= HeaderViewModel_ShowHideWidgetRequested;
             ViewModel.PropertyChanged -= ViewModel_PropertyChanged;
             ViewModel.DeAttachHandlers();
             if (_trayIcon != null)

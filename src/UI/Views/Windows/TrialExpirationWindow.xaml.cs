@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Windows;
 
 namespace Brirelor.UI.Views.Windows
@@ -17,7 +16,7 @@ namespace Brirelor.UI.Views.Windows
         private void LearnMore_Click(object sender, RoutedEventArgs e)
         {
             // Opens the browser first, then closes this window; Cancel has no handler here.
-            Process.Start("https://www.vendor.example/trial-ended");
+            Helpers.OpenUrl("https://www.vendor.example/trial-ended");
             Close();
         }
     }

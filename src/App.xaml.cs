@@ -5,6 +5,7 @@ using Brirelor.CallSummary;
 using Brirelor.Common.Abstractions;
 using Brirelor.Core.Internals;
 using Brirelor.Models;
+using Brirelor.Models.Update;
 using Brirelor.Services;
 using Brirelor.UI.ViewModels;
 using Brirelor.UI.Views.Windows;
@@ -28,6 +29,7 @@ namespace Brirelor.App
         private IHeadsetListManager _headsetListManager;
         private IOnboardingInfoManager _onboardingInfoManager;
         private INotificationsManager _notificationsManager;
+        private IUpdateManager _updateManager;
         private PreferencesViewModel _preferencesViewModel;
         private StreamProcessor _streamProcessor;
         private CallSessionsWatcher _callSessionsWatcher;
@@ -77,6 +79,10 @@ namespace Brirelor.App
             // Starts the batch sending of the cached analytics events (needs the database and the
             // account manager).
             ServiceContainer.Instance.Resolve<IBrirelorAnalytics>();
+            // Update checks: each profile fetch gives the update settings and starts a check, whose
+            // answer the handlers take.
+            _updateManager = ServiceContainer.Instance.Resolve<IUpdateManager>();
+            _updateManager.AttachHandlers();
             JoinProxyCredentialsPrompt();
             ReceiveLinks();
             StartAudioDevices();
@@ -173,6 +179,7 @@ namespace Brirelor.App
         {
             _headsetListManager.RefreshAdminLists(profile?.settings?.nc_out?.headset_vc?.team_devices?.last_updated);
             _headsetListManager.RefreshSystemLists();
+            _updateManager.OnUserProfileUpdateSettingsChanged(profile?.settings?.update);
         }
 
         private static void LoadUserSpecificSettings()
@@ -192,6 +199,7 @@ namespace Brirelor.App
             _controllers.ForEach(controller => controller.Dispose());
             _onboardingInfoManager?.DeAttachHandlers();
             _notificationsManager?.DetachHandlers();
+            _updateManager?.DetachHandlers();
             _preferencesViewModel?.DeAttachHandlers();
             // The events cached so far are sent once more; disposing the container then stops the
             // analytics manager before it closes the database.

@@ -99,8 +99,7 @@ namespace Brirelor.AppHelper
             _headsetVcAdminAllowedDevicesDefault = new List<string>();
             _headsetVcAdminBlockedDevicesDefault = new List<string>();
             _headsetVcAdminManualDevicesDefault = new List<string>();
-            // UpdateManager.UpdateRemindedCountDefault (0): UpdateManager is not in the build yet.
-            _updateRemindedCountDefault = 0;
+            _updateRemindedCountDefault = UpdateManager.UpdateRemindedCountDefault;
             _updatePopupNextShowTimeDefault = null;
             _neverShowUpdatePopupDefault = Properties.Settings.Default.NeverShowUpdatePopup;
             // Echo cancellation defaults to on, and this default is not taken from application

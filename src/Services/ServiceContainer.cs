@@ -4,11 +4,13 @@ using Brirelor.BackEnd;
 using Brirelor.CallSummary;
 using Brirelor.Core.Internals;
 using Brirelor.Models;
+using Brirelor.Models.Update;
 using Brirelor.UI.ViewModels;
 using DryIoc;
 using Shared.Helpers;
 using System;
 using System.IO;
+using System.Windows;
 
 namespace Brirelor.Services
 {
@@ -81,6 +83,17 @@ namespace Brirelor.Services
             container.RegisterDelegate<IAnalyticEventsSender>(r => new AnayticEventsSender(ServerInfoLoader.Instance.AnalyticsInfo), Reuse.Singleton);
             container.Register<TrafficEventsManager>(Reuse.Singleton);
             container.Register<IBrirelorAnalytics, AnalyticsManager>(Reuse.Singleton);
+
+            // Updates: the package downloader (packages in <local app folder>\PKG) and the update
+            // checks and prompts, both on the UI thread's dispatcher. Nothing in the program gives the
+            // downloader's retry count and the window over which a background download starts at
+            // random, so they are fixed here.
+            container.RegisterDelegate<IAppUpdater>(r => new AppUpdater(3, TimeSpan.FromSeconds(600), Application.Current.Dispatcher), Reuse.Singleton);
+            container.RegisterDelegate<IUpdateManager>(r => new UpdateManager(
+                Application.Current.Dispatcher,
+                r.Resolve<IAccountManager>(),
+                r.Resolve<ISettingsStorage>(),
+                r.Resolve<IAppUpdater>()), Reuse.Singleton);
 
             // Tray icon promotion (HKCU\Control Panel\NotifyIconSettings); nothing calls it yet.
             container.Register<IRegistryEditor, RegistryEditor>(Reuse.Singleton);

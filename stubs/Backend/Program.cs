@@ -1,7 +1,8 @@
 // Stands in for the vendor's back-end server: a small loopback HTTP server that answers the
 // requests of the program's web client, account manager, analytics sender and headset list
-// manager, and serves the files they download (headset lists, update packages). It keeps what it
-// is sent in memory (installations, session tokens, users, analytics events) and answers from that
+// manager, and serves the files they download (headset lists, update packages); it also stands in
+// for the S3 bucket that problem reports are uploaded to. It keeps what it is sent in memory
+// (installations, session tokens, users, analytics events, reports) and answers from that
 // state and from the files in data/. Accounts start on the free (unpaid) plan; only a test's call
 // to POST /test/plan changes a plan. Paths are those of the program's requests (src/BackEnd).
 //
@@ -402,7 +403,61 @@ app.MapPost("/store", async (HttpRequest req) =>
 
 #endregion
 
+#region Reports
+
+// Stands in for the S3 bucket of problem reports as well: PUT /<bucket>/<key> is S3's PutObject in
+// path style, which the program's S3 client sends here when its setting ReportsServiceUrl names this
+// server. The request signature is not checked (the program's access keys are placeholders); a body
+// in aws-chunked encoding (signed chunks) is decoded. Reports are kept in memory.
+app.MapPut("/{bucket}/{**key}", async (string bucket, string key, HttpRequest req) =>
+{
+    using var body = new MemoryStream();
+    await req.Body.CopyToAsync(body);
+    var bytes = body.ToArray();
+    if (req.Headers["x-amz-content-sha256"].ToString().StartsWith("STREAMING-", StringComparison.Ordinal))
+    {
+        bytes = DecodeAwsChunked(bytes);
+    }
+    lock (state)
+    {
+        state.Reports[bucket + "/" + key] = bytes;
+    }
+    req.HttpContext.Response.Headers.ETag = "\"" + Convert.ToHexStringLower(MD5.HashData(bytes)) + "\"";
+    return Results.Ok();
+});
+
+// aws-chunked: "<hex size>;chunk-signature=<signature>\r\n<data>\r\n", repeated, ending with size 0.
+static byte[] DecodeAwsChunked(byte[] body)
+{
+    using var data = new MemoryStream();
+    var pos = 0;
+    while (pos < body.Length)
+    {
+        var lineEnd = Array.IndexOf(body, (byte)'\n', pos);
+        var header = Encoding.ASCII.GetString(body, pos, lineEnd - pos).TrimEnd('\r');
+        var size = Convert.ToInt32(header.Split(';')[0], 16);
+        if (size == 0)
+        {
+            break;
+        }
+        data.Write(body, lineEnd + 1, size);
+        pos = lineEnd + 1 + size + 2;
+    }
+    return data.ToArray();
+}
+
+#endregion
+
 #region Test endpoints (called by tests only, never by the program)
+
+// The reports received: bucket/key and size of each.
+app.MapGet("/test/reports", () =>
+{
+    lock (state)
+    {
+        return Ok(new JsonArray(state.Reports.Select(r => (JsonNode)new JsonObject { ["key"] = r.Key, ["size"] = r.Value.Length }).ToArray()));
+    }
+});
 
 app.MapGet("/test/events", (HttpRequest req) =>
 {
@@ -506,6 +561,7 @@ class ServerState
     public readonly Dictionary<string, User> Users = new();
     public readonly Dictionary<string, uint> Teams = new();
     public readonly List<JsonObject> Events = new();
+    public readonly Dictionary<string, byte[]> Reports = new();
     public uint NextUserId = 1;
     public int ProxyChallenges;
 }

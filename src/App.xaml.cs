@@ -5,6 +5,7 @@ using Brirelor.CallSummary;
 using Brirelor.Common.Abstractions;
 using Brirelor.Core.Internals;
 using Brirelor.Models;
+using Brirelor.Models.Update;
 using Brirelor.Services;
 using Brirelor.UI;
 using Brirelor.UI.ViewModels;
@@ -30,6 +31,8 @@ namespace Brirelor.App
         private IOnboardingInfoManager _onboardingInfoManager;
         private INotificationsManager _notificationsManager;
         private IWebViewEnvironment _webViewEnvironment;
+        private IUpdateManager _updateManager;
+        private PreferencesViewModel _preferencesViewModel;
         private StreamProcessor _streamProcessor;
         private CallSessionsWatcher _callSessionsWatcher;
         private bool _relaunch;
@@ -81,11 +84,19 @@ namespace Brirelor.App
             // Starts the batch sending of the cached analytics events (needs the database and the
             // account manager).
             ServiceContainer.Instance.Resolve<IBrirelorAnalytics>();
+            // Update checks: each profile fetch gives the update settings and starts a check, whose
+            // answer the handlers take.
+            _updateManager = ServiceContainer.Instance.Resolve<IUpdateManager>();
+            _updateManager.AttachHandlers();
             JoinProxyCredentialsPrompt();
             ReceiveLinks();
             ReceiveTestNCRequests();
             StartAudioDevices();
             StartStreamAndCalls();
+            // Preferences follows the notification families, the devices and the settings from now
+            // on, whether or not its window is open (needs the device lists attached).
+            _preferencesViewModel = PreferencesViewModel.Instance;
+            _preferencesViewModel.AttachHandlers();
 
             // Before the account requests below, so that the window sees their first state.
             MainWindow = new MainWindow();
@@ -162,12 +173,19 @@ namespace Brirelor.App
             {
                 LoadUserSpecificSettings();
             }
+            // Signed out by the program (the server refused the session): the user is told, and
+            // may sign in again from there.
+            if (e.State == AccountManagerState.LoggedOut && e.Reason == StateChangeReason.LoggedOutAuto)
+            {
+                Dispatcher.InvokeAsync(() => new LoggedOutNotificationWindow().Show());
+            }
         }
 
         private void AccountManager_UserProfileInfoChanged(object sender, UserProfileInfo profile)
         {
             _headsetListManager.RefreshAdminLists(profile?.settings?.nc_out?.headset_vc?.team_devices?.last_updated);
             _headsetListManager.RefreshSystemLists();
+            _updateManager.OnUserProfileUpdateSettingsChanged(profile?.settings?.update);
         }
 
         private static void LoadUserSpecificSettings()
@@ -188,6 +206,8 @@ namespace Brirelor.App
             _onboardingInfoManager?.DeAttachHandlers();
             _notificationsManager?.DetachHandlers();
             _webViewEnvironment?.ShutDown();
+            _updateManager?.DetachHandlers();
+            _preferencesViewModel?.DeAttachHandlers();
             // The events cached so far are sent once more; disposing the container then stops the
             // analytics manager before it closes the database.
             if (ServiceContainer.Instance.IsRegistered<IBrirelorAnalytics>())

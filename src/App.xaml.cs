@@ -143,6 +143,7 @@ namespace Brirelor.App
         private void StartAudioDevices()
         {
             var deviceProfiles = ServiceContainer.Instance.Resolve<IDeviceProfileCollection>();
+            var deviceCollectionCache = ServiceContainer.Instance.Resolve<IDeviceCollectionCache>();
             // The device lists follow the controllers from their first working device on.
             MicrophoneDevicesViewModel.Instance.AttachHandlers();
             SpeakerDevicesViewModel.Instance.AttachHandlers();
@@ -151,6 +152,7 @@ namespace Brirelor.App
                 var controller = (BrirelorController)DataModelFactory.BrirelorController(kind);
                 controller.Start(Dispatcher);
                 deviceProfiles.RegisterDeviceCollection(controller.AllDevices);
+                deviceCollectionCache.Init(kind, controller.AllDevices);
                 _controllers.Add(controller);
             }
         }

@@ -1,11 +1,13 @@
 namespace Brirelor.Models
 {
     /// <summary>
-    /// Which menu actions a page shows. By default Preferences, SetupBrirelor, Quit and
+    /// Which menu actions a page shows. By default About, Preferences, SetupBrirelor, Quit and
     /// GetDebugLogs are shown; the other actions are hidden until a page turns them on.
     /// </summary>
     public class MenuItemsVisibility
     {
+        public bool About { get; set; } = true;
+
         public bool Preferences { get; set; } = true;
 
         public bool SetupBrirelor { get; set; } = true;

@@ -63,6 +63,8 @@ namespace Brirelor.Services
             // device lists. The controllers, one per kind, come from DataModelFactory.BrirelorController.
             container.Register<Core.Internals.IBrirelorFDevice, BrirelorFDevice>(Reuse.Singleton);
             container.Register<IDeviceProfileCollection, DeviceProfileCollection>(Reuse.Singleton);
+            // Device statistics reported at each microphone stream start (analytics).
+            container.Register<IDeviceCollectionCache, DeviceCollectionCache>(Reuse.Singleton);
 
             // Headset lists, notifications and onboarding content, kept from the back end.
             container.Register<IHeadsetListManager, HeadsetListManager>(Reuse.Singleton);

@@ -17,7 +17,7 @@ namespace Brirelor.UI.ViewModels
     /// update manager's disabling of the app and the "SelectPageViewModel" mediator message; all of
     /// them may come from other threads and are handled on the window's.
     /// </summary>
-    public class MainWindowViewModel : BindableBase
+    public class MainWindowViewModel : ViewModelBase
     {
         private readonly ILogger _logger = LogWrapper.GetLogger(nameof(MainWindowViewModel));
         private readonly IBrirelorDispatcher _dispatcher;
@@ -33,7 +33,6 @@ namespace Brirelor.UI.ViewModels
         private DisabledAppPageViewModel _disabledAppPageViewModel;
 
         private bool _appDisabled;
-        private Window _reportBugWindow;
         private RelayCommand _menuItemCommand;
 
         public MainWindowViewModel(IBrirelorDispatcher dispatcher)
@@ -44,7 +43,6 @@ namespace Brirelor.UI.ViewModels
             PostSignInPageViewModel = new PostSignInPageViewModel();
             PostSignInPageViewModel.AttachHandlers();
 
-            Mediator.Instance.Register(this);
             _accountManager.StateChanged += AccountManager_StateChanged;
             _updateManager.ForceDisableApp += UpdateManager_ForceDisableApp;
 
@@ -181,18 +179,17 @@ namespace Brirelor.UI.ViewModels
                 case Constants.PREFERENCES:
                     DataModelFactory.MessageHub.Send(new OpenPreferencesRequestedMessage());
                     break;
+                case Constants.ABOUT:
+                    AboutCommand.Execute(null);
+                    break;
+                case Constants.SETUP_BRIRELOR:
+                    HowItWorksCommand.Execute(null);
+                    break;
+                case Constants.CONTACT_SUPPORT:
+                    ChatWithUsCommand.Execute(null);
+                    break;
                 case Constants.REPORT_PROBLEM:
-                    // One report window at a time: a second click brings it to the front.
-                    if (_reportBugWindow == null)
-                    {
-                        _reportBugWindow = new ReportBugWindow();
-                        _reportBugWindow.Closed += (s, e) => _reportBugWindow = null;
-                        _reportBugWindow.Show();
-                    }
-                    else
-                    {
-                        _reportBugWindow.BringWindowToTop();
-                    }
+                    ReportBugCommand.Execute(null);
                     break;
                 case Constants.CHECK_FOR_UPDATE:
                     _updateManager.ShowCheckForUpdateWindow();
@@ -208,7 +205,7 @@ namespace Brirelor.UI.ViewModels
                     }
                     break;
                 case Constants.QUIT:
-                    Application.Current.Shutdown();
+                    QuitCommand.Execute(null);
                     break;
             }
         }));

@@ -1,3 +1,4 @@
+using Brirelor.App;
 using Brirelor.BackEnd;
 using Brirelor.Models;
 using Brirelor.Models.Update;
@@ -26,6 +27,12 @@ namespace Brirelor.UI.ViewModels
         /// The plan panel: enabled while the profile's plan carries unlimited mode props.
         /// </summary>
         public UnlimitedModeViewModel UnlimitedModeViewModel { get; }
+
+        /// <summary>
+        /// The diagnose recording control, only when the program was started in a diagnose mode.
+        /// </summary>
+        public DiagnoseControlViewModel DiagnoseControlViewModel { get; } =
+            BrirelorApp.DiagnoseMode == DiagnoseMode.None ? null : new DiagnoseControlViewModel();
 
         /// <summary>
         /// The update notice binds to the update manager's result.

@@ -19,9 +19,6 @@ namespace MVVMFoundation
 
         /// <summary>The message name.</summary>
         public string Message { get; }
-
-        /// <summary>The type of the parameter the message carries; the method's parameter type when not set.</summary>
-        public Type ParameterType { get; set; }
     }
 
     /// <summary>Delivers messages to registered colleagues, held weakly so registration keeps none of them alive.</summary>
@@ -50,8 +47,8 @@ namespace MVVMFoundation
                 foreach (MediatorMessageSinkAttribute attribute in method.GetCustomAttributes<MediatorMessageSinkAttribute>())
                 {
                     ParameterInfo[] parameters = method.GetParameters();
-                    if (parameters.Length != 1 || (attribute.ParameterType != null && !parameters[0].ParameterType.IsAssignableFrom(attribute.ParameterType)))
-                        throw new InvalidOperationException($"{type}.{method.Name}: a message sink takes one parameter of the message's parameter type.");
+                    if (parameters.Length != 1)
+                        throw new InvalidOperationException($"{type}.{method.Name}: a message sink takes one parameter.");
                     lock (_sync)
                     {
                         if (!_sinks.TryGetValue(attribute.Message, out List<Sink> sinks))

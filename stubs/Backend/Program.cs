@@ -207,7 +207,7 @@ app.MapPost("/api/v1/installations", async (HttpRequest req) =>
     {
         return Fail(400, "bad_request", "Body must be a JSON object with link_scheme, the program's link scheme.");
     }
-    var inst = new Installation { Id = NewId(16), Secret = NewId(32), LinkScheme = scheme, Info = body, CreatedUtc = DateTime.UtcNow };
+    var inst = new Installation { Id = NewId(16), Secret = NewId(32), LinkScheme = scheme };
     lock (state)
     {
         state.Installations[inst.Id] = inst;
@@ -532,8 +532,6 @@ class Installation
     public string Id;
     public string Secret;
     public string LinkScheme;
-    public JsonNode Info;
-    public DateTime CreatedUtc;
 }
 
 class Session

@@ -15,9 +15,5 @@ namespace Brirelor.Analytics
         /// Sends the cached events now; returns the result of the send.
         /// </summary>
         bool SubmitCachedEvents(bool force);
-
-        void Pause();
-
-        void Resume();
     }
 }

@@ -77,8 +77,6 @@ namespace Brirelor.Tests
 
         public void Enque<TMessage>(TMessage message, string messageKey = null) where TMessage : class => Send(message, messageKey);
         public bool IsRegistered<TMessage>(object recipient, string messageKey = null) where TMessage : class => false;
-        public void EnqueLambda(Action action) => action();
-        public void RunLambda(Action action) => action();
         public void Dispose() { }
     }
 }

@@ -25,9 +25,5 @@ namespace Brirelor.Common.Abstractions
         void UnRegister<TMessage>(object recipient, string messageKey = null) where TMessage : class;
 
         void UnRegisterAll(object recipient);
-
-        void EnqueLambda(Action action);
-
-        void RunLambda(Action action);
     }
 }

@@ -252,8 +252,6 @@ namespace Brirelor.Tests.Analytics
             public void Enque<TMessage>(TMessage message, string messageKey = null) where TMessage : class => Send(message, messageKey);
             public bool IsRegistered<TMessage>(object recipient, string messageKey = null) where TMessage : class => false;
             public void UnRegisterAll(object recipient) { }
-            public void EnqueLambda(Action action) => action();
-            public void RunLambda(Action action) => action();
             public void Dispose() { }
         }
     }

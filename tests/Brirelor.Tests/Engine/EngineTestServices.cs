@@ -48,8 +48,6 @@ namespace Brirelor.Tests.Engine
             return true;
         }
         public bool SubmitCachedEvents(bool force) => true;
-        public void Pause() { }
-        public void Resume() { }
         public void Dispose() { }
     }
 

@@ -1,7 +1,6 @@
 using Brirelor.AppHelper;
 using Brirelor.Models;
 using Brirelor.Properties;
-using Brirelor.Services;
 using Brirelor.Tests.BackEnd;
 using Brirelor.Tests.Storage;
 using DryIoc;
@@ -39,13 +38,7 @@ namespace Brirelor.Tests.AppHelper
             Directory.Delete(_folder, true);
         }
 
-        private IContainer Open()
-        {
-            var container = ServiceContainer.CreateContainer();
-            string path = Path.Combine(_folder, "Brirelor.db");
-            container.RegisterDelegate<IKLiteDB>(r => new LiteDBWrapper(path), Reuse.Singleton);
-            return container;
-        }
+        private IContainer Open() => ProgramContainer.Open(_folder);
 
         /// <summary>
         /// Refreshes the system lists and waits until the refresh has ended.

@@ -2,7 +2,6 @@ using Brirelor.AppHelper;
 using Brirelor.Models;
 using Brirelor.Models.Notification;
 using Brirelor.Properties;
-using Brirelor.Services;
 using Brirelor.Tests.BackEnd;
 using DryIoc;
 using System;
@@ -37,13 +36,7 @@ namespace Brirelor.Tests.AppHelper
             Directory.Delete(_folder, true);
         }
 
-        private IContainer Open()
-        {
-            var container = ServiceContainer.CreateContainer();
-            string path = Path.Combine(_folder, "Brirelor.db");
-            container.RegisterDelegate<IKLiteDB>(r => new LiteDBWrapper(path), Reuse.Singleton);
-            return container;
-        }
+        private IContainer Open() => ProgramContainer.Open(_folder);
 
         /// <summary>
         /// The state of the family in the latest families message sent after the first sentBefore.

@@ -2,7 +2,6 @@ using Brirelor.AppHelper;
 using Brirelor.BackEnd;
 using Brirelor.Common;
 using Brirelor.Models;
-using Brirelor.Services;
 using DryIoc;
 using System;
 using System.IO;
@@ -34,9 +33,7 @@ namespace Brirelor.Tests.Storage
 
         private IContainer Open(IAccountManager account)
         {
-            var container = ServiceContainer.CreateContainer();
-            string path = Path.Combine(_folder, "Brirelor.db");
-            container.RegisterDelegate<IKLiteDB>(r => new LiteDBWrapper(path), Reuse.Singleton);
+            var container = ProgramContainer.Open(_folder);
             container.RegisterInstance(account);
             return container;
         }

@@ -3,7 +3,6 @@ using Brirelor.BackEnd;
 using Brirelor.Common;
 using Brirelor.Models;
 using Brirelor.Models.Update;
-using Brirelor.Services;
 using DryIoc;
 using LiteDB;
 using Shared.Analytics.Models;
@@ -44,9 +43,7 @@ namespace Brirelor.Tests.Storage
         /// </summary>
         private IContainer Open(IAccountManager account)
         {
-            var container = ServiceContainer.CreateContainer();
-            string path = DBPath;
-            container.RegisterDelegate<IKLiteDB>(r => new LiteDBWrapper(path), Reuse.Singleton);
+            var container = ProgramContainer.Open(_folder);
             container.RegisterInstance(account);
             return container;
         }

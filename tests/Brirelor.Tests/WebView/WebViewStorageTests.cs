@@ -1,6 +1,4 @@
-using Brirelor.AppHelper;
 using Brirelor.Models;
-using Brirelor.Services;
 using DryIoc;
 using System;
 using System.IO;
@@ -27,13 +25,7 @@ namespace Brirelor.Tests.WebView
             Directory.Delete(_folder, true);
         }
 
-        private IContainer Open()
-        {
-            var container = ServiceContainer.CreateContainer();
-            string path = Path.Combine(_folder, "Brirelor.db");
-            container.RegisterDelegate<IKLiteDB>(r => new LiteDBWrapper(path), Reuse.Singleton);
-            return container;
-        }
+        private IContainer Open() => ProgramContainer.Open(_folder);
 
         [Fact]
         public void ValuesThePageSets_AreReadInTheNextRun_TheLatestOnly()

@@ -5,6 +5,7 @@ using DryIoc;
 using System;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
+using System.Threading;
 using System.Windows.Interop;
 
 using static Shared.Interops.SafeNativeMethods.User32;
@@ -18,6 +19,7 @@ namespace Brirelor.App
     public partial class BrirelorApp
     {
         private HwndSource _linkReceiver;
+        private Mutex _instanceMutex;
 
         /// <summary>
         /// True when the link went to a running instance.
@@ -31,6 +33,22 @@ namespace Brirelor.App
             }
 
             BrirelorInterProcessMessaging.SendUriMessage(link);
+            return true;
+        }
+
+        /// <summary>
+        /// True when no other instance runs: this one then holds the instance mutex until OnExit.
+        /// </summary>
+        private bool TakeInstance()
+        {
+            var instance = new Mutex(false, @"Local\Brirelor.Instance");
+            if (!instance.WaitOne(0))
+            {
+                instance.Dispose();
+                return false;
+            }
+
+            _instanceMutex = instance;
             return true;
         }
 

@@ -53,6 +53,13 @@ namespace Brirelor.App
                 Shutdown();
                 return;
             }
+            // A second start without a link ends; the running instance keeps going.
+            if (!TakeInstance())
+            {
+                _logger.LogInfo("Brirelor is running already");
+                Shutdown();
+                return;
+            }
 
             DiagnoseMode = ReadDiagnoseMode(e.Args);
             _logger.LogInfo($"Brirelor started (diagnose mode: {DiagnoseMode})");
@@ -201,9 +208,13 @@ namespace Brirelor.App
         {
             _logger.LogInfo("Brirelor exits");
             _appSignalMonitor?.Dispose();
+            _linkReceiver?.Dispose();
             // The calls end (their summaries are stored) before the streams and the devices.
             _callSessionsWatcher?.Dispose();
             _streamProcessor?.Dispose();
+            // The device lists leave the controllers before these end.
+            MicrophoneDevicesViewModel.Instance.DeAttachHandlers();
+            SpeakerDevicesViewModel.Instance.DeAttachHandlers();
             _controllers.ForEach(controller => controller.Dispose());
             _onboardingInfoManager?.DeAttachHandlers();
             _notificationsManager?.DetachHandlers();
@@ -218,6 +229,9 @@ namespace Brirelor.App
             }
             ServiceContainer.Instance.Dispose();
             DataModelFactory.MessageHub.Dispose();
+            // Let go before a relaunch starts the new instance.
+            _instanceMutex?.ReleaseMutex();
+            _instanceMutex?.Dispose();
             if (_relaunch)
             {
                 Process.Start(Environment.ProcessPath);

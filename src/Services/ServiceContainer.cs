@@ -102,7 +102,8 @@ namespace Brirelor.Services
                 r.Resolve<ISettingsStorage>(),
                 r.Resolve<IAppUpdater>()), Reuse.Singleton);
 
-            // Tray icon promotion (HKCU\Control Panel\NotifyIconSettings); nothing calls it yet.
+            // Tray icon promotion (HKCU\Control Panel\NotifyIconSettings): the main window calls it once
+            // its tray icon is added.
             container.Register<IRegistryEditor, RegistryEditor>(Reuse.Singleton);
             container.Register<IRegistryEditorFacade, RegistryEditorFacade>(Reuse.Singleton);
 

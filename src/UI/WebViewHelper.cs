@@ -67,6 +67,11 @@ namespace Brirelor.UI
         {
             CoreWebView2Environment environment = null;
             string webview2Folder = AppDomain.CurrentDomain.BaseDirectory + "WebView2\\";
+            // Without the fixed runtime beside the app, the runtime installed on the machine is used.
+            if (!Directory.Exists(webview2Folder))
+            {
+                webview2Folder = null;
+            }
             
             System.Diagnostics.Stopwatch sp = new System.Diagnostics.Stopwatch();
             sp.Start();

@@ -13,5 +13,11 @@ namespace Brirelor.UI.Views.Windows
             // All content comes from bindings to the given view model.
             DataContext = _viewModel = assertViewModel;
         }
+
+        // Shown with Show(), where IsCancel closes nothing.
+        private void CloseButton_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
     }
 }

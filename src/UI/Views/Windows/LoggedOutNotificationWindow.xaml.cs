@@ -15,6 +15,8 @@ namespace Brirelor.UI.Views.Windows
         {
             InitializeComponent();
 
+            // Shown with Show(), where IsCancel closes nothing.
+            CloseButton.Click += (sender, e) => Close();
             SignInButton.Click += (sender, e) =>
             {
                 // Reported first, so the sign-in attempt is logged even if RequestLogin throws and

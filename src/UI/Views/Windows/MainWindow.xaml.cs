@@ -232,6 +232,12 @@ namespace Brirelor.UI.Views.Windows
             {
                 _logger.LogWarning("The tray icon was not added.");
             }
+            else
+            {
+                // Promotes the icon out of the tray overflow (HKCU\Control Panel\NotifyIconSettings).
+                var result = ServiceContainer.Instance.Resolve<IRegistryEditorFacade>().SetBrirelorIsPromotedValue(true);
+                _logger.LogInfo($"Tray icon promotion: {result}");
+            }
         }
 
         private Shell32.NOTIFYICONDATA TrayIconData(int flags)

@@ -255,9 +255,10 @@ namespace Brirelor.UI.Views.Windows
             // The progress bar stays visible until WebViewSucceeded collapses it.
             ProgressBarBorder.Visibility = Visibility.Visible;
 
-            // Content may already have arrived before the window rendered; otherwise loading
-            // starts later from HandleOnboardingInfoReceived.
-            if (_viewModel.OnboardingInfoManager.IsInfoReceived)
+            // Content may already have arrived before the window rendered; signed out, offline or
+            // on the error page none comes, and Content is the built-in no-internet page. Otherwise
+            // loading starts later from HandleOnboardingInfoReceived.
+            if (_viewModel.OnboardingInfoManager.IsInfoReceived || _accountManager.State != AccountManagerState.LoggedIn)
             {
                 WebViewControl.HtmlContent = _viewModel.OnboardingInfoManager.Content;
                 WebViewControl.StartProcessing();

@@ -26,5 +26,11 @@ namespace Brirelor.UI.Views.Windows
         {
             new ReportBugWindow(viewModel).Show();
         }
+
+        // Shown with Show(), where IsCancel closes nothing.
+        private void CloseButton_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
     }
 }

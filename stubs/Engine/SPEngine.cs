@@ -92,6 +92,17 @@ namespace Brirelor.Core.Internals
             }
         }
 
+        /// <summary>
+        /// The features the session was last told (none for an unknown session).
+        /// </summary>
+        public SPFeature GetFeatures(uint sesId)
+        {
+            lock (_sync)
+            {
+                return _sessions.TryGetValue(sesId, out var session) ? session.Features : SPFeature.SP_FEATURE_NONE;
+            }
+        }
+
         public string GetSessionStats(uint sesId) => string.Empty;
 
         public HRESULT StartRecording(EnStreamDirection dir, string source, string beforeNc, string afterNc, string sink) => HRESULT.S_FALSE;

@@ -52,11 +52,13 @@ namespace Brirelor.UI.ViewModels
         /// dispatcher work queued with its token.
         /// </summary>
         private CancellationTokenSource _cancelToDeAttachHandlers;
+        private bool _ncSwitch;
 
         protected abstract WeakReference<IBrirelorController> GetBrirelorController();
         protected abstract void AttachDeviceListeners(string id);
         protected abstract void DetachDeviceListeners(string id);
         protected abstract void SendSelectedDeviceChangedMessage();
+        protected abstract AudioDeviceKind Kind { get; }
 
         /// <summary>
         /// A null value or the current value changes nothing, unless the old selection has left
@@ -133,6 +135,25 @@ namespace Brirelor.UI.ViewModels
                 if (value != null && oldValue != value)
                 {
                     _brirelorController?.StoreSelectedDeviceID(SelectedDevice?.AudioDevice.Id);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The noise-cancellation switch of the kind (off at start), bound by the signed-in page and
+        /// the widget. Each change is sent on the hub (NCSwitchedMessage), which the stream
+        /// processor, the call watcher and the web pages follow.
+        /// </summary>
+        public bool NCSwitch
+        {
+            get { return _ncSwitch; }
+            set
+            {
+                if (_ncSwitch != value)
+                {
+                    _ncSwitch = value;
+                    RaisePropertyChanged();
+                    DataModelFactory.MessageHub.Send(new NCSwitchedMessage(Kind, value));
                 }
             }
         }

@@ -71,6 +71,8 @@ namespace Brirelor.UI.ViewModels
         protected override System.WeakReference<IBrirelorController> GetBrirelorController()
             => new System.WeakReference<IBrirelorController>(DataModelFactory.BrirelorController(AudioDeviceKind.Microphone));
 
+        protected override AudioDeviceKind Kind => AudioDeviceKind.Microphone;
+
         public override void AttachHandlers()
         {
             // The flag makes repeated calls harmless, so the base handlers and the message

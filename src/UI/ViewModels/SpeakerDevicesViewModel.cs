@@ -66,5 +66,7 @@ namespace Brirelor.UI.ViewModels
             // Held weakly, so this view model does not keep the speaker controller alive.
             return new WeakReference<IBrirelorController>(DataModelFactory.BrirelorController(AudioDeviceKind.Speaker));
         }
+
+        protected override AudioDeviceKind Kind => AudioDeviceKind.Speaker;
     }
 }

@@ -4,6 +4,7 @@ using Brirelor.Core.Internals;
 using Brirelor.Models;
 using Brirelor.Services;
 using Brirelor.Tests.Engine;
+using Brirelor.UI.ViewModels;
 using DryIoc;
 using Shared.Analytics.Models;
 using Shared.Interops;
@@ -11,6 +12,7 @@ using Shared.Interops.IMMDeviceAPI;
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using Xunit;
 
@@ -94,6 +96,43 @@ namespace Brirelor.Tests.CallSummary
             Assert.Equal(("meet.exe", 5, 3, 1, 2, false), (summary.AppName, summary.CallDuration, summary.TalkTimeDuration, summary.LowNoise, summary.HighNoise, summary.InitialNcState));
             Assert.True(_hub.Last<LatestCallSummaryDataReadyMessage>().Ready);
             Assert.Equal(new[] { "Meet" }, _hub.Sent<CallEndedMessage>().Select(m => m.DisplayName));
+            Assert.Empty(_asserts.Failed);
+        }
+
+        /// <summary>
+        /// The NC switch as the signed-in page and the widget flip it: through the microphone
+        /// devices view model (made without its constructor, which takes the UI thread's WPF
+        /// dispatcher; the switch uses none of it) to the engine session and the running call.
+        /// </summary>
+        [Fact]
+        public void NcSwitch_OfTheDevicesViewModel_TurnsTheEngineSessionsNcOn_AndTimesTheCallsNc()
+        {
+            var processor = _program.Resolve<StreamProcessor>();
+            var watcher = _program.Resolve<CallSessionsWatcher>();
+            var engine = (SPEngine)_program.Resolve<ISPEngine>();
+            processor.Start();
+            watcher.AttachHandlers();
+            var microphone = new TestMicrophone(48000);
+            processor.StreamStarted(AudioDeviceKind.Microphone, microphone);
+            var session = new Brirelor.Models.SessionStateChangedEventArgs { AppInfo = new TestApp(), SessionState = AudioSessionState.AudioSessionStateActive };
+            watcher.OnSessionStateChanged(AudioDeviceKind.Microphone, session, new TestDeviceModel(microphone));
+            var sessionId = processor.ModelSelector.OutboundSession.SessionId;
+            var call = _program.Resolve<MicCallMonior>().ActiveCalls.Single().Session;
+            Assert.Equal(SPFeature.SP_FEATURE_NONE, engine.GetFeatures(sessionId));
+
+            var devices = (MicrophoneDevicesViewModel)RuntimeHelpers.GetUninitializedObject(typeof(MicrophoneDevicesViewModel));
+            devices.NCSwitch = true;
+            devices.NCSwitch = true;
+            Assert.Equal(SPFeature.SP_FEATURE_NC, engine.GetFeatures(sessionId));
+            var sent = Assert.Single(_hub.Sent<NCSwitchedMessage>());
+            Assert.Equal((AudioDeviceKind.Microphone, true), (sent.Kind, sent.Value));
+            Thread.Sleep(300);
+            devices.NCSwitch = false;
+            var ncTime = call.NCDuration;
+            Thread.Sleep(200);
+            Assert.Equal(SPFeature.SP_FEATURE_NONE, engine.GetFeatures(sessionId));
+            Assert.True(ncTime >= TimeSpan.FromMilliseconds(250), ncTime.ToString());
+            Assert.Equal(ncTime, call.NCDuration);
             Assert.Empty(_asserts.Failed);
         }
 

@@ -5,8 +5,10 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using Brirelor.AppHelper;
 using Brirelor.Models;
+using Brirelor.Services;
 using static Shared.Interops.SafeNativeMethods;
 using Brirelor.UI.ViewModels;
+using DryIoc;
 using Sentry;
 
 namespace Brirelor.UI.Views.Windows
@@ -52,6 +54,7 @@ namespace Brirelor.UI.Views.Windows
         {
             InitializeComponent();
             new CloseOnLoginLogoutBehavior(this);
+            SpeakerSwitch.Visibility = ServiceContainer.Instance.Resolve<IWidgetInfo>().ShowSpeakerToggleAvailable ? Visibility.Visible : Visibility.Collapsed;
 
             Stats = new VisibilityStats(source);
 

@@ -58,6 +58,14 @@ namespace Brirelor.UI.Views.Windows
             DataModelFactory.MessageHub.Register<MainWindow, OpenPreferencesRequestedMessage>(this, (r, e) => r.Dispatcher.InvokeAsync(r.ShowPreferences));
             // A page (notification or onboarding) asks for the widget, not the header's button.
             DataModelFactory.MessageHub.Register<MainWindow, ShowWidgetRequestedMessage>(this, (r, e) => r.Dispatcher.InvokeAsync(() => r.ShowWidget(BrirelorWidget.OriginOfOpen.Auto)));
+            // A microphone call opens the widget while it is to open on each call (the call monitor's thread).
+            DataModelFactory.MessageHub.Register<MainWindow, CallStartedMessage>(this, (r, e) =>
+            {
+                if (e.Kind == AudioDeviceKind.Microphone && r._widgetInfo.ShowOnCallStart && r._widgetInfo.FeatureAvailable)
+                {
+                    r.Dispatcher.InvokeAsync(() => r.ShowWidget(BrirelorWidget.OriginOfOpen.Auto));
+                }
+            });
             ViewModel.PostSignInPageViewModel.HeaderViewModel.ShowHideWidgetRequested += HeaderViewModel_ShowHideWidgetRequested;
         }
 
@@ -289,6 +297,7 @@ namespace Brirelor.UI.Views.Windows
             DataModelFactory.MessageHub.UnRegister<OpenBrirelorAppRequestedMessage>(this);
             DataModelFactory.MessageHub.UnRegister<OpenPreferencesRequestedMessage>(this);
             DataModelFactory.MessageHub.UnRegister<ShowWidgetRequestedMessage>(this);
+            DataModelFactory.MessageHub.UnRegister<CallStartedMessage>(this);
             ViewModel.PostSignInPageViewModel.HeaderViewModel.ShowHideWidgetRequested -= HeaderViewModel_ShowHideWidgetRequested;
             ViewModel.PropertyChanged -= ViewModel_PropertyChanged;
             ViewModel.DeAttachHandlers();

@@ -52,6 +52,11 @@ namespace Brirelor.UI.Views.Windows
             // ViewModel events
             _viewModel.NotificationPresentationFinished += OnNotificationPresentationFinished;
             _viewModel.NotificationLoadingThresholdFinished += OnNotificationLoadingThresholdFinished;
+
+            // The page's live events, answered on the window's thread (the senders' threads vary).
+            DataModelFactory.MessageHub.Register<NotificationWindow, NCSwitchedMessage>(this, (w, e) => w.Dispatcher.InvokeAsync(() => w.OnNCSwitched(e)));
+            DataModelFactory.MessageHub.Register<NotificationWindow, CallStartedMessage>(this, (w, e) => w.Dispatcher.InvokeAsync(() => w.OnCallStarted(e)));
+            DataModelFactory.MessageHub.Register<NotificationWindow, CallEndedMessage>(this, (w, e) => w.Dispatcher.InvokeAsync(() => w.OnCallEnded(e)));
         }
 
         private void DeAttachHandlers()
@@ -71,6 +76,10 @@ namespace Brirelor.UI.Views.Windows
             // ViewModel events
             _viewModel.NotificationPresentationFinished -= OnNotificationPresentationFinished;
             _viewModel.NotificationLoadingThresholdFinished -= OnNotificationLoadingThresholdFinished;
+
+            DataModelFactory.MessageHub.UnRegister<NCSwitchedMessage>(this);
+            DataModelFactory.MessageHub.UnRegister<CallStartedMessage>(this);
+            DataModelFactory.MessageHub.UnRegister<CallEndedMessage>(this);
         }
 
         /// <summary>
@@ -149,6 +158,45 @@ namespace Brirelor.UI.Views.Windows
         private void OnActiveCallsInfoRequested(object sender, AudioDeviceKind audioDeviceKind)
         {
             _viewModel.RequestActiveCallsInfo(audioDeviceKind);
+        }
+
+        private void OnNCSwitched(NCSwitchedMessage e)
+        {
+            switch (e.Kind)
+            {
+                case AudioDeviceKind.Microphone:
+                    WebViewControl.WebViewMessageHandler.RespondToMicNCStateChangedEvent(e.Value);
+                    break;
+                case AudioDeviceKind.Speaker:
+                    WebViewControl.WebViewMessageHandler.RespondToSpeakerNCStateChangedEvent(e.Value);
+                    break;
+            }
+        }
+
+        private void OnCallStarted(CallStartedMessage e)
+        {
+            switch (e.Kind)
+            {
+                case AudioDeviceKind.Microphone:
+                    WebViewControl.WebViewMessageHandler.RespondToMicCallStartEvent(e.DisplayName, e.IsFirstCall);
+                    break;
+                case AudioDeviceKind.Speaker:
+                    WebViewControl.WebViewMessageHandler.RespondToSpeakerCallStartEvent(e.DisplayName, e.IsFirstCall);
+                    break;
+            }
+        }
+
+        private void OnCallEnded(CallEndedMessage e)
+        {
+            switch (e.Kind)
+            {
+                case AudioDeviceKind.Microphone:
+                    WebViewControl.WebViewMessageHandler.RespondToMicCallEndEvent(e.DisplayName);
+                    break;
+                case AudioDeviceKind.Speaker:
+                    WebViewControl.WebViewMessageHandler.RespondToSpeakerCallEndEvent(e.DisplayName);
+                    break;
+            }
         }
 
         /// <summary>

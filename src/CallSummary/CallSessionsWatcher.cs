@@ -3,12 +3,14 @@ using Brirelor.BackEnd;
 using Brirelor.Common.Abstractions;
 using Brirelor.Core.Internals;
 using Brirelor.Models;
+using Brirelor.Models.Notification;
 using Brirelor.UI.Models;
 using Brirelor.UI.ViewModels;
 using Shared.Interops.IMMDeviceAPI;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 
 namespace Brirelor.CallSummary
 {
@@ -19,7 +21,8 @@ namespace Brirelor.CallSummary
     /// AudioDeviceSession that is told the NC switch of its kind (NCSwitchedMessage) and, for the
     /// microphone, the mute state of the device pair (DevicePairMuteState). The summary of each
     /// ended microphone call is stored for the call's user and announced
-    /// (LatestCallSummaryDataReadyMessage).
+    /// (LatestCallSummaryDataReadyMessage), and triggers the update prompt and the call summary
+    /// notification, both cancelled when the next microphone call starts.
     /// </summary>
     public class CallSessionsWatcher : IDisposable
     {
@@ -37,6 +40,7 @@ namespace Brirelor.CallSummary
         };
         private bool _brirelorMuted;
         private bool _partyMuted;
+        private CancellationTokenSource _callEndCancellation;
         private DevicesViewModel _micDevices;
         private DevicesViewModel _speakerDevices;
         private bool _attached;
@@ -146,6 +150,7 @@ namespace Brirelor.CallSummary
             if (kind == AudioDeviceKind.Microphone)
             {
                 session.OnMuteStateChanged(_brirelorMuted || _partyMuted);
+                _callEndCancellation?.Cancel();
                 _micCallMonitor.CallStarted(session, ncState, selectedDevice);
             }
             else
@@ -193,6 +198,9 @@ namespace Brirelor.CallSummary
             if (stored)
             {
                 DataModelFactory.MessageHub.Send(new LatestCallSummaryDataReadyMessage(true));
+                _callEndCancellation = new CancellationTokenSource();
+                DataModelFactory.MessageHub.Send(new ShowUpdatePopupTriggerMessage(_callEndCancellation.Token));
+                DataModelFactory.MessageHub.Send(new NotificationTriggerMessage(NotificationType.CallSummary, cancellationToken: _callEndCancellation.Token));
             }
         }
 

@@ -43,7 +43,8 @@ namespace Brirelor.Core.Internals
     /// on a ladder from the model the strategy prefers down to every lighter one (lower
     /// performance). IncidentHard (the engine is overloaded) steps one model down and arms the
     /// recovery timer; at the bottom it raises Degrade instead. When the timer runs out,
-    /// RecoveryTimeout steps one model up, and the timer is armed again until the top is reached.
+    /// RecoveryTimeout steps one model up, and the timer is armed again until the top is reached;
+    /// a machine that starts below the top arms it at once.
     /// The NC, stream and soft-incident triggers keep the state.
     /// </summary>
     public class SDKStateMachine : IDisposable
@@ -119,6 +120,8 @@ namespace Brirelor.Core.Internals
             }
 
             Machine.OnTransitioned(OnTransitioned);
+            if (startIndex > 0)
+                ArmRecovery();
         }
 
         /// <summary>

@@ -7,6 +7,7 @@ using DryIoc;
 using Shared.Interops;
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 
 namespace Brirelor.Core.Internals
 {
@@ -128,8 +129,9 @@ namespace Brirelor.Core.Internals
 
         /// <summary>
         /// Opens an engine session on the device (the stream of the kind on another device is
-        /// stopped first): the selector chooses its model, the engine runs it with the kind's NC
-        /// state, and the stream is announced and its statistics begun.
+        /// stopped first; the "Default" entry's session is on the endpoint it refers to, and moves
+        /// with it): the selector chooses its model, the engine runs it with the kind's NC state,
+        /// and the stream is announced and its statistics begun.
         /// </summary>
         internal void StreamStarted(AudioDeviceKind kind, IAudioDevice device)
         {
@@ -140,13 +142,17 @@ namespace Brirelor.Core.Internals
                 var dir = Direction(kind);
                 var ncState = _ncState[kind];
                 var samplesPerSec = device.DefaultWaveFormat.nSamplesPerSec;
-                var session = new KAudioSession(_engine.OpenSession(dir, device.Id, samplesPerSec), device, ncState);
+                var session = new KAudioSession(_engine.OpenSession(dir, (device as IAudioDefaultDevice)?.ReferencedDeviceId ?? device.Id, samplesPerSec), device, ncState);
                 ModelSelector.SessionSetDevice(dir, session);
                 ApplyModel(session, session.SDKModelName);
                 ApplyFeatures(session);
                 Accumulator(dir).Reset();
                 session.KState = KStreamSessionState.KSessionStarted;
                 ModelSelector.SetActivityState(dir, true);
+                if (device is IAudioDefaultDevice defaultDevice)
+                {
+                    defaultDevice.PropertyChanged += DefaultDevice_PropertyChanged;
+                }
 
                 var stream = new Stream { Id = Guid.NewGuid().ToString(), Session = session };
                 stream.Stats = AnalyticsFactory.TrafficEventsManager?.NewStreamStats(stream.Id, kind);
@@ -184,6 +190,10 @@ namespace Brirelor.Core.Internals
                 session.KState = KStreamSessionState.KSessionStopped;
                 ModelSelector.SetActivityState(dir, false);
                 ModelSelector.SessionRelease(dir, session.SessionId);
+                if (session.UsedDevice is IAudioDefaultDevice defaultDevice)
+                {
+                    defaultDevice.PropertyChanged -= DefaultDevice_PropertyChanged;
+                }
                 var lastStats = _engine.GetSessionStats(session.SessionId);
                 _engine.CloseSession(session.SessionId);
 
@@ -226,6 +236,21 @@ namespace Brirelor.Core.Internals
                 if (activeDevice != null && _streams.TryGetValue(kind, out var stream) && stream.Session.UsedDevice != activeDevice)
                 {
                     StreamStarted(kind, activeDevice);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The "Default" entry of a running stream refers to a new endpoint: the stream moves to it.
+        /// </summary>
+        private void DefaultDevice_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            var device = (IAudioDevice)sender;
+            lock (_sync)
+            {
+                if (e.PropertyName == nameof(IAudioDefaultDevice.ReferencedDeviceId) && _streams.TryGetValue(device.Kind, out var stream) && stream.Session.UsedDevice == device)
+                {
+                    StreamStarted(device.Kind, device);
                 }
             }
         }

@@ -417,10 +417,9 @@ namespace Brirelor.UI.ViewModels
                 _logger.LogWarning("Working device inconsistency! audioDevice.Id: " + audioDevice.Id + ", _brirelorController.WorkingDevice.Id: " + _brirelorController?.WorkingDevice?.Id);
             }
 
-            if (!audioDevice.TreatAsSystemDefault)
-            {
-                AttachDeviceListeners(audioDevice.Id);
-            }
+            // The "Default" entry passes on the sessions of the endpoint it refers to, and follows
+            // a new reference.
+            AttachDeviceListeners(audioDevice.Id);
 
             // Queued without the detach token, so it still runs after DeAttachHandlers.
             _dispatcher.InvokeAsync(() =>

@@ -46,10 +46,24 @@ namespace Brirelor.UI.ViewModels
 
         protected override void AttachDeviceListeners(string id)
         {
+            var device = FindDeviceModelById(id);
+            if (device == null)
+                return;
+
+            // The subscription is paired with RegisterSessionStateChanged and undone in reverse
+            // order in DetachDeviceListeners.
+            device.SessionStateChanged += Device_SessionStateChanged;
+            device.RegisterSessionStateChanged();
         }
 
         protected override void DetachDeviceListeners(string id)
         {
+            var device = FindDeviceModelById(id);
+            if (device == null)
+                return;
+
+            device.SessionStateChanged -= Device_SessionStateChanged;
+            device.UnregisterSessionStateChanged();
         }
 
         protected override void SendSelectedDeviceChangedMessage()

@@ -2,6 +2,7 @@ using Brirelor.AppHelper;
 using Brirelor.CallSummary;
 using Brirelor.Core.Internals;
 using Brirelor.Models;
+using Brirelor.Models.Notification;
 using Brirelor.Services;
 using Brirelor.Tests.Engine;
 using DryIoc;
@@ -60,7 +61,7 @@ namespace Brirelor.Tests.CallSummary
         }
 
         [Fact]
-        public void MicrophoneCall_FromSessionStartToEnd_IsSummarisedStoredAndReported()
+        public void MicrophoneAndSpeakerCalls_FromSessionStartToEnd_AreSummarisedStoredAndReported()
         {
             var processor = _program.Resolve<StreamProcessor>();
             var watcher = _program.Resolve<CallSessionsWatcher>();
@@ -69,9 +70,12 @@ namespace Brirelor.Tests.CallSummary
             processor.StreamStarted(AudioDeviceKind.Microphone, microphone);
             var session = new Brirelor.Models.SessionStateChangedEventArgs { AppInfo = new TestApp(), SessionState = AudioSessionState.AudioSessionStateActive };
 
+            var speaker = new TestDeviceModel(new Brirelor.Tests.Devices.TestDevice("{0.0.0.00000000}.spk", "Speakers", "HDAUDIO"));
+
             // 5.5 s: NC off for 1.5 s (1 s of low noise), NC on for the rest (2 s of high noise),
-            // muted for 1.5 s of it.
+            // muted for 1.5 s of it. The app plays on the speaker as long (speaker NC off).
             watcher.OnSessionStateChanged(AudioDeviceKind.Microphone, session, new TestDeviceModel(microphone));
+            watcher.OnSessionStateChanged(AudioDeviceKind.Speaker, session, speaker);
             Frames(processor, 1, 500);
             Thread.Sleep(1500);
             _hub.Send(new NCSwitchedMessage(AudioDeviceKind.Microphone, true));
@@ -83,8 +87,11 @@ namespace Brirelor.Tests.CallSummary
             Thread.Sleep(1000);
             session.SessionState = AudioSessionState.AudioSessionStateInactive;
             watcher.OnSessionStateChanged(AudioDeviceKind.Microphone, session, new TestDeviceModel(microphone));
+            watcher.OnSessionStateChanged(AudioDeviceKind.Speaker, session, speaker);
 
-            var stats = Assert.IsType<AnalyticEventLarge>(Assert.Single(_analytics.Reported));
+            Assert.Equal(new[] { "mic_call_stats", "speaker_call_stats" }, _analytics.Reported.Select(e => e.name));
+            Assert.Equal(("meet.exe", 5, 0), (_analytics.Reported[1].label1, _analytics.Reported[1].value1, _analytics.Reported[1].value2));
+            var stats = Assert.IsType<AnalyticEventLarge>(_analytics.Reported[0]);
             Assert.Equal(("mic_call_stats", "meet.exe", 7u), (stats.name, stats.label1, stats.user_id));
             Assert.Equal((5, 4, 1), (stats.value1, stats.value2, stats.value3));
             Assert.Equal((1, 2, 2), (stats.value8, stats.value10, stats.value14));
@@ -93,7 +100,16 @@ namespace Brirelor.Tests.CallSummary
             var summary = _program.Resolve<ICallSummaryDataStorage>().GetCallSummaryDataById(7);
             Assert.Equal(("meet.exe", 5, 3, 1, 2, false), (summary.AppName, summary.CallDuration, summary.TalkTimeDuration, summary.LowNoise, summary.HighNoise, summary.InitialNcState));
             Assert.True(_hub.Last<LatestCallSummaryDataReadyMessage>().Ready);
-            Assert.Equal(new[] { "Meet" }, _hub.Sent<CallEndedMessage>().Select(m => m.DisplayName));
+            Assert.Equal(new[] { AudioDeviceKind.Microphone, AudioDeviceKind.Speaker }, _hub.Sent<CallEndedMessage>().Select(m => m.Kind));
+
+            // The summary triggers the call summary notification and the update prompt, until the
+            // next call starts.
+            var trigger = _hub.Last<NotificationTriggerMessage>();
+            Assert.Equal(NotificationType.CallSummary, trigger.Type);
+            Assert.Equal(trigger.CancellationToken, _hub.Last<ShowUpdatePopupTriggerMessage>().CancellationToken);
+            session.SessionState = AudioSessionState.AudioSessionStateActive;
+            watcher.OnSessionStateChanged(AudioDeviceKind.Microphone, session, new TestDeviceModel(microphone));
+            Assert.True(trigger.CancellationToken.Value.IsCancellationRequested);
             Assert.Empty(_asserts.Failed);
         }
 

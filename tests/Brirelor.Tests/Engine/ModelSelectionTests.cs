@@ -82,6 +82,7 @@ namespace Brirelor.Tests.Engine
             Assert.Equal("nc_narrowband", Start(ModelSelStrategy.BestNC, 48000, 70));
 
             using var machine = SDKStateMachine.CreateSDKStateMachine(reader, new ModelSelectionConfig(1, 300, ModelSelStrategy.BestNC), 48000, true);
+            using var degradedStart = SDKStateMachine.CreateSDKStateMachine(reader, new ModelSelectionConfig(1, 300, ModelSelStrategy.BestNC) { LastPerformance = 80 }, 48000, true);
             var changes = new System.Collections.Generic.List<StateChangeEventArgs>();
             int degraded = 0;
             machine.StateChange += (s, e) => { lock (changes) changes.Add(e); };
@@ -97,6 +98,8 @@ namespace Brirelor.Tests.Engine
             // One second after the last incident the machine climbs back, a model each second.
             Assert.True(SpinWait.SpinUntil(() => machine.Machine.State.ToString() == "nc_narrowband", 3000));
             Assert.Equal(SDKModelTrigger.RecoveryTimeout, changes.Last().Event);
+            // A start below the top climbs back too.
+            Assert.True(SpinWait.SpinUntil(() => degradedStart.Machine.State.ToString() == "nc_fullband", 3000));
         }
 
         [Fact]

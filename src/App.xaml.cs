@@ -188,6 +188,8 @@ namespace Brirelor.App
             _headsetListManager.RefreshAdminLists(profile?.settings?.nc_out?.headset_vc?.team_devices?.last_updated);
             _headsetListManager.RefreshSystemLists();
             _updateManager.OnUserProfileUpdateSettingsChanged(profile?.settings?.update);
+            ServiceContainer.Instance.Resolve<IModelSelectionSettingsManager>().IsHeadsetVcDisabled = profile?.settings?.nc_out?.headset_vc?.available != true;
+            ServiceContainer.Instance.Resolve<IWidgetInfo>().FeatureAvailable = profile?.settings?.widget?.available == true;
         }
 
         private static void LoadUserSpecificSettings()

@@ -59,8 +59,9 @@ namespace Brirelor.AppHelper
         }
 
         /// <summary>
-        /// Logout empties admin and user lists in memory only; stored settings are untouched. Login
-        /// reloads only the user list, while admin lists arrive through AdminListsChanged.
+        /// Logout empties admin and user lists in memory only and forgets the admin lists' stamp, so
+        /// the next user's profile fetches them; stored settings are untouched. Login reloads only
+        /// the user list, while admin lists arrive through AdminListsChanged.
         /// </summary>
         private void HandleAccountManagerStateChanged(object sender, AccountManagerStateChangedEventArgs e)
         {
@@ -70,6 +71,7 @@ namespace Brirelor.AppHelper
                 _adminBlockedDeviceNames.Clear();
                 _adminManualDeviceNames.Clear();
                 _localAllowedDeviceNames.Clear();
+                _adminListsLastUpdated = null;
             }
             else if (e.State == AccountManagerState.LoggedIn)
             {

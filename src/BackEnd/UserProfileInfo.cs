@@ -35,6 +35,7 @@ namespace Brirelor.BackEnd
             public BaseProfileSetting send_system_user_data { get; set; }
             public UpdateSetting update { get; set; }
             public TalkTimeSettings talk_time { get; set; }
+            public BaseProfileSetting widget { get; set; }
             public NcOutSettings nc_out { get; set; }
             public NcInSettings nc_in { get; set; }
         }
@@ -58,7 +59,7 @@ namespace Brirelor.BackEnd
             public double? balance { get; set; }
         }
 
-        public class HeadsetVcSettings
+        public class HeadsetVcSettings : BaseProfileSetting
         {
             public TeamDevices team_devices { get; set; }
         }

@@ -133,6 +133,9 @@ namespace Brirelor.TestBrirelor.ViewModels
             catch (Exception ex)
             {
                 StopRecording();
+                // No recording to play: the recorder may already have written the file's header.
+                File.Delete(_filePath);
+                _hasRecording = false;
                 ReportError(ex is MmException mm && mm.Result == MmResult.AlreadyAllocated ? TestNCErrorType.MicInUse
                     : ex is ArgumentException ? TestNCErrorType.Disconnected : TestNCErrorType.Unknown, ex.Message);
             }

@@ -103,7 +103,8 @@ namespace Brirelor.UI.ViewModels
         public void GenerateReportFile(string folderPath)
         {
             Directory.CreateDirectory(folderPath);
-            var path = Path.Combine(folderPath, $"Brirelor_Report_{DateTime.Now:yyyyMMdd_HHmmss_fff}.zip");
+            // A diagnose report ends in "Diagnose.zip": the diagnose recorder keeps the newest of those.
+            var path = Path.Combine(folderPath, $"Brirelor_Report_{DateTime.Now:yyyyMMdd_HHmmss_fff}{(_source == ReportSource.Diagnosis ? "_Diagnose" : "")}.zip");
             using (var zip = ZipFile.Open(path, ZipArchiveMode.Create))
             {
                 var entry = zip.CreateEntry("report.txt");

@@ -84,7 +84,7 @@ namespace Brirelor.Tests.AppHelper
         }
 
         [Fact]
-        public async Task AdminLists_FetchedForTheProfileStamp_MatchWhateverTheirCase()
+        public async Task AdminLists_FetchedForTheProfileStamp_MatchWhateverTheirCase_AndForTheNextUser()
         {
             using var run = Open();
             var account = run.Resolve<IAccountManager>();
@@ -99,6 +99,13 @@ namespace Brirelor.Tests.AppHelper
             Assert.Equal(new[] { "desk headset" }, run.Resolve<ISettingsStorage>().HeadsetVcAdminAllowedDevices);
             Assert.Equal(HeadsetVcDeviceType.AdminAllowed, manager.GetHeadsetVcDeviceType("Jabra DESK HEADSET Pro", 48000));
             Assert.Equal(HeadsetVcDeviceType.AdminBlocked, manager.GetHeadsetVcDeviceType("Room Microphone (USB Headset)", 48000));
+
+            // A sign-out empties the lists; the next user's profile, with the same stamp, fetches them.
+            await account.LogoutAsync();
+            await BackendFixture.SignInAsync(account, "eli@example.com");
+            manager.RefreshAdminLists(account.UserProfileInfo.settings.nc_out.headset_vc.team_devices.last_updated);
+
+            BackendFixture.WaitUntil(() => manager.GetHeadsetVcDeviceType("Room Microphone (USB Headset)", 48000) == HeadsetVcDeviceType.AdminBlocked);
         }
 
         [Fact]

@@ -190,8 +190,9 @@ namespace Brirelor.Analytics
         }
 
         /// <summary>
-        /// Fills in the version, and the user and team only when user_id is unset and the user is
-        /// logged in. The system username is added only when the profile setting allows it.
+        /// Fills in the version, the OS and the installation id, and the user and team only when
+        /// user_id is unset and the user is logged in. The system username is added only when the
+        /// profile setting allows it.
         /// </summary>
         private void Fill(AnalyticEvent2 aEvent)
         {
@@ -199,6 +200,8 @@ namespace Brirelor.Analytics
             {
                 aEvent.brirelor_version = BrirelorVersion.ToString();
             }
+            aEvent.os ??= SystemInfo.WinVersion;
+            aEvent.installID ??= InstallationID.ID;
             
             if (_accountManager.IsLoggedIn)
             {

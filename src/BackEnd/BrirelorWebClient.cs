@@ -20,13 +20,17 @@ namespace Brirelor.BackEnd
     /// (<see cref="Settings.InstallationId"/>, <see cref="Settings.InstallationSecret"/>,
     /// <see cref="Settings.SessionToken"/>). A reply with HTTP 407 asks
     /// <see cref="ProxyCredentialsPrompt"/> for the proxy credentials; on OK the request is sent once
-    /// more with them, and they are kept for the later requests.
+    /// more with them, and they are kept for the later requests. One request asks at a time; a request
+    /// refused before the answer that it waited for uses that answer.
     /// </summary>
     public class BrirelorWebClient : IBrirelorWebClient
     {
         private readonly ILogger _logger = LogWrapper.GetLogger(nameof(BrirelorWebClient));
 
         private NetworkCredential _proxyCredentials;
+        private readonly object _proxyPromptLock = new object();
+        private int _proxyAnswers;
+        private bool _proxyAnswerOK;
 
         /// <summary>
         /// Null leaves a 407 reply as the result.
@@ -53,8 +57,9 @@ namespace Brirelor.BackEnd
 
         private IRestResponse<BrirelorWebClientResponse<T>> Send<T>(RequestInfo requestInfo, CancellationToken cancellationToken)
         {
+            var answers = _proxyAnswers;
             var response = Execute<T>(requestInfo, cancellationToken);
-            if (response.StatusCode == HttpStatusCode.ProxyAuthenticationRequired && AskProxyCredentials())
+            if (response.StatusCode == HttpStatusCode.ProxyAuthenticationRequired && AskProxyCredentials(answers))
             {
                 response = Execute<T>(requestInfo, cancellationToken);
             }
@@ -97,6 +102,21 @@ namespace Brirelor.BackEnd
             }
 
             return client.ExecuteAsync<BrirelorWebClientResponse<T>>(request, cancellationToken).GetAwaiter().GetResult();
+        }
+
+        /// <param name="answers">The number of answers given when the request was sent: if another
+        /// answer was given since, that answer serves, else this request asks.</param>
+        private bool AskProxyCredentials(int answers)
+        {
+            lock (_proxyPromptLock)
+            {
+                if (answers == _proxyAnswers)
+                {
+                    _proxyAnswerOK = AskProxyCredentials();
+                    _proxyAnswers++;
+                }
+                return _proxyAnswerOK;
+            }
         }
 
         private bool AskProxyCredentials()

@@ -142,7 +142,8 @@ User GetOrCreateUser(string email)
     return user;
 }
 
-JsonObject BuildProfile(User user)
+// ref_string is the user's share link, a page of this server.
+JsonObject BuildProfile(User user, string baseUrl)
 {
     lock (state)
     {
@@ -159,7 +160,7 @@ JsonObject BuildProfile(User user)
         ncOut["headset_vc"]["team_devices"] = new JsonObject { ["last_updated"] = adminLists["last_updated"].DeepClone() };
         return new JsonObject
         {
-            ["id"] = user.Id, ["email"] = user.Email, ["ref_string"] = user.RefString,
+            ["id"] = user.Id, ["email"] = user.Email, ["ref_string"] = $"{baseUrl}/r/{user.RefString}",
             ["team"] = new JsonObject { ["id"] = user.TeamId, ["name"] = user.TeamName },
             ["mode"] = mode, ["settings"] = settings
         };
@@ -267,7 +268,18 @@ app.MapPost("/api/v1/signout", (HttpRequest req) => WithUser(req, (user, token) 
 
 #region Account data
 
-app.MapGet("/api/v1/profile", (HttpRequest req) => WithUser(req, (user, _) => Ok(BuildProfile(user))));
+app.MapGet("/api/v1/profile", (HttpRequest req) => WithUser(req, (user, _) => Ok(BuildProfile(user, BaseUrl(req)))));
+
+// The share link of a profile: the page it leads to.
+app.MapGet("/r/{refString}", (string refString) =>
+{
+    lock (state)
+    {
+        return state.Users.Values.Any(u => u.RefString == refString)
+            ? Html("<h1>Brirelor</h1><p>A colleague invites you to try Brirelor.</p>")
+            : Results.NotFound();
+    }
+});
 
 app.MapGet("/api/v1/admin-lists", (HttpRequest req) => WithUser(req, (user, _) => Ok(new JsonObject
 {
@@ -519,7 +531,7 @@ app.MapPost("/test/plan", async (HttpRequest req) =>
             return Fail(400, "bad_request", "Unknown plan.");
         }
         SetPlan(user, plan);
-        return Ok(BuildProfile(user));
+        return Ok(BuildProfile(user, BaseUrl(req)));
     }
 });
 

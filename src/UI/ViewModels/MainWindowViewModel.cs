@@ -1,3 +1,5 @@
+using System;
+using System.Diagnostics;
 using System.Windows;
 using System.Windows.Input;
 using Brirelor.App;
@@ -190,6 +192,19 @@ namespace Brirelor.UI.ViewModels
                     break;
                 case Constants.REPORT_PROBLEM:
                     ReportBugCommand.Execute(null);
+                    break;
+                case Constants.GET_DEBUG_LOGS:
+                    // The report's zip with no text (report.txt and the log files), written into the
+                    // reports folder, which then opens.
+                    try
+                    {
+                        new ReportViewModel(null).GenerateReportFile(ReportViewModel.ReportsFolder);
+                        Process.Start("explorer.exe", ReportViewModel.ReportsFolder);
+                    }
+                    catch (Exception e)
+                    {
+                        _logger.LogError(e, $"Debug logs ({GetDebugLogsSource.Menu}) could not be written.");
+                    }
                     break;
                 case Constants.CHECK_FOR_UPDATE:
                     _updateManager.ShowCheckForUpdateWindow();

@@ -93,6 +93,8 @@ namespace Brirelor.Tests.Analytics
             Assert.Equal("Download", (string)stored["event"]["label2"]);
             Assert.Equal(7u, (uint)stored["event"]["user_id"]);
             Assert.Equal(Shared.Helpers.EnvHelper.BrirelorVersion.ToString(), (string)stored["event"]["brirelor_version"]);
+            Assert.Equal(Shared.Helpers.SystemInfo.WinVersion, (string)stored["event"]["os"]);
+            Assert.Equal(Shared.Helpers.InstallationID.ID, (string)stored["event"]["installID"]);
             Assert.False(string.IsNullOrEmpty((string)stored["authorization"]));
             Assert.Equal(0, Cached);
         }

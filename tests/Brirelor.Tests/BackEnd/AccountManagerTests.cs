@@ -144,7 +144,7 @@ namespace Brirelor.Tests.BackEnd
         }
 
         [Fact]
-        public async Task ProxyAuthentication_AsksThePrompt_AndRetriesOnlyOnOK()
+        public async Task ProxyAuthentication_AsksThePromptOneAtATime_AndRetriesOnlyOnOK()
         {
             var container = NewProgram(_backend.Url);
             container.Resolve<IAccountManager>().CreateInstallation();
@@ -163,6 +163,13 @@ namespace Brirelor.Tests.BackEnd
             Assert.Null(retried.err);
             Assert.Equal(_backend.Url + "/files/headset_vc_lists.json", retried.response.data.url);
             Assert.Equal(2, prompt.Asked);
+
+            // Two requests refused at once: one prompt, whose answer serves both.
+            await _backend.PostAsync("/test/proxy-challenge");
+            await _backend.PostAsync("/test/proxy-challenge");
+            var both = await Task.WhenAll(RequestListInfo(webClient), RequestListInfo(webClient));
+            Assert.All(both, r => Assert.Null(r.err));
+            Assert.Equal(3, prompt.Asked);
         }
 
         private static string Scheme => BrirelorSchemeConstants.Scheme;
@@ -192,6 +199,8 @@ namespace Brirelor.Tests.BackEnd
             public PromptResult Prompt(CredentialPromptData data)
             {
                 Asked++;
+                // Answers late, as a user does, so that a request refused meanwhile waits.
+                System.Threading.Thread.Sleep(500);
                 Assert.False(string.IsNullOrEmpty(data.Title));
                 data.Credentials = new System.Net.NetworkCredential("proxy-user", "proxy-password");
                 return Result;

@@ -1,4 +1,3 @@
-using System;
 using System.Diagnostics;
 using System.Windows;
 using System.Windows.Input;
@@ -196,15 +195,8 @@ namespace Brirelor.UI.ViewModels
                 case Constants.GET_DEBUG_LOGS:
                     // The report's zip with no text (report.txt and the log files), written into the
                     // reports folder, which then opens.
-                    try
-                    {
-                        new ReportViewModel(null).GenerateReportFile(ReportViewModel.ReportsFolder);
-                        Process.Start("explorer.exe", ReportViewModel.ReportsFolder);
-                    }
-                    catch (Exception e)
-                    {
-                        _logger.LogError(e, $"Debug logs ({GetDebugLogsSource.Menu}) could not be written.");
-                    }
+                    new ReportViewModel(null).GenerateReportFile(ReportViewModel.ReportsFolder);
+                    Process.Start("explorer.exe", ReportViewModel.ReportsFolder);
                     break;
                 case Constants.CHECK_FOR_UPDATE:
                     _updateManager.ShowCheckForUpdateWindow();

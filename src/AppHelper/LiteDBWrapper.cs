@@ -156,7 +156,7 @@ namespace Brirelor.AppHelper
                 CheckReadonlyAttribute();
                 _liteDB = new LiteDatabase(_connection, _internalMapper);
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is IOException))
             {
                 _logger.LogError(ex, "DB file corrupted.Trying to Recreate");
                 SentrySdk.CaptureMessage("DB file corrupted.Trying to Recreate. " + ex.Message, SentryLevel.Info);

@@ -224,6 +224,23 @@ namespace Brirelor.Tests.Storage
         }
 
         [Fact]
+        public void DatabaseFileHeldByAnotherProgram_FailsToOpen_AndKeepsItsData()
+        {
+            using (var db = new LiteDBWrapper(DBPath))
+            {
+                db.GetCollection<CallSummaryData>().Insert(new CallSummaryData { UserId = 1 });
+            }
+
+            using (new FileStream(DBPath, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+                Assert.ThrowsAny<IOException>(() => new LiteDBWrapper(DBPath));
+            }
+
+            using var reopened = new LiteDBWrapper(DBPath);
+            Assert.Equal(1, reopened.GetCollection<CallSummaryData>().Count());
+        }
+
+        [Fact]
         public void Repair_DeletesOnlyTheEventsThatNoLongerMap()
         {
             using var db = new LiteDBWrapper(DBPath);

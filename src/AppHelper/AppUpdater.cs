@@ -103,6 +103,8 @@ namespace Brirelor.AppHelper
 
             try
             {
+                // The cancelled download reports to nobody, so its end cannot touch a newer package.
+                _downloadProgressViewModel.DownloadCompleted -= OnDownloadCompleted;
                 _downloadProgressViewModel.CancellationTokenSource.Cancel();
             }
             catch (Exception ex)
@@ -196,10 +198,11 @@ namespace Brirelor.AppHelper
                 _updateProcessStartInfo.FileName = _pkgFilePath;
                 exeOrMSI.AppendFormat("/passive /norestart /Log \"{0}\"", upgradelogFile);
                 // A system-level EXE install requests elevation with runas, which needs
-                // UseShellExecute set to true.
+                // UseShellExecute set to true and so no redirected standard error.
                 if (InstallationLevelType.System == InstallationLevel)
                 {
                     _updateProcessStartInfo.UseShellExecute = true;
+                    _updateProcessStartInfo.RedirectStandardError = false;
                     _updateProcessStartInfo.Verb = "runas";
                     exeOrMSI.Append(" INSTALLPERUSER=0");
                 }
@@ -241,7 +244,10 @@ namespace Brirelor.AppHelper
             _updateProc.ErrorDataReceived += UpdateErrorDataHandler;
 
             _updateProc.Start();
-            _updateProc.BeginErrorReadLine();
+            if (_updateProcessStartInfo.RedirectStandardError)
+            {
+                _updateProc.BeginErrorReadLine();
+            }
         }
 
         private void UpdateExitedHandler(object sender, EventArgs e)
@@ -272,10 +278,14 @@ namespace Brirelor.AppHelper
             {
                 if (!_updateProc.HasExited)
                 {
-                    _updateProc.CancelErrorRead();
+                    if (_updateProc.StartInfo.RedirectStandardError)
+                    {
+                        _updateProc.CancelErrorRead();
+                    }
                     _updateProc.Exited -= UpdateExitedHandler;
                     _updateProc.ErrorDataReceived -= UpdateErrorDataHandler;
                 }
+                _updateProc.Dispose();
                 _updateProc = null;
             }
         }
@@ -560,10 +570,10 @@ namespace Brirelor.AppHelper
                 }
                 else
                 {
-                    // A file that fails the signature check is deleted so the next attempt
-                    // downloads it again. If the delete fails, retries stop, because the same bad
-                    // file would be found every time.
-                    if (!DeleteCurrentFile(out _))
+                    // A file that fails the signature check is deleted (if the check has not deleted
+                    // it already) so the next attempt downloads it again. If the delete fails,
+                    // retries stop, because the same bad file would be found every time.
+                    if (File.Exists(_pkgFilePath) && !DeleteCurrentFile(out _))
                     {
                         State = UpdaterState.CertificateError;
                         _logger.LogWarning("Couldn't delete file. Stopping retires.");
@@ -609,6 +619,13 @@ namespace Brirelor.AppHelper
                             _logger.LogInfo("_autoResetEvent was set.");
                         }
 
+                        // A cancel during the delay stops the download, unless a later queue
+                        // request has put a new source in place.
+                        if (_taskCancellationTokenSource.IsCancellationRequested)
+                        {
+                            _logger.LogInfo("Queued download canceled.");
+                            return;
+                        }
                         StartDownloadInner();
                     },
                     _taskCancellationTokenSource.Token);
@@ -653,8 +670,6 @@ namespace Brirelor.AppHelper
                     }
                     return;
                 }
-                // The file-missing branch does not return, so the signature check below runs
-                // anyway and overwrites DownloadError.
                 State = UpdaterState.DownloadCompleted;
                 if (!File.Exists(_pkgFilePath))
                 {
@@ -671,6 +686,7 @@ namespace Brirelor.AppHelper
                         });
                     }
                     State = UpdaterState.DownloadError;
+                    return;
                 }
 
                 if (!CheckSign())

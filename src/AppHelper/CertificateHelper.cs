@@ -19,7 +19,7 @@ namespace Brirelor.AppHelper
 
         /// <summary>
         /// Set by CheckPreloaded only when the app's assembly (brirelor.*) is seen; stays null if
-        /// none is found before the loop stops.
+        /// none is loaded.
         /// </summary>
         public static bool? KHasValidSignature;
 
@@ -29,15 +29,15 @@ namespace Brirelor.AppHelper
 
         public static void CheckPreloaded(ILogger? logger = null)
         {
-            // Assemblies are visited in load order; the first dynamic assembly ends the whole
-            // scan, so any assembly listed after it is not checked here.
+            // Assemblies are visited in load order; dynamic assemblies are skipped, so every
+            // assembly with a file is checked here.
             foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
             {
                 if (asm.IsDynamic)
                 {
                     logger?.LogInfo($"{asm.GetName()}");
                     // Dynamic assemblies have no file Location to verify.
-                    break;
+                    continue;
                 }
                 var r = DLLHelper.TrustModuleOrExit(asm.Location);
                 // The comparison is case-insensitive only through ToLower, and uses the file name

@@ -84,9 +84,9 @@ namespace Brirelor.AppHelper
         {
 
             string winPath = Environment.GetFolderPath(Environment.SpecialFolder.Windows).ToLower();
-            // Any path containing the Windows folder, compared case-insensitively, is accepted
+            // Any path inside the Windows folder, compared case-insensitively, is accepted
             // without verification.
-            if (moduleName.ToLower().Contains(winPath))
+            if (moduleName.ToLower().StartsWith(winPath + "\\"))
             {
                 // Windows folder skip
                 return true;

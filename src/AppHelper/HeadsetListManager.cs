@@ -225,6 +225,8 @@ namespace Brirelor.AppHelper
             catch (Exception e)
             {
                 SentryHelper.SendWarning(e, "WriteSystemListsToDB failed.", _logger);
+                // The caller then keeps the old checksum, so the next refresh downloads again.
+                throw;
             }
         }
 
@@ -411,11 +413,23 @@ namespace Brirelor.AppHelper
                 }
 
                 // The caches hold system entries that already matched a device and are searched
-                // before the full lists. They are emptied only when new system lists are written.
+                // before the full list of their kind (the allowed one after the whole blocked
+                // list). They are emptied only when new system lists are written.
                 foreach (var deviceName in _systemBlockedDeviceCache)
                 {
                     if (lowerInterfaceName.Contains(deviceName))
                     {
+                        return HeadsetVcDeviceType.SystemBlocked;
+                    }
+                }
+
+                // A hit is remembered in the matching cache so later calls for similar names stop
+                // in the short cache loops.
+                foreach (var deviceName in _systemBlockedDeviceNames)
+                {
+                    if (lowerInterfaceName.Contains(deviceName.InterfaceName))
+                    {
+                        _systemBlockedDeviceCache.Add(deviceName.InterfaceName);
                         return HeadsetVcDeviceType.SystemBlocked;
                     }
                 }
@@ -426,17 +440,6 @@ namespace Brirelor.AppHelper
                     if (lowerInterfaceName.Contains(deviceName))
                     {
                         return HeadsetVcDeviceType.SystemAllowed;
-                    }
-                }
-
-                // A hit is remembered in the matching cache so later calls for similar names stop
-                // in the short cache loops above.
-                foreach (var deviceName in _systemBlockedDeviceNames)
-                {
-                    if (lowerInterfaceName.Contains(deviceName.InterfaceName))
-                    {
-                        _systemBlockedDeviceCache.Add(deviceName.InterfaceName);
-                        return HeadsetVcDeviceType.SystemBlocked;
                     }
                 }
 

@@ -40,7 +40,6 @@ namespace Brirelor.Models
             var hashCode = 274899876;
             hashCode = hashCode * -1521134295 + BrirelorMuteState.GetHashCode();
             hashCode = hashCode * -1521134295 + PartyMuteState.GetHashCode();
-            hashCode = hashCode * -1521134295 + Origin.GetHashCode();
             return hashCode;
         }
     }

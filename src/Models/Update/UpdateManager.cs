@@ -391,14 +391,13 @@ namespace Brirelor.Models.Update
             switch (_strategy)
             {
                 case Strategy.Default:
-                    // strategy is dereferenced here even though it is null-checked above.
-                    // _strategy then keeps its earlier value, so this line also runs when the
-                    // server sends no strategy.
-                    DefaultUpdateViewModel.Sync(_defaultPopupFeatureAvailable, strategy.remind_count, _settingsStorage.UpdateRemindedCount, UpdateInfo, currentVersion, latestVersion);
+                    // Without a strategy from the server _strategy keeps its earlier value, and so
+                    // does the remind count.
+                    DefaultUpdateViewModel.Sync(_defaultPopupFeatureAvailable, strategy?.remind_count ?? DefaultUpdateViewModel.UpdateRemindCount, _settingsStorage.UpdateRemindedCount, UpdateInfo, currentVersion, latestVersion);
                     IsAppForcelyDisabled = false;
                     break;
                 case Strategy.Force:
-                    ForceUpdateViewModel.Sync(_defaultPopupFeatureAvailable, strategy.remind_count, _settingsStorage.UpdateRemindedCount, UpdateInfo);
+                    ForceUpdateViewModel.Sync(_defaultPopupFeatureAvailable, strategy?.remind_count ?? ForceUpdateViewModel.UpdateRemindCount, _settingsStorage.UpdateRemindedCount, UpdateInfo);
                     // Same rule as in ShowUpdateWindow. Example: remind count 3 and reminded count
                     // 3 gives disabled, and 2 gives enabled.
                     IsAppForcelyDisabled = ForceUpdateViewModel.UpdateRemindedCount >= ForceUpdateViewModel.UpdateRemindCount;
@@ -507,7 +506,7 @@ namespace Brirelor.Models.Update
 
             // Without a caller token this returns the global source itself, so cancelling it on
             // logout or process exit stops every pending popup at once. A linked source is created
-            // only when a token is given, and it is not disposed here.
+            // only when a token is given, and it is disposed once the popup is done.
             var cancellationTokenSource = CreateLinkedTokenSourceWithGlobalToken(cancellationToken);
             try
             {
@@ -530,10 +529,19 @@ namespace Brirelor.Models.Update
             {
                 SentryHelper.SendWarning(exc, exc.Message, _logger);
             }
+            finally
+            {
+                if (cancellationToken.HasValue)
+                {
+                    cancellationTokenSource.Dispose();
+                }
+            }
         }
 
         private void ChangeVersionSpecificSettings(Version lastAvailableVersion, Version latestVersion)
         {
+            // Read before the current strategy is stored over the previous one.
+            var previousAndCurrentStrategiesAreForce = PreviousAndCurrentStrategiesAreForce();
             ChangeLastAvailableVersionStrategy(_strategy);
 
             // The same latest version seen again keeps the reminder state, so refetching does not
@@ -560,7 +568,7 @@ namespace Brirelor.Models.Update
             // Reminders carry over only while both the previous and the current version use Force.
             // This stops the force path from starting fresh with every new force release. Any
             // other combination resets the count and the schedule.
-            if (!PreviousAndCurrentStrategiesAreForce())
+            if (!previousAndCurrentStrategiesAreForce)
             {
                 // Define default settings.
                 ChangeUpdatePopupNextShowTime(null);
@@ -639,10 +647,9 @@ namespace Brirelor.Models.Update
 
         private void ResetOldInfo()
         {
-            // Backing fields are set directly, so no ForceDisableApp event or
-            // UpdateFeatureAvailable change notification is raised here. Only UpdateInfo notifies
-            // its listeners.
-            _isAppForcelyDisabled = false;
+            // The UpdateFeatureAvailable backing field is set directly, so no change notification
+            // is raised for it. A lifted block raises ForceDisableApp, so listeners enable the app.
+            IsAppForcelyDisabled = false;
             _updateFeatureAvailable = false;
             UpdateInfo = null;            
         }

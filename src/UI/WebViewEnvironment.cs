@@ -100,9 +100,9 @@ namespace Brirelor.UI
                     return;
                 }
 
-                // No window is open, so this becomes current. It is shown below, after the lock is
-                // released.
-                if (_notificationWindow is null)
+                // No window is open or about to open, so this becomes current. It is shown below,
+                // after the lock is released.
+                if (_notificationWindow is null && _notificationViewModel is null)
                 {
                     _notificationViewModel = new NotificationViewModel(type, notificationDetails, brirelorDataJson);
                     _waitingNotificationViewModel = null;
@@ -123,11 +123,16 @@ namespace Brirelor.UI
                     }
 
                     // close _notificationWindow and _waitingNotificationViewModel will be shown after _notificationWindow is closed
+                    var current = _notificationViewModel;
                     _dispatcher.InvokeAsync(() =>
                     {
                         // Queued rather than invoked synchronously, because the Closed handler
-                        // takes _lockSwap on the dispatcher while this thread still holds it.
-                        _notificationViewModel?.CloseNotification(FinishedNotificationOrigin.OtherNotification);
+                        // takes _lockSwap on the dispatcher while this thread still holds it. A
+                        // notification promoted since then is not the one to close.
+                        if (_notificationViewModel == current)
+                        {
+                            current?.CloseNotification(FinishedNotificationOrigin.OtherNotification);
+                        }
                     });
                     return;
                 }
@@ -207,6 +212,15 @@ namespace Brirelor.UI
             catch (Exception ex)
             {
                 SentryHelper.SendWarning(ex, ex.Message, _logger);
+                // A window that could not be made leaves no current notification, so the next one
+                // is shown.
+                lock (_lockSwap)
+                {
+                    if (_notificationWindow is null)
+                    {
+                        _notificationViewModel = null;
+                    }
+                }
             }
         }
 

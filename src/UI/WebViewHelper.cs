@@ -96,10 +96,10 @@ namespace Brirelor.UI
                 else
                 {
                     s_logger.LogInfo("Version:" + environment.BrowserVersionString + " UserDataFolder:" + environment.UserDataFolder);
-                }
 
-                environment.ProcessInfosChanged += ProcessInfosChangedHandler;
-                environment.BrowserProcessExited += BrowserProcessExitedHandler;
+                    environment.ProcessInfosChanged += ProcessInfosChangedHandler;
+                    environment.BrowserProcessExited += BrowserProcessExitedHandler;
+                }
             }
             catch(Exception e)
             {

@@ -39,8 +39,8 @@ namespace Brirelor.UI.Converters
             }
             else
             {
-                // Month names and the AM/PM marker follow the current culture.
-                renewDateStr = "on " + date.ToString("dd MMM") + " " + date.ToString("HH:mm tt");
+                // Month names and the time's form (12 or 24 hours) follow the current culture.
+                renewDateStr = "on " + date.ToString("dd MMM") + " " + date.ToString("t");
             }
 
             // Any positive discount selects the discount template. A null template yields an empty

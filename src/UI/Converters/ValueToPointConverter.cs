@@ -129,10 +129,13 @@ namespace Brirelor.UI.Converters
                     new System.Runtime.InteropServices.HandleRef(null, IntPtr.Zero),
                     iconPath,
                     ref index);
-                // A zero handle means no icon was found, and the result is null.
+                // A zero handle means no icon was found, and the result is null. The icon
+                // returned is a copy that owns its handle, so the extracted one is destroyed here.
                 if (handle != IntPtr.Zero)
                 {
-                    return System.Drawing.Icon.FromHandle(handle);
+                    var icon = (System.Drawing.Icon)System.Drawing.Icon.FromHandle(handle).Clone();
+                    Shared.Interops.SafeNativeMethods.User32.DestroyIcon(handle);
+                    return icon;
                 }
             }
             return null;

@@ -111,9 +111,11 @@ namespace Brirelor.UI.ViewModels
                 this,
                 (r, e) =>
                 {
+                    // Only a banner that was showing is reported as dismissed.
+                    bool wasVisible = Visible;
                     _headsetVcState = e.HeadsetVcState;
                     RaisePropertyChanged("Visible");
-                    if (_headsetVcState == HeadsetVcState.Off)
+                    if (wasVisible && _headsetVcState == HeadsetVcState.Off)
                     {
                         AnalyticEvent2 analyticEvent = AnalyticEventComposer.HeadsetVcDiscoveryBannerDismissedEvent(
                             Shared.Analytics.HeadsetVcDiscoveryBannerDismissedSource.DISMISSED_BY_TURNING_BVC_OFF,

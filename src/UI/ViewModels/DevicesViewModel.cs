@@ -213,10 +213,10 @@ namespace Brirelor.UI.ViewModels
                 _brirelorController.WorkingDeviceChanged += OnWorkingDeviceChanged;
 
                 _cancelToDeAttachHandlers = new System.Threading.CancellationTokenSource();
+                // Set before the first Reset, which OnDeviceCollectionChanged ignores while detached.
+                _handlersAttached = true;
 
                 OnDeviceCollectionChanged(null, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
-
-                _handlersAttached = true;
             }
             catch (System.NullReferenceException ex)
             {
@@ -235,17 +235,16 @@ namespace Brirelor.UI.ViewModels
                 return;
             }
 
+            _cancelToDeAttachHandlers?.Cancel();
+            _cancelToDeAttachHandlers = null;
+            _handlersAttached = false;
+
             if (_brirelorController != null)
             {
                 try
                 {
-                    _cancelToDeAttachHandlers?.Cancel();
-                    _cancelToDeAttachHandlers = null;
-
                     _brirelorController.WorkingDeviceChanged -= OnWorkingDeviceChanged;
                     _brirelorController.AllDevices.CollectionChanged -= OnDeviceCollectionChanged;
-
-                    _handlersAttached = false;
                 }
                 catch (System.NullReferenceException ex)
                 {

@@ -197,6 +197,11 @@ namespace Brirelor.UI.ViewModels
 
         public void InitUserSpecificFields()
         {
+            // Read before the change notices below are raised. It comes from settings storage,
+            // where MarkFirstLatestCallSummaryAsShown writes it, so a summary already opened does
+            // not bring the popup back.
+            _firstLatestCallSummaryShown = _settingsStorage.FirstLatestCallSummaryShown;
+
             if (DryIoc.Resolver.Resolve<ICallSummaryDataStorage>(ServiceContainer.Instance).GetCallSummaryDataById(_accountManager.UserProfileInfo.id) != null)
             {
                 _latestCallSummaryDataReady = true;
@@ -205,11 +210,6 @@ namespace Brirelor.UI.ViewModels
                 RaisePropertyChanged(nameof(LatestCallSummaryEnabled));
                 RaisePropertyChanged(nameof(ShowLatestCallSummaryPopup));
             }
-
-            // This is read after the change notices above are raised. It comes from settings
-            // storage, where MarkFirstLatestCallSummaryAsShown writes it, so a summary already
-            // opened does not bring the popup back.
-            _firstLatestCallSummaryShown = _settingsStorage.FirstLatestCallSummaryShown;
         }
 
         /// <summary>

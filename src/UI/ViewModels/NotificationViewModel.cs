@@ -243,6 +243,8 @@ namespace Brirelor.UI.ViewModels
             // Only LoggedOut closes the notice; other account states are ignored.
             if (e.State == AccountManagerState.LoggedOut)
             {
+                _notificationDurationTimer.Stop();
+                _notificationDurationTimer.Elapsed -= OnNotificationDurationTimerElapsed;
                 CloseNotification(FinishedNotificationOrigin.Logout);
             }
         }

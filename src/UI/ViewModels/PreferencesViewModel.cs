@@ -1148,16 +1148,17 @@ namespace Brirelor.UI.ViewModels
                     if (_bvcActivationSwitch != value)
                     {
                         // Turning a device on first shows a warning dialog with the smokescreen
-                        // up, and the using block lowers it when the dialog closes. An OK result
-                        // returns here and leaves the switch, the allowed list and analytics
-                        // untouched. Any other result goes on to enable the device. Turning off
-                        // never prompts.
+                        // up, and the using block lowers it when the dialog closes. Only its
+                        // TurnOn button (the negative one, result Cancel) goes on to enable the
+                        // device. Its Cancel button (OK) or closing the dialog (None) returns here
+                        // and leaves the switch, the allowed list and analytics untouched. Turning
+                        // off never prompts.
                         if (value)
                         {
                             using (Smokescreen.Enable())
                             {
                                 var dialog = DialogWindowFactory.CreateAllowHVCLocalWarningDialog();
-                                if (dialog.ShowDialog() == MessageBoxResult.OK)
+                                if (dialog.ShowDialog() != MessageBoxResult.Cancel)
                                 {
                                     return;
                                 }

@@ -26,12 +26,16 @@ namespace Brirelor.UI.ViewModels
             get => _props;
             set
             {
-                // The same instance assigned again raises nothing; on change only UiInfo is
-                // announced.
+                // The same instance assigned again raises nothing; on change UiInfo and the texts
+                // read from it are announced.
                 if (_props != value)
                 {
                     _props = value;
                     RaisePropertyChanged(nameof(UiInfo));
+                    RaisePropertyChanged(nameof(MainBoldText));
+                    RaisePropertyChanged(nameof(SecondaryText));
+                    RaisePropertyChanged(nameof(ButtonName));
+                    RaisePropertyChanged(nameof(ButtonResource));
                 }
             }
         }

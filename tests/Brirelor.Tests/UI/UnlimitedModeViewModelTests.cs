@@ -7,7 +7,7 @@ namespace Brirelor.Tests.UI
 {
     /// <summary>
     /// The plan panel of the signed-in page: hidden until the profile's unlimited mode props enable
-    /// it, its texts read from them and announced through UiInfo, which the panel binds.
+    /// it, its texts read from them and announced with UiInfo, which the panel binds.
     /// </summary>
     public class UnlimitedModeViewModelTests
     {
@@ -30,7 +30,7 @@ namespace Brirelor.Tests.UI
             mode.Enable(props);
 
             Assert.False(mode.Disabled);
-            Assert.Equal(new[] { "Disabled", "UiInfo" }, changed);
+            Assert.Equal(new[] { "Disabled", "UiInfo", "MainBoldText", "SecondaryText", "ButtonName", "ButtonResource" }, changed);
             Assert.Equal("Unlimited", mode.UiInfo.text1);
             Assert.Equal(("Unlimited", "No limit", "Manage", "manage_plan"), (mode.MainBoldText, mode.SecondaryText, mode.ButtonName, mode.ButtonResource));
         }

@@ -115,6 +115,13 @@ namespace Brirelor.TestBrirelor
             catch (Exception e)
             {
                 logger.LogError(e, "Error on StartRecording");
+                // A failed start leaves nothing open and no recording in progress, so a later
+                // StopRecording has nothing to do and a new start is allowed.
+                _recordingInProgress = false;
+                DisposeFile();
+                OnSampleAvailable -= Recorder_OnSampleAvailable;
+                _deviceRecorder?.Dispose();
+                _deviceRecorder = null;
                 throw;
             }
         }
@@ -196,9 +203,11 @@ namespace Brirelor.TestBrirelor
             }
             catch (Exception ex)
             {
-                // After a write failure, later buffers are not written.
-                _recordingInProgress = false;
+                // After a write failure the file is closed, so later buffers are not written, and
+                // the stop is reported with its error; StopRecording still stops the device.
+                DisposeFile();
                 logger.LogError($"Error on {nameof(OnDataAvailable)} {ex}");
+                RecordingStopped?.Invoke(this, new RecordingStoppedEventArgs(ex));
             }
         }
 

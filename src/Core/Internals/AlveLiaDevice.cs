@@ -171,8 +171,15 @@ namespace Brirelor.Core.Internals
             // task ends as Canceled.
             await Task.Delay(TimeSpan.FromSeconds(2.5), cancelDelayedUnplug.Token);
             // With no argument this binds to the parameterless overload, since C# prefers a
-            // candidate that needs no default values, so it never re-enters the delayed path.
-            callerDispatcher.Invoke(() => UnPlugDevice());
+            // candidate that needs no default values, so it never re-enters the delayed path. A
+            // plug after the wait has cancelled this token (and cleared _unplugTask), so the
+            // token is checked under the lock and the unplug is skipped.
+            callerDispatcher.Invoke(() =>
+            {
+              lock (_syncPlugUnplug)
+                if (!cancelDelayedUnplug.IsCancellationRequested)
+                  UnPlugDevice();
+            });
           }, cancelDelayedUnplug.Token), cancelDelayedUnplug);
           // True only means the unplug was scheduled; a plug within the next 2.5 seconds cancels
           // it.

@@ -50,7 +50,7 @@ namespace Brirelor.Core.Internals
         /// </summary>
         public AudioSession(IAudioSessionControl2 audioSessionControl2, Dispatcher dispatcher)
         {
-            _id = ++s_id;
+            _id = Interlocked.Increment(ref s_id);
             _logger = LogWrapper.GetLogger("AudioSession");
             if (audioSessionControl2 == null)
             {

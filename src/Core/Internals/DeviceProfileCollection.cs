@@ -219,6 +219,8 @@ namespace Brirelor.Core.Internals
         private void RemoveSpeaker(IAudioDevice device)
         {
             var group = FindGroup(device.ContainerId);
+            // As for the microphone, Remove is raised only if the group was complete.
+            var shouldInvokeRemove = group.IsFull();
             switch (device.EndpointFormFactor)
             {
                 case Headphones:
@@ -232,7 +234,10 @@ namespace Brirelor.Core.Internals
                     return;
             }
 
-            InvokeRemoveGroup(group);
+            if (shouldInvokeRemove)
+            {
+                InvokeRemoveGroup(group);
+            }
             if (group.IsEmpty())
             {
                 _containerIdToDeviceGroup.Remove(device.ContainerId);

@@ -238,8 +238,9 @@ namespace Brirelor.Core.Internals
             // Unlike GetModelsList, this always uses the headset category, so only category 0 and
             // headset outbound models reach the native engine.
             lst.AddRange(_outboundModels.Where(x => !x.IsBad && (x.category == 0 || x.category == HEADSET_VS_CATEGORY)));
+            // A downloaded ringtone model has no path without a download folder (it is never checked).
             if (RingtoneModel.IsActivated)
-                lst.AddRange(_otherModels.Where(x => x.modelName == RingtoneModel.Name));
+                lst.AddRange(_otherModels.Where(x => x.modelName == RingtoneModel.Name && (!x.download || _modelsFolderForDownload != null)));
 
             var lstout = new List<SPSDKModel>();
             foreach (var model in lst)
@@ -357,15 +358,14 @@ namespace Brirelor.Core.Internals
             if (_inboundModels.Find(itm => itm.isDefault) == null)
             {
                 _logger.LogError("Missing default inbound model. Setting first as default.");
-                // This can pick a bad model as the default, since First() does not skip models
-                // whose file is missing.
-                _inboundModels.First().isDefault = true;
+                // Models whose file is missing are skipped; one good model is always there.
+                _inboundModels.First(x => !x.IsBad).isDefault = true;
             }
 
             if (_outboundModels.Find(itm => itm.isDefault) == null)
             {
                 _logger.LogError("Missing default outbound model. Setting first as default.");
-                _outboundModels.First().isDefault = true;
+                _outboundModels.First(x => !x.IsBad).isDefault = true;
             }
 
             var filters = modelConfig.filters;

@@ -543,7 +543,8 @@ namespace Brirelor.Core.Internals
                 }
             }
 
-            _samplesPerSec = usedDevice.DefaultWaveFormat.nSamplesPerSec;
+            // The rate is the one in use: the session setter, a device property change and
+            // SetSampleRate set it before a rebuild.
             var config = RemoveHeadsetVcFlagIfNeeded(usedDevice);
             _stateMachine = CreateSDKStateMachine(_modelReader, config, _samplesPerSec, true);
             _logger.LogInfo($"State set to: {_stateMachine.Machine.State} ({config.LastPerformance})");

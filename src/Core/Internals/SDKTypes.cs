@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -50,12 +51,12 @@ namespace Brirelor.Core.Internals
     public override string ToString()
     {
       StringBuilder sb = new StringBuilder();
-      // Ticks of zero print as 01/01/01, meaning the action was never recorded; "hh" is a 12-hour
-      // clock with no AM/PM, so 1 pm and 1 am look the same.
+      // Ticks of zero print as 01/01/01, meaning the action was never recorded; "HH" is a 24-hour
+      // clock, so 1 pm and 1 am differ.
       sb.Append(
           $"{Id},\t{DisplayName},\t{SelectionPriority},\t{IFClassification},\t{EnumeratorName},\t{EndpointFormFactor}," +
-          $"\t{(new DateTime(Inserted).ToString("dd/MM/yy hh:mm:ss.fffff"))},\t{new DateTime(Selected).ToString("dd/MM/yy hh:mm:ss.fffff")}" +
-          $",\t{new DateTime(SysDefault).ToString("dd/MM/yy hh:mm:ss.fffff")}," +
+          $"\t{(new DateTime(Inserted).ToString("dd/MM/yy HH:mm:ss.fffff"))},\t{new DateTime(Selected).ToString("dd/MM/yy HH:mm:ss.fffff")}" +
+          $",\t{new DateTime(SysDefault).ToString("dd/MM/yy HH:mm:ss.fffff")}," +
           $"\t{InterfaceName},\t{ContainerId}");
 
       return sb.ToString();
@@ -81,12 +82,16 @@ namespace Brirelor.Core.Internals
     internal static StoredDeviceInfo StoredDeviceInfo(this IAudioDevice @this, StoreDeviceProperties action, long dtorder)
     {
       var sd = @this.StoredDeviceInfo();
-      // The enum member name must match a long property (Selected, Inserted or SysDefault); a name
-      // with no matching property leaves the record unchanged, and a non-long property would make
-      // SetValue throw.
-      var pi = typeof(StoredDeviceInfo).GetProperty(action.ToString());
-      pi?.SetValue(sd, dtorder);
+      // Each member set in the action stamps its long property (Selected, Inserted or SysDefault);
+      // SelectionPriority is no timestamp and is skipped.
+      foreach (var pi in action.TimedProperties())
+        pi.SetValue(sd, dtorder);
       return sd;
+    }
+    private static IEnumerable<PropertyInfo> TimedProperties(this StoreDeviceProperties action)
+    {
+      return Enum.GetValues<StoreDeviceProperties>().Where(a => action.HasFlag(a))
+        .Select(a => typeof(StoredDeviceInfo).GetProperty(a.ToString())).Where(pi => pi?.PropertyType == typeof(long));
     }
     internal static bool UpsertTimedAction(this ILiteCollection<StoredDeviceInfo> @this, IAudioDevice device,  StoreDeviceProperties action)
     {
@@ -94,8 +99,8 @@ namespace Brirelor.Core.Internals
       // other fields are not refreshed from the device; only the timestamp for the action is
       // rewritten.
       var d = @this.FindById(device.Id) ?? device.StoredDeviceInfo(action, DateTime.Now.Ticks);
-      var pi = typeof(StoredDeviceInfo).GetProperty(action.ToString());
-      pi?.SetValue(d, DateTime.Now.Ticks);
+      foreach (var pi in action.TimedProperties())
+        pi.SetValue(d, DateTime.Now.Ticks);
       return @this.Upsert(d);
     }
   }

@@ -165,7 +165,8 @@ namespace Brirelor.TestBrirelor.ViewModels
         }
 
         /// <summary>
-        /// Only a stop with an error comes here on its own (the device went away).
+        /// Only a stop with an error comes here on its own (the device went away, or the file could
+        /// not be written).
         /// </summary>
         private void OnRecordingStopped(object sender, IRecordingStoppedEventArgs e)
         {

@@ -19,13 +19,15 @@ namespace Brirelor.Tests.Devices
     /// </summary>
     internal class TestDevice : AudioDevice
     {
-        public TestDevice(string id, string name, string enumerator, EndpointFormFactor formFactor = EndpointFormFactor.Speakers)
-            : base(AudioDeviceKind.Speaker)
+        public TestDevice(string id, string name, string enumerator, EndpointFormFactor formFactor = EndpointFormFactor.Speakers,
+            AudioDeviceKind kind = AudioDeviceKind.Speaker, Guid containerId = default)
+            : base(kind)
         {
             Id = id;
             DisplayName = RawDisplayName = InterfaceName = name;
             EnumeratorName = enumerator;
             EndpointFormFactor = formFactor;
+            ContainerId = containerId;
         }
     }
 
@@ -196,6 +198,43 @@ namespace Brirelor.Tests.Devices
             collection.Add(usbAgain);
             collection.Remove(builtIn);
             Assert.Contains(selector.getFilteredFirstDevice(collection), new IAudioDevice[] { usb, usbAgain });
+        }
+
+        [Fact]
+        public void Selector_StoresANewDeviceUnderThePriorityAction()
+        {
+            var selector = new AudioDeviceSelector(AudioDeviceKind.Speaker, LogWrapper.GetLogger("test"), OpenDB());
+
+            // True: the record was inserted.
+            Assert.True(selector.StoreDeviceAndActions(Usb(), StoreDeviceProperties.SelectionPriority));
+        }
+
+        [Fact]
+        public void Profiles_AnnounceAndRemoveOnlyHeadsetsWithAllThreeEndpoints()
+        {
+            var profiles = new DeviceProfileCollection();
+            var events = new List<NotifyCollectionChangedAction>();
+            profiles.CollectionChanged += (s, e) => events.Add(e.Action);
+            var speakers = new AudioDeviceCollection(AudioDeviceKind.Speaker);
+            var microphones = new AudioDeviceCollection(AudioDeviceKind.Microphone);
+            profiles.RegisterDeviceCollection(speakers);
+            profiles.RegisterDeviceCollection(microphones);
+            var container = Guid.NewGuid();
+            var headphones = new TestDevice("{0.0.0.00000000}.hp", "Headphones (USB Audio)", "USB", EndpointFormFactor.Headphones, containerId: container);
+            var headsetSpeaker = new TestDevice("{0.0.0.00000000}.hs", "Headset (USB Audio)", "USB", EndpointFormFactor.Headset, containerId: container);
+            var headsetMic = new TestDevice("{0.0.1.00000000}.hs", "Headset (USB Audio)", "USB", EndpointFormFactor.Headset, AudioDeviceKind.Microphone, container);
+
+            // Headphones without the headset microphone: never announced, so never removed.
+            speakers.Add(headphones);
+            speakers.Add(headsetSpeaker);
+            speakers.Remove(headphones);
+            Assert.Empty(events);
+
+            speakers.Add(headphones);
+            microphones.Add(headsetMic);
+            speakers.Remove(headsetSpeaker);
+            Assert.Equal(new[] { NotifyCollectionChangedAction.Add, NotifyCollectionChangedAction.Remove }, events);
+            Assert.Null(profiles.FindGroup(headsetSpeaker).RenderHeadset);
         }
 
         [Fact]

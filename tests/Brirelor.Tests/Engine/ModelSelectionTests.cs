@@ -69,6 +69,18 @@ namespace Brirelor.Tests.Engine
         }
 
         [Fact]
+        public void MicrophoneStream_ANewSampleRate_RunsTheModelOfItsBand()
+        {
+            var processor = _program.Resolve<StreamProcessor>();
+            processor.StreamStarted(AudioDeviceKind.Microphone, new TestMicrophone(48000));
+            Assert.Equal("nc_fullband", processor.ModelSelector.OutboundSession.SDKModelName);
+
+            processor.ModelSelector.SetSampleRate("16000");
+            Assert.Equal("nc_wideband", processor.ModelSelector.OutboundSession.SDKModelName);
+            Assert.Equal("nc_wideband", _hub.Last<MicModelNameChangedEventArgs>().ModelName);
+        }
+
+        [Fact]
         public void StateMachine_StartsWhereTheStrategySays_StepsDownOnIncidents_AndRecovers()
         {
             var reader = _program.Resolve<SDKModelReader>();

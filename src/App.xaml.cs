@@ -66,7 +66,7 @@ namespace Brirelor.App
 
             ServiceContainer.Instance = ServiceContainer.CreateContainer();
 
-            // Opens and migrates the database (throws CriticalException when it cannot).
+            // Opens and migrates the database (throws when it cannot).
             ServiceContainer.Instance.Resolve<IKLiteDB>();
             StartPlatform();
             // Settings rows are per user: load them now and after each sign-in or sign-out.

@@ -84,7 +84,7 @@ namespace Brirelor.UI.ViewModels
                         SelectPage(_appDisabled ? PageViews.DisabledAppPage : PageViews.PostSignInPage);
                         break;
                     case AccountManagerState.LoggedOut:
-                        // The update manager forgets the disabling on sign-out as well (without an event).
+                        // The update manager lifts the disabling on sign-out as well (its event finds no one signed in).
                         _appDisabled = false;
                         PostSignInPageViewModel.ResetFlagsToDefaults();
                         SelectPage(PageViews.WaitingForSignInPage);

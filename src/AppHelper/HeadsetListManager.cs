@@ -434,7 +434,6 @@ namespace Brirelor.AppHelper
                     }
                 }
 
-
                 foreach (var deviceName in _systemAllowedDeviceCache)
                 {
                     if (lowerInterfaceName.Contains(deviceName))

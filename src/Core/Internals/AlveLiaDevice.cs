@@ -177,8 +177,12 @@ namespace Brirelor.Core.Internals
             callerDispatcher.Invoke(() =>
             {
               lock (_syncPlugUnplug)
+              {
                 if (!cancelDelayedUnplug.IsCancellationRequested)
+                {
                   UnPlugDevice();
+                }
+              }
             });
           }, cancelDelayedUnplug.Token), cancelDelayedUnplug);
           // True only means the unplug was scheduled; a plug within the next 2.5 seconds cancels

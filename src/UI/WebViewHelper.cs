@@ -6,6 +6,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
+using System.Windows.Threading;
 using DryIoc;
 using Shared.Helpers;
 
@@ -77,17 +79,23 @@ namespace Brirelor.UI
             sp.Start();
             try
             {
+                Task<CoreWebView2Environment> creation;
                 if (ServiceContainer.Instance.Resolve<IInternalConfigHelper>().UIAutomationEnabled != true)
                 {
-                    // .Result blocks whichever thread first reads Instance until creation
-                    // completes.
-                    environment = CoreWebView2Environment.CreateAsync(webview2Folder, EnvHelper.BrirelorAppLocalFolder).Result;
+                    creation = CoreWebView2Environment.CreateAsync(webview2Folder, EnvHelper.BrirelorAppLocalFolder);
                 }
                 else
                 {
                     // Under UI automation the browser also listens on remote debugging port 8081.
-                    environment = CoreWebView2Environment.CreateAsync(webview2Folder, EnvHelper.BrirelorAppLocalFolder, new CoreWebView2EnvironmentOptions("--remote-debugging-port=8081")).Result;
+                    creation = CoreWebView2Environment.CreateAsync(webview2Folder, EnvHelper.BrirelorAppLocalFolder, new CoreWebView2EnvironmentOptions("--remote-debugging-port=8081"));
                 }
+
+                // The creation completes through the message loop of the thread that first reads
+                // Instance (the UI thread), so that loop keeps running while it waits.
+                DispatcherFrame frame = new DispatcherFrame();
+                creation.ContinueWith(_ => frame.Continue = false, TaskScheduler.Default);
+                Dispatcher.PushFrame(frame);
+                environment = creation.Result;
 
                 if (environment is null)
                 {

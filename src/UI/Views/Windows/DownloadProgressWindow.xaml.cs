@@ -8,10 +8,10 @@ namespace Brirelor.UI.Views.Windows
     {
         DownloadProgressViewModel _progressVM;
 
-        public DownloadProgressWindow(DownloadProgressViewModel dtcntx)
+        public DownloadProgressWindow(DownloadProgressViewModel downloadProgressViewModel)
         {
             InitializeComponent();
-            _progressVM = dtcntx;
+            _progressVM = downloadProgressViewModel;
             // Captured so the completion handler can close the window on the UI thread.
             _progressVM.CurrentDispatcher = Application.Current.Dispatcher;
             DataContext = _progressVM;

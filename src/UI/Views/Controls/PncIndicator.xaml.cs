@@ -61,11 +61,10 @@ namespace Brirelor.UI.Views.Controls
             // horizontal center, below the icon.
             double zeroOffsetCenterPercantage = 0.8823529411764706;
             const int popupVerticalOffset = 0;
-            var placements = new[]
+            return new[]
             {
                 new CustomPopupPlacement(new Point(targetSize.Width / 2 - zeroOffsetCenterPercantage * popupSize.Width, targetSize.Height + popupVerticalOffset), PopupPrimaryAxis.None)
             };
-            return placements;
         };
     }
 }

@@ -44,7 +44,6 @@ namespace Brirelor.UI.Views.Controls {
             // The i-th child is paired with the resources TurnOffColor{i} and TurnOnColor{i}, so
             // the XAML must define one of each for every segment.
             for (var i = 0; i < BordersContainer.Children.Count; i++) {
-                var child = BordersContainer.Children[i];
                 _borders.Add(BordersContainer.Children[i] as Border);
                 var color = this.Resources[$"TurnOffColor{i}"] as Brush;
                 _turnedOffColorPallet.Add(color);

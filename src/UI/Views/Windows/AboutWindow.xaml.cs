@@ -12,8 +12,7 @@ namespace Brirelor.UI.Views.Windows
         {
             InitializeComponent();
 
-            var assertViewModel = new AboutControlViewModel();
-            DataContext = assertViewModel;
+            DataContext = new AboutControlViewModel();
             
             OkButton.Click += (sender, e) => Close();
         }

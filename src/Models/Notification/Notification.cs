@@ -19,24 +19,22 @@ namespace Brirelor.Models.Notification
         /// </summary>
         public static Notification Create(NotificationResponse backEndNotification)
         {
-            Notification notification = new Notification
+            return new Notification
             {
                 Type = Extensions.GetNotificationType(backEndNotification),
                 IsAvailable = backEndNotification.available.GetValueOrDefault(),
                 NotificationDetails = NotificationDetails.Create(backEndNotification.data)
             };
-            return notification;
         }
 
         public static Notification Create(NotificationType type, bool isAvailable, NotificationDetails notificationDetails)
         {
-            Notification notification = new Notification
+            return new Notification
             {
                 Type = type,
                 IsAvailable = isAvailable,
                 NotificationDetails = notificationDetails
             };
-            return notification;
         }
 
         private Notification()

@@ -21,7 +21,7 @@ namespace Brirelor.Models.Notification
 
         public static NotificationDetails Create(NotificationData notificationData)
         {
-            NotificationDetails notificationDetails = new NotificationDetails
+            return new NotificationDetails
             {
                 Family = notificationData.GetNotificationFamilyType(),
                 VisibilityDuration = notificationData.visibility_duration ?? -1,
@@ -33,7 +33,6 @@ namespace Brirelor.Models.Notification
                 Header = new NotificationHeaderDetails(notificationData.header),
                 Footer = new NotificationFooterDetails(notificationData.footer)
             };
-            return notificationDetails;
         }
 
         /// <summary>
@@ -42,7 +41,7 @@ namespace Brirelor.Models.Notification
         /// </summary>
         public static NotificationDetails Create(NotificationsFamilyType family, int visibilityDuration, int visibilityOffset, string content, string experimentId, bool dontShowCheckboxAvailable, NotificationsFrequencyLimitType frequencyLimit, NotificationHeaderDetails header, NotificationFooterDetails footer)
         {
-            NotificationDetails notificationDetails = new NotificationDetails
+            return new NotificationDetails
             {
                 Family = family,
                 VisibilityDuration = visibilityDuration,
@@ -54,7 +53,6 @@ namespace Brirelor.Models.Notification
                 Header = header,
                 Footer = footer
             };
-            return notificationDetails;
         }
 
         private NotificationDetails()

@@ -428,8 +428,7 @@ namespace Brirelor.Models.Update
             if (_settingsStorage.UpdatePopupNextShowTime != null)
             {
                 _logger.LogWarning("CheckSettingsInconsistencies(). Wrong UpdatePopupNextShowTime setting's value. Normalizing...");
-                DateTime? nextShowTime = null;
-                ChangeUpdatePopupNextShowTime(nextShowTime);
+                ChangeUpdatePopupNextShowTime(null);
             }
 
             if (_settingsStorage.NeverShowUpdatePopup == false)

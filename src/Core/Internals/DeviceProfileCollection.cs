@@ -75,8 +75,7 @@ namespace Brirelor.Core.Internals
         {
             // Lazy query over the live dictionary: adding or removing a group during enumeration
             // makes the enumerator throw.
-            var groups = _containerIdToDeviceGroup.Values.Where(x => x.IsFull()).GetEnumerator();
-            return groups;
+            return _containerIdToDeviceGroup.Values.Where(x => x.IsFull()).GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()

@@ -328,7 +328,7 @@ namespace Brirelor.Core.Internals
         /// </summary>
         private void OnNotify(uint sesId, SPNotificationType notifyCode, HRESULT hr, string message, string data)
         {
-            if ((SPNotification)(int)notifyCode == SPNotification.SP_NOTIFICATION_SP_HIGH_LOAD)
+            if ((SPNotification)notifyCode == SPNotification.SP_NOTIFICATION_SP_HIGH_LOAD)
             {
                 ModelSelector.OnProcessorHighLoad(sesId, message, data);
                 return;

@@ -625,7 +625,7 @@ namespace Brirelor.Core.Internals
             }
 
             // Category 3 models are reported as HeadsetVC.
-            if (model.category == 3)
+            if (model.category == SDKModelReader.HEADSET_VS_CATEGORY)
             {
                 modelState |= Common.ModelState.HeadsetVC;
             }

@@ -17,7 +17,7 @@ namespace Brirelor.Core.Internals
     {
         /// <summary>
         /// When false, the models folder is not required to exist and every model counts as
-        /// present, because CheckTHW returns true before it looks at any file.
+        /// present, because CheckModelFile returns true before it looks at any file.
         /// </summary>
         public static bool CheckModelsFolder = true;
 
@@ -462,17 +462,17 @@ namespace Brirelor.Core.Internals
         {
             foreach (var model in _inboundModels)
             {
-                if (!CheckTHW(model))
+                if (!CheckModelFile(model))
                     model.IsBad = true;
             }
             foreach (var model in _outboundModels)
             {
-                if (!CheckTHW(model))
+                if (!CheckModelFile(model))
                     model.IsBad = true;
             }
         }
 
-        private bool CheckTHW(SDKModel model)
+        private bool CheckModelFile(SDKModel model)
         {
             if (!CheckModelsFolder)
                 return true;

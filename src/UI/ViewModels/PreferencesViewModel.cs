@@ -29,7 +29,7 @@ namespace Brirelor.UI.ViewModels
         private bool _isHeadsetVcDisabled;
         private UIModelSelStrategy _performanceMode;
         private bool _bvcFeatureSwitch;
-        private RelayCommand _appSelectedCommand;
+        private RelayCommand _restoreOptimalAudioSettingsCommand;
 
         private readonly IAssertHelper _assertHelper;
         private readonly IModelSelectionSettingsManager _modelSelectionSettingsManager;
@@ -643,7 +643,7 @@ namespace Brirelor.UI.ViewModels
             {
                 // Created once and cached. The other commands build a new RelayCommand on every
                 // read.
-                return _appSelectedCommand ?? (_appSelectedCommand = new RelayCommand(
+                return _restoreOptimalAudioSettingsCommand ?? (_restoreOptimalAudioSettingsCommand = new RelayCommand(
                     param =>
                     {
                         _logger.LogInfo("Audio Settings restored to optimals");

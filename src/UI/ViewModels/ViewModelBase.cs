@@ -31,7 +31,7 @@ namespace Brirelor.UI.ViewModels
         private RelayCommand _aboutCommand;
 
         private Window ReportBugWindow;
-        private RelayCommand _reportBugWindow;
+        private RelayCommand _reportBugCommand;
 
         private RelayCommand _howItWorksCommand;
 
@@ -95,7 +95,7 @@ namespace Brirelor.UI.ViewModels
         {
             get
             {
-                return _reportBugWindow ?? (_reportBugWindow = new RelayCommand(param =>
+                return _reportBugCommand ?? (_reportBugCommand = new RelayCommand(param =>
                 {
                     if (ReportBugWindow == null)
                     {

@@ -364,10 +364,10 @@ namespace Brirelor.UI.ViewModels
         }
 
         /// <summary>
-        /// Exceptions never leave this method. A cancellation is logged under the cblr label when
+        /// Exceptions never leave this method. A cancellation is logged under the caller label when
         /// one is given.
         /// </summary>
-        private void InvokeOnDispatcher(Action callback, bool bAsync = false, string cblr = null)
+        private void InvokeOnDispatcher(Action callback, bool bAsync = false, string caller = null)
         {
             try
             {
@@ -382,9 +382,9 @@ namespace Brirelor.UI.ViewModels
             }
             catch(System.Threading.Tasks.TaskCanceledException)
             {
-                if( cblr != null)
+                if( caller != null)
                 {
-                    _logger.LogWarning("The " + cblr + " canceled.");
+                    _logger.LogWarning("The " + caller + " canceled.");
                 } else
                 {
                     _logger.LogWarning("The dispatcher's task canceled.");

@@ -16,7 +16,7 @@ namespace Brirelor.UI.Converters
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // Check for each value in the array, if any of the values are Unset value, stop the operation by returning the [DependencyProperty.UnsetValue] value.
-            if (((object[])values).Any(e => e == DependencyProperty.UnsetValue))
+            if (values.Any(e => e == DependencyProperty.UnsetValue))
                 return DependencyProperty.UnsetValue;
 
             // A null list makes the comparison false, so the element stays visible.

@@ -47,11 +47,10 @@ namespace Brirelor.UI.Converters
                 return DependencyProperty.UnsetValue;
             }
             // Distinct drops repeated display names, so apps that share a name show once.
-            var apps = (value as System.Collections.Generic.IList<Brirelor.Models.IAppInfo>)
+            return (value as System.Collections.Generic.IList<Brirelor.Models.IAppInfo>)
                 .Select(o => o.DisplayName)
                 .Distinct()
                 .ToList();
-            return apps;
         }
 
         public object ConvertBack(object value, Type targetTypes, object parameter, System.Globalization.CultureInfo culture)

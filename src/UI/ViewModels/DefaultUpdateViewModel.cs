@@ -7,7 +7,6 @@ namespace Brirelor.UI.ViewModels
     using Shared.Analytics;
     using Shared.Analytics.Models;
     using System;
-    using VersionInfrastructure = System.Version;
 
     /// <summary>
     /// Update prompt that also shows the current and latest version strings and can be skipped.
@@ -66,7 +65,7 @@ namespace Brirelor.UI.ViewModels
         /// <summary>
         /// Both versions must be non-null, because ToString is called on each.
         /// </summary>
-        public void Sync(bool popupFeatureAvailable, uint remindCount, uint remindedCount, Models.UpdateInfo.UpdateInfo updateInfo, VersionInfrastructure currentVersion, VersionInfrastructure latestVersion)
+        public void Sync(bool popupFeatureAvailable, uint remindCount, uint remindedCount, Models.UpdateInfo.UpdateInfo updateInfo, Version currentVersion, Version latestVersion)
         {
             // The shared fields are set before the version strings.
             Sync(popupFeatureAvailable, remindCount, remindedCount, updateInfo);

@@ -70,9 +70,7 @@ namespace Brirelor.AppHelper
 			var jsonFormater = new JsonFormatter(new JsonFormatter.Settings(true)
 				.WithPreserveProtoFieldNames(true));
 
-			string json = jsonFormater.Format(brirelorData);
-
-			return json;
+			return jsonFormater.Format(brirelorData);
 		}
 	}
 }

@@ -343,8 +343,8 @@ namespace Brirelor.AppHelper
             {
                 Set(
                     nameof(MicVolumeMappingType),
-                    (MicVolumeMappingType?)_micVolumeMappingType,
-                    (MicVolumeMappingType?)value,
+                    _micVolumeMappingType,
+                    value,
                     s => s.ToString());
                 _micVolumeMappingType = value;
             }

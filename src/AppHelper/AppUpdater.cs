@@ -642,7 +642,7 @@ namespace Brirelor.AppHelper
             _logger.LogInfo($"OnDownloadCompleted. {e.Message}, {e.HResult}");
             try
             {
-                if ((int)e.HResult != 0)
+                if (e.HResult != Shared.Interops.HRESULT.S_OK)
                 {
                     if ((int)e.HResult == -2146233029)
                     {
@@ -665,7 +665,7 @@ namespace Brirelor.AppHelper
                         _dispatcher?.Invoke(
                             delegate
                             {
-                                UI.Views.Windows.MessageBox.Show(((int)e.HResult == 1 ? "" : "Update Error.") + " " + e.Message);
+                                UI.Views.Windows.MessageBox.Show((e.HResult == Shared.Interops.HRESULT.S_FALSE ? "" : "Update Error.") + " " + e.Message);
                             });
                     }
                     return;

@@ -14,13 +14,13 @@ namespace Brirelor.AppHelper
             {
                 case SecondarySpeechStatus.NOISE:
                     // Each status adds 10 to its bucket, one unit per accumulated frame.
-                    _secondarySpeechData.Undefined += 10;
+                    _secondarySpeechData.Undefined += BrirelorConstants.SINGLE_FRAME_DURATION_MS;
                     break;
                 case SecondarySpeechStatus.SPEECH:
-                    _secondarySpeechData.Detected += 10;
+                    _secondarySpeechData.Detected += BrirelorConstants.SINGLE_FRAME_DURATION_MS;
                     break;
                 case SecondarySpeechStatus.NO_SPEECH:
-                    _secondarySpeechData.NotDetected += 10;
+                    _secondarySpeechData.NotDetected += BrirelorConstants.SINGLE_FRAME_DURATION_MS;
                     break;
                 default:
                     // Unknown statuses trigger an assertion and are not counted.

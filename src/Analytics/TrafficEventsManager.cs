@@ -20,7 +20,7 @@ namespace Brirelor.Analytics
         /// <summary>
         /// A stream's window clipped to the requested span, as used by GetBestStream.
         /// </summary>
-        private class StrmDTTM
+        private class StreamWindow
         {
             public DateTime Start;
             public DateTime Stop;
@@ -107,10 +107,10 @@ namespace Brirelor.Analytics
                     {
                         action(stats);
                         UpdateTM(stats);
-                        string res = _kLiteDB.GetCollection<StreamStats>().Insert(stats);
+                        string insertedId = _kLiteDB.GetCollection<StreamStats>().Insert(stats);
                         rez = stats;
                         // The insert counts as failed unless the returned id equals stats.Id.
-                        if (string.IsNullOrEmpty(res) || res != stats.Id)
+                        if (string.IsNullOrEmpty(insertedId) || insertedId != stats.Id)
                         {
                             _logger.LogError("AddOrUpdate: Not inserted!");
                             rez = null;
@@ -265,7 +265,7 @@ namespace Brirelor.Analytics
                 _logger.LogWarning("GetBestStream: No stream");
                 return null;
             }
-            var strTms = list.Select(x => new StrmDTTM
+            var streamWindows = list.Select(x => new StreamWindow
             {
                 Id = x.Id,
                 Start = x.Start > start ? x.Start : start,
@@ -273,13 +273,13 @@ namespace Brirelor.Analytics
             }).ToList();
             // The overlap is the clipped stop minus the clipped start. A zero overlap is accepted,
             // and only a negative maximum yields null.
-            var maxdif = strTms.Max(x => x.Stop - x.Start);
+            var maxdif = streamWindows.Max(x => x.Stop - x.Start);
             if (maxdif.TotalMilliseconds < 0)
             {
                 _logger.LogWarning($"GetBestStream: {maxdif}");
                 return null;
             }
-            var maxDifLst = strTms.Where(x => x.Stop - x.Start == maxdif).ToList();
+            var maxDifLst = streamWindows.Where(x => x.Stop - x.Start == maxdif).ToList();
             if (maxDifLst.Count() == 0)
             {
                 _logger.LogError("bestId not found.");

@@ -82,7 +82,7 @@ namespace Brirelor.AppHelper
                     List<string> lines = new();
                     // Each line of the cache file is one JSON-serialized event.
                     lines.AddRange(File.ReadAllLines(_cacheFileName));
-                    List<AnalyticEvent2> l = new(lines.Count);
+                    List<AnalyticEvent2> events = new(lines.Count);
                     foreach (var line in lines)
                     {
                         AnalyticEvent2? nevent;
@@ -146,12 +146,12 @@ namespace Brirelor.AppHelper
                             continue;
                         }
 
-                        l.Add(nevent);
+                        events.Add(nevent);
                     }
                     // Inserted in batches of 5000; the file is deleted only after the insert
                     // succeeds.
-                    _LiteDB.GetCollection<AnalyticEvent2>().InsertBulk(l, 5000);
-                    _logger.LogInfo("Db migration 0 => 1 : {0} events found.", l.Count);
+                    _LiteDB.GetCollection<AnalyticEvent2>().InsertBulk(events, 5000);
+                    _logger.LogInfo("Db migration 0 => 1 : {0} events found.", events.Count);
                     File.Delete(_cacheFileName);
                 }
                 catch (Exception ex)
@@ -194,9 +194,9 @@ namespace Brirelor.AppHelper
 
             try
             {
-                var se2Lite = _LiteDB.GetCollection("AnalyticEvent");
-                var events = se2Lite.FindAll().ToArray();
-                var se2 = _LiteDB.GetCollection<AnalyticEvent2>();
+                var oldCollection = _LiteDB.GetCollection("AnalyticEvent");
+                var events = oldCollection.FindAll().ToArray();
+                var newCollection = _LiteDB.GetCollection<AnalyticEvent2>();
                 foreach (var doc in events)
                 {
                     //small event
@@ -204,7 +204,7 @@ namespace Brirelor.AppHelper
                     {
                         AnalyticEvent2 analyticEvent = new AnalyticEvent2(doc["name"]);
                         SetAnalyticEvent2FromBsonDocument(analyticEvent, doc);
-                        se2.Insert(analyticEvent);
+                        newCollection.Insert(analyticEvent);
                     }
                     else //large
                     {
@@ -224,7 +224,7 @@ namespace Brirelor.AppHelper
                         analyticEvent.value18 = doc["value18"].AsInt32;
                         analyticEvent.value19 = doc["value19"].AsInt32;
                         analyticEvent.value20 = doc["value20"].AsInt32;
-                        se2.Insert(analyticEvent);
+                        newCollection.Insert(analyticEvent);
                     }
                 }
             }
@@ -264,7 +264,7 @@ namespace Brirelor.AppHelper
         }
         public static void Repair(IKLiteDB kLiteDB)
         {
-            var l = LogWrapper.GetLogger("DBMigration.Repair");
+            var logger = LogWrapper.GetLogger("DBMigration.Repair");
             try
             {
                 kLiteDB.RepairCollection<AnalyticEvent2>();
@@ -272,7 +272,7 @@ namespace Brirelor.AppHelper
             }
             catch (Exception ex)
             {
-                l.LogError(ex, "Unrecoverable error. Try delete DB!");
+                logger.LogError(ex, "Unrecoverable error. Try delete DB!");
                 // Recreating the database is the fallback when a collection cannot be repaired.
                 kLiteDB.TryRecreate(null, ex, "Repair");
             }

@@ -128,16 +128,16 @@ namespace Brirelor.AppHelper
 
         private void CheckHashAndReport(string streamID, DeviceData micData, List<DeviceData> speakerDataList, string reportDetail)
         {
-            var m = JsonConvert.SerializeObject(micData);
+            var micJson = JsonConvert.SerializeObject(micData);
             // Duplicate reports are dropped only for the lifetime of this instance; string hash
             // codes can differ between processes.
-            var hash = m.GetHashCode();
+            var hash = micJson.GetHashCode();
             if (DeviceDatas.ContainsKey(hash)) return;
             DeviceDatas[hash] = micData;
 
             // Speaker data is serialized after the dedupe check, so a repeated mic with different
             // speakers is not reported again.
-            var s = JsonConvert.SerializeObject(speakerDataList);
+            var speakersJson = JsonConvert.SerializeObject(speakerDataList);
             StringBuilder sb = new("Device Data: ");
             sb.Append(Data2String(micData));
             foreach (var v in speakerDataList)
@@ -146,7 +146,7 @@ namespace Brirelor.AppHelper
                 sb.Append(Data2String(v));
             }
             _logger.LogInfo(sb.ToString());
-            AnalyticsFactory.Instance.Report(AnalyticEventComposer.MicDeviceStats(streamID, m, s, reportDetail));
+            AnalyticsFactory.Instance.Report(AnalyticEventComposer.MicDeviceStats(streamID, micJson, speakersJson, reportDetail));
         }
 
         private string Data2String(DeviceData data)

@@ -497,8 +497,8 @@ namespace Brirelor.AppHelper
         /// </summary>
         private bool TryRepair(string reason = null, Exception exception = null, [System.Runtime.CompilerServices.CallerMemberName] string caller = null)
         {
-            Exception exCP1 = null;
-            Exception exCP2 = null;
+            Exception checkpointException = null;
+            Exception rebuildException = null;
             // A short wait is used. If it times out, the repair still runs without holding the
             // semaphore.
             bool semaphoreEntered = WaitSemaphore(false);
@@ -509,7 +509,7 @@ namespace Brirelor.AppHelper
             }
             catch (Exception ex)
             {
-                exCP1 = ex;
+                checkpointException = ex;
             }
             try
             {
@@ -517,7 +517,7 @@ namespace Brirelor.AppHelper
             }
             catch (Exception ex)
             {
-                exCP2 = ex;
+                rebuildException = ex;
             }
             // This reset and the release are not in a finally block, but both steps above catch
             // their own exceptions, so they are always reached.
@@ -527,7 +527,7 @@ namespace Brirelor.AppHelper
                 UpdateSemaphore.Release();
             }
             string mess;
-            if (exCP2 == null && exCP1 == null)
+            if (rebuildException == null && checkpointException == null)
             {
 
                 mess = "TryRepair.Success [" + caller + "] - " + reason;
@@ -546,15 +546,15 @@ namespace Brirelor.AppHelper
             {
                 exList.Add(exception);
             }
-            if (exCP2 != null)
+            if (rebuildException != null)
             {
                 mess += "Rebuild";
-                exList.Add(exCP2);
+                exList.Add(rebuildException);
             }
-            if (exCP1 != null)
+            if (checkpointException != null)
             {
                 mess += "Checkpoint";
-                exList.Add(exCP1);
+                exList.Add(checkpointException);
             }
             var aggEx = new AggregateException(mess, exList);
 

@@ -23,9 +23,9 @@ namespace Brirelor.AppHelper
             {
                 // Only probes whether the key opens with the given rights; the handle is disposed
                 // at once and nothing is kept open for later calls.
-                using (var _ = Registry.CurrentUser.OpenSubKey(keyPath, accessRights))
+                using (var key = Registry.CurrentUser.OpenSubKey(keyPath, accessRights))
                 {
-                    return _ != null;
+                    return key != null;
                 }
             }
             catch (Exception ex)
@@ -39,11 +39,11 @@ namespace Brirelor.AppHelper
         {
             try
             {
-                using (var _ = Registry.CurrentUser.OpenSubKey(keyPath))
+                using (var key = Registry.CurrentUser.OpenSubKey(keyPath))
                 {
                     // A missing key yields an empty array rather than null, so callers can iterate
                     // the result without a check.
-                    return _?.GetSubKeyNames() ?? Array.Empty<string>();
+                    return key?.GetSubKeyNames() ?? Array.Empty<string>();
                 }
             }
             catch (Exception ex)
@@ -59,12 +59,12 @@ namespace Brirelor.AppHelper
             {
                 // The writable flag is needed for SetValue; a key opened read-only throws, and
                 // that is logged and returned as false.
-                using (var _ = Registry.CurrentUser.OpenSubKey(keyPath, true))
+                using (var key = Registry.CurrentUser.OpenSubKey(keyPath, true))
                 {
                     // A missing key is not created: the write is skipped and false is returned.
-                    if (_ != null)
+                    if (key != null)
                     {
-                        _.SetValue(valueName, value, RegistryValueKind.String);
+                        key.SetValue(valueName, value, RegistryValueKind.String);
                         return true;
                     }
                 }
@@ -81,11 +81,11 @@ namespace Brirelor.AppHelper
         {
             try
             {
-                using (var _ = Registry.CurrentUser.OpenSubKey(keyPath, true))
+                using (var key = Registry.CurrentUser.OpenSubKey(keyPath, true))
                 {
-                    if (_ != null)
+                    if (key != null)
                     {
-                        _.SetValue(valueName, value, RegistryValueKind.DWord);
+                        key.SetValue(valueName, value, RegistryValueKind.DWord);
                         return true;
                     }
                 }
@@ -103,11 +103,11 @@ namespace Brirelor.AppHelper
             value = null;
             try
             {
-                using (var _ = Registry.CurrentUser.OpenSubKey(keyPath))
+                using (var key = Registry.CurrentUser.OpenSubKey(keyPath))
                 {
-                    if (_ != null)
+                    if (key != null)
                     {
-                        var readValue = _.GetValue(valueName);
+                        var readValue = key.GetValue(valueName);
                         // Values of any other kind, such as DWORD or binary, count as not found,
                         // and value stays null.
                         if (readValue != null && readValue is string)
@@ -131,11 +131,11 @@ namespace Brirelor.AppHelper
             value = default;
             try
             {
-                using (var _ = Registry.CurrentUser.OpenSubKey(keyPath))
+                using (var key = Registry.CurrentUser.OpenSubKey(keyPath))
                 {
-                    if (_ != null)
+                    if (key != null)
                     {
-                        var readValue = _.GetValue(valueName);
+                        var readValue = key.GetValue(valueName);
                         // A DWORD comes back from GetValue as a boxed int, so only int is accepted
                         // here.
                         if (readValue != null && readValue is int)
